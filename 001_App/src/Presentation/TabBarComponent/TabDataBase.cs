@@ -1,0 +1,9 @@
+namespace App.Presentation.TabBarComponent
+{
+    /// <summary>
+    /// данные для таба
+    /// </summary>
+    public class TabDataBase
+    {
+    }
+}

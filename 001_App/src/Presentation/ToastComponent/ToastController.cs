@@ -1,0 +1,47 @@
+using System;
+using UnityEngine;
+
+namespace App.Presentation.ToastComponent
+{
+    /// <summary>
+    /// Создание View
+    /// </summary>
+    public class ToastController : MonoBehaviour
+    {
+        [SerializeField] private ToastView toastPrefab;
+        [SerializeField] private VerticalSorter toastSorter;
+
+        /// <summary>
+        /// Each call makes its own view; the handler removes it from the sorter and destroys it
+        /// after it hides.
+        /// </summary>
+        public void Show(Toast toast, float durationInSec)
+        {
+            // Создаём View
+            var go = Instantiate(toastPrefab, toastSorter.transform);
+            go.Set(toast);
+            go.Show(durationInSec);
+
+            // Кидаем в массив
+            toastSorter.Add(go);
+
+            // Инициализируем действия после скрытия View
+            Action handler = null;
+            // The handler removes itself from onHide, so it runs only once for this view.
+            handler = () =>
+            {
+                // Вытягиваем из массива
+                toastSorter.Remove(go);
+
+                // Отписываемся от обработки события
+                go.onHide -= handler;
+
+                // Удаляем View
+                Destroy(go.gameObject);
+            };
+
+            // Подписываемся, чтобы предыдущее сработало
+            go.onHide += handler;
+        }
+    }
+}

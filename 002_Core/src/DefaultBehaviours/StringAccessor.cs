@@ -1,0 +1,27 @@
+using System;
+using System.Threading;
+
+using UnityEngine.Networking;
+
+using UniRx.Async;
+using Core.Utils;
+using System.Text;
+
+namespace Core.DefaultBehaviours
+{
+    /// <summary>
+    /// Downloads the body and decodes it as UTF-8, whatever charset the response declares.
+    /// </summary>
+    public static class StringAccessor
+    {
+        public static async UniTask<string> Get(Uri uri, CancellationToken cancellationToken)
+        {
+            var f = await UnityWebRequest.Get(uri)
+                .SendWebRequest()
+                .ConfigureAwait(null, PlayerLoopTiming.Update, cancellationToken);
+            // HTTP and network errors are turned into exceptions before the body is read.
+            f.ThrowIfError();
+            return Encoding.UTF8.GetString(f.downloadHandler.data);
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.IO;
+using NLayer;
+using UnityEngine;
+
+namespace Core.Utils {
+    public static class CoreExtensions {
+        /// <summary>
+        /// Snaps the child onto the parent's origin with no local rotation.
+        /// </summary>
+        public static void Attach(Transform child, Transform parent) {
+            child.parent = parent;
+            child.localPosition = Vector3.zero;
+            child.localRotation = Quaternion.identity;
+        }
+
+        public static Matrix4x4 QuaternionToMatrix(Quaternion q) {
+            Matrix4x4 m = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
+
+            return m;
+        }
+    }
+
+    public static class Mp3Loader {
+        public static AudioClip Load(string filePath, string audioClipName = null) {
+            string filename = filePath.Substring(7);
+            var mpegFile = new MpegFile(filename);
+
+            return AudioClip.Create(
+                audioClipName ?? filePath,
+                (int) (mpegFile.Length / 4 / mpegFile.Channels),
+                mpegFile.Channels,
+                mpegFile.SampleRate,
+                true,
+                data => {
+                    mpegFile.ReadSamples(data, 0, data.Length);
+                },
+                position => {
+                    // Any seek reopens the file and decoding restarts from the beginning, whatever
+                    // position is asked for.
+                    mpegFile = new MpegFile(filename);
+                }
+            );
+        }
+
+        public static AudioClip Load(byte[] bytes, string audioClipName) {
+            var mpegFile = new MpegFile(new MemoryStream(bytes));
+
+            return AudioClip.Create(
+                audioClipName,
+                (int) (mpegFile.Length / 4 / mpegFile.Channels),
+                mpegFile.Channels,
+                mpegFile.SampleRate,
+                true,
+                data => {
+                    mpegFile.ReadSamples(data, 0, data.Length);
+                },
+                position => {
+                    // Rewinds by decoding the same byte array again, so it must stay unchanged
+                    // while the clip lives.
+                    mpegFile = new MpegFile(new MemoryStream(bytes));
+                }
+            );
+        }
+    }
+
+    public static class ToUnitySpaceConverter {
+        public static Vector3 Vector3(float x, 
+                                     float y, 
+                                     float z) {
+            // Swaps y and z, which also flips handedness.
+            return new Vector3(x, z, y);
+        }
+
+        public static Quaternion QuaternionA(float x, 
+                                            float y, 
+                                            float z, 
+                                            float w) {
+            // Remaps the axes, then turns the result 180° about Unity's Y axis.
+            var childQuat = Quaternion.Euler(0, 180, 0);
+            var parentQuat = new Quaternion(x, -z, y, w);
+            return childQuat * parentQuat;
+        }
+        public static Quaternion QuaternionB(float x, 
+                                            float y, 
+                                            float z, 
+                                            float w) {
+            var parentQuat = new Quaternion(-x, z, y, w);
+            return parentQuat;
+        }
+
+
+        public static Quaternion QuaternionA(Quaternion q) {
+            return QuaternionA(q.x, q.y, q.z, q.w);
+        }
+        /// <summary>
+        /// Needs at least four entries, in x, y, z, w order, narrowed to float.
+        /// </summary>
+        public static Quaternion QuaternionA(List<double> value) {
+            return QuaternionA(
+                (float)value[0],
+                (float)value[1],
+                (float)value[2],
+                (float)value[3]
+            );
+        }
+        /// <summary>
+        /// Same input layout as QuaternionA, with the axis remap but no extra turn.
+        /// </summary>
+        public static Quaternion QuaternionB(List<double> value) {
+            return QuaternionB(
+                (float)value[0],
+                (float)value[1],
+                (float)value[2],
+                (float)value[3]
+            );
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domain.Contracts
+{
+    public interface IJsonSerializer
+    {
+        string Serialize(object value);
+    }
+}

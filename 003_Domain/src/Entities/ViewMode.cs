@@ -1,0 +1,8 @@
+namespace Domain.Entities
+{
+    public enum ViewMode
+    {
+        TV,
+        VR
+    }
+}

@@ -1,0 +1,66 @@
+using Core.Utils;
+using Domain.UseCases.Api.Server;
+using UnityEngine;
+using UnityEngine.Networking;
+using Domain.Entities;
+using Domain.Contracts.Cache;
+using UniRx.Async;
+
+namespace Domain.UseCases {
+    /// <summary>
+    ///     Intertactor 'GetToursList'
+    /// </summary>
+    ///
+    /// <remarks>
+    ///     Возвращает список туров
+    /// </remarks>
+    public class GetToursList {
+        private readonly Api.Api api;
+        private readonly ICache<string, string> toursCache;
+        private readonly Contracts.IJsonDeserializer<TourBadge[]> toursDeserializer;
+
+        public GetToursList(Api.Api api, ICache<string, string> toursCache, Contracts.IJsonDeserializer<TourBadge[]> toursDeserializer) {
+            this.api = api;
+            this.toursCache = toursCache;
+            this.toursDeserializer = toursDeserializer;
+        }
+
+        /// <param name="apiToken">Токен пользователя</param>
+        /// <param name="estateId">Идентификатор объекта</param>
+        private static string ParamsToKey(string apiToken, int estateId) { 
+            // The key holds the estate id and token, so lists are cached per user and estate.
+            return $"GetToursList({estateId},{apiToken})";
+        }
+        
+        /// <summary>
+        /// Cache first. Any non-empty cached text is returned without a server call.
+        /// </summary>
+        public async UniTask<TourBadge[]> ExecuteAsync(int estateId, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken)) {
+            var cached = await toursCache.Get(ParamsToKey(api.Token, estateId), cancellationToken);
+            if (!string.IsNullOrEmpty(cached)) {
+                return toursDeserializer.Deserialize(cached);
+            }
+
+            return await ExecuteForceRevalidateAsync(estateId, cancellationToken);
+        }
+
+        /// <summary>
+        /// Always queries the server and overwrites the cached list for this token and estate on
+        /// success.
+        /// </summary>
+        public async UniTask<TourBadge[]> ExecuteForceRevalidateAsync(int estateId, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken)) {
+            var raw = await api.ToursDotGetListAsync(estateId);
+
+            // An empty response throws rather than caching an empty list.
+            if (string.IsNullOrEmpty(raw))
+                throw new System.Exception("GetToursList DATA NOT FOUND");
+
+            // Error responses throw here, before they can reach the cache.
+            VelvovexErrorDeserializer.ThrowIfVelvovexError(raw);
+
+            toursCache.Put(ParamsToKey(api.Token, estateId), raw, false);
+
+            return toursDeserializer.Deserialize(raw);
+        }
+    }
+}
