@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UniRx.Async;
 using UniRx;
 using Core.TourBuilder;

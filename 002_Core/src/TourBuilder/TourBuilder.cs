@@ -26,7 +26,7 @@ namespace Core.TourBuilder
 
             tour.MaterialController = new MaterialController(tourMesh.GetRoot(), tourMesh.Fakes.ToArray());
             // The regular module starts at the point chosen by StartPointId.
-            var regularModule = new RegularModule.RegularModule(tour, assets, env,
+            var regularModule = new RegularModule(tour, assets, env,
                 tourPointController.CurrentPoint.Value, details.InitialRotation);
 
             tour.AddModule(regularModule);

@@ -8,16 +8,28 @@ namespace Core.Utils {
         /// <summary>
         /// Snaps the child onto the parent's origin with no local rotation.
         /// </summary>
-        public static void Attach(Transform child, Transform parent) {
+        public static void Attach(this Transform child, Transform parent) {
             child.parent = parent;
             child.localPosition = Vector3.zero;
             child.localRotation = Quaternion.identity;
         }
 
-        public static Matrix4x4 QuaternionToMatrix(Quaternion q) {
+        public static Matrix4x4 QuaternionToMatrix(this Quaternion q) {
             Matrix4x4 m = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
 
             return m;
+        }
+
+        public static void LayerCullingHide(this Camera camera, LayerMask mask) {
+            camera.cullingMask &= ~mask.value;
+        }
+
+        public static void LayerCullingShow(this Camera camera, LayerMask mask) {
+            camera.cullingMask |= mask.value;
+        }
+
+        public static TR Pipe<T, TR>(this T x, System.Func<T, TR> f) {
+            return f(x);
         }
     }
 

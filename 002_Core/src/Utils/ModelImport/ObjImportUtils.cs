@@ -78,8 +78,8 @@ namespace Core.Utils.ModelImport
         }
 
         /// <summary>
-        /// v/vt/vn format: the third field is taken as the UV index, so the UV array actually holds
-        /// normal indices. The "v//vn" form gives an empty middle field.
+        /// v/vt/vn format: the middle field is the UV index and the normal index is ignored. The
+        /// "v//vn" form gives an empty middle field.
         /// </summary>
         public static Polygon ParseTre(string[] parseToken)
         {
@@ -91,7 +91,7 @@ namespace Core.Utils.ModelImport
                 var tripleLine = parseToken[i].Split('/');
 
                 faceIndices[i - 1] = GetInt(tripleLine[0]);
-                uvIndices[i - 1] = GetInt(tripleLine[2]);
+                uvIndices[i - 1] = GetInt(tripleLine[1]);
             }
 
             return new Polygon(faceIndices, uvIndices);

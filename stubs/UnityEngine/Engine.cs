@@ -1,0 +1,244 @@
+// Stand-in for the Unity engine: the log, the application's settings and paths, PlayerPrefs kept in
+// a file, cameras (pose, field of view and culling mask; nothing is rendered) and the screen.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public enum LogType { Error, Assert, Warning, Log, Exception }
+
+    public static class Debug
+    {
+        private static readonly object Gate = new object();
+
+        private static void Write(LogType type, object message)
+        {
+            var text = message?.ToString() ?? "Null";
+            lock (Gate)
+            {
+                Console.Out.WriteLine(type == LogType.Log ? text : $"{type}: {text}");
+                Console.Out.Flush();
+            }
+        }
+
+        public static void Log(object message) => Write(LogType.Log, message);
+        public static void Log(object message, Object context) => Write(LogType.Log, message);
+        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+        public static void LogWarning(object message) => Write(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
+        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
+        public static void LogError(object message) => Write(LogType.Error, message);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message);
+        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+        public static void LogException(Exception exception) => Write(LogType.Exception, exception);
+        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
+    }
+
+    public static class Application
+    {
+        private static string streamingAssets;
+
+        /// <summary>
+        /// Set by the start, as the player's settings would.
+        /// </summary>
+        public static string version { get; set; } = "1.0.0";
+        public static string companyName { get; set; } = "DefaultCompany";
+        public static string productName { get; set; } = "Tours";
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool isPlaying => true;
+        public static bool runInBackground { get; set; }
+
+        /// <summary>
+        /// The project's 001_App/StreamingAssets, found from the working folder or the program's
+        /// folder upwards.
+        /// </summary>
+        public static string streamingAssetsPath
+        {
+            get
+            {
+                if (streamingAssets != null) return streamingAssets;
+                foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+                {
+                    for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                    {
+                        var candidate = Path.Combine(dir.FullName, "001_App", "StreamingAssets");
+                        if (Directory.Exists(candidate)) return streamingAssets = candidate;
+                    }
+                }
+                return streamingAssets = Path.Combine(Directory.GetCurrentDirectory(), "001_App", "StreamingAssets");
+            }
+        }
+
+        public static string persistentDataPath => Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", companyName, productName);
+
+        public static event Action quitting;
+
+        public static void Quit()
+        {
+            PlayerPrefs.Save();
+            quitting?.Invoke();
+            EngineLoop.QuitRequested = true;
+        }
+
+        /// <summary>
+        /// There is no browser here: the address is written to the log.
+        /// </summary>
+        public static void OpenURL(string url) => Debug.Log($"Application.OpenURL: {url}");
+    }
+
+    /// <summary>
+    /// Kept in memory and written to a JSON file under the user's config folder on Save and quit.
+    /// </summary>
+    public static class PlayerPrefs
+    {
+        private static Dictionary<string, JsonElement> values;
+
+        private static string FilePath => Path.Combine(Application.persistentDataPath, "prefs.json");
+
+        private static Dictionary<string, JsonElement> Values
+        {
+            get
+            {
+                if (values != null) return values;
+                values = File.Exists(FilePath)
+                    ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath))
+                    : new Dictionary<string, JsonElement>();
+                return values;
+            }
+        }
+
+        private static void Set<T>(string key, T value) => Values[key] = JsonSerializer.SerializeToElement(value);
+
+        private static T Get<T>(string key, T defaultValue, JsonValueKind kind) =>
+            Values.TryGetValue(key, out var v) && v.ValueKind == kind ? v.Deserialize<T>() : defaultValue;
+
+        public static void SetString(string key, string value) => Set(key, value);
+        public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue, JsonValueKind.String);
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static int GetInt(string key, int defaultValue = 0) =>
+            Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out var i) ? i : defaultValue;
+        public static void SetFloat(string key, float value) => Set(key, value);
+        public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue, JsonValueKind.Number);
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static void DeleteKey(string key) => Values.Remove(key);
+        public static void DeleteAll() => Values.Clear();
+
+        public static void Save()
+        {
+            if (values == null) return;
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
+        }
+
+        /// <summary>
+        /// Forgets the values in memory, so the next read comes from the file again.
+        /// </summary>
+        public static void Reload() => values = null;
+    }
+
+    public static class Screen
+    {
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+        public static bool fullScreen { get; set; }
+    }
+
+    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+    public enum StereoTargetEyeMask { None = 0, Left = 1, Right = 2, Both = 3 }
+
+    public sealed class Camera : Behaviour
+    {
+        [SerializeField] private float m_FieldOfView = 60f;
+        [SerializeField] private int m_CullingMask = -1;
+        [SerializeField] private float m_Near = 0.3f;
+        [SerializeField] private float m_Far = 1000f;
+        [SerializeField] private float m_Depth;
+        [SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
+        [SerializeField] private Color m_BackgroundColor;
+        [SerializeField] private StereoTargetEyeMask m_StereoTargetEye = StereoTargetEyeMask.Both;
+        [SerializeField] private int m_TargetDisplay;
+
+        public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
+        public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
+        public float nearClipPlane { get => m_Near; set => m_Near = value; }
+        public float farClipPlane { get => m_Far; set => m_Far = value; }
+        public float depth { get => m_Depth; set => m_Depth = value; }
+        public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
+        public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
+        public StereoTargetEyeMask stereoTargetEye { get => m_StereoTargetEye; set => m_StereoTargetEye = value; }
+        public int targetDisplay { get => m_TargetDisplay; set => m_TargetDisplay = value; }
+        public float aspect => (float)Screen.width / Screen.height;
+        public int pixelWidth => Screen.width;
+        public int pixelHeight => Screen.height;
+
+        /// <summary>
+        /// The enabled camera tagged MainCamera.
+        /// </summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (var c in FindObjectsOfType<Camera>())
+                {
+                    if (c.CompareTag("MainCamera")) return c;
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// A ray from the near plane through the screen point (pixels, origin at the bottom left).
+        /// </summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            var tan = Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
+            var x = (2f * position.x / Screen.width - 1f) * tan * aspect;
+            var y = (2f * position.y / Screen.height - 1f) * tan;
+            var local = new Vector3(x, y, 1f);
+            var direction = transform.rotation * local;
+            return new Ray(transform.position + direction * m_Near, direction);
+        }
+
+        /// <summary>
+        /// Pixels from the bottom left, and the distance along the view axis in z.
+        /// </summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            var tan = Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
+            var x = local.x / (local.z * tan * aspect);
+            var y = local.y / (local.z * tan);
+            return new Vector3((x + 1f) * 0.5f * Screen.width, (y + 1f) * 0.5f * Screen.height, local.z);
+        }
+    }
+}
+
+namespace UnityEngine.Scripting
+{
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class PreserveAttribute : Attribute { }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        public string name => "Main";
+        public bool isLoaded => true;
+    }
+
+    public static class SceneManager
+    {
+        public static Scene GetActiveScene() => new Scene();
+    }
+}

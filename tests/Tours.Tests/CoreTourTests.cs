@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using Core;
+using Core.DefaultBehaviours;
+using Core.TourBuilder;
+using Core.TourModules.RegularModule;
+using Core.Utils.ModelImport;
+using Core.Utils.TourMetaDataDeserializing;
+using UniRx.Async;
+using UnityEngine;
+using Xunit;
+
+namespace Tours.Tests
+{
+    public class CoreTourTests
+    {
+        private static TourMetaData Meta() =>
+            TourMetaDataDeserializer.Execute(TestData.Meta(1), "en", floor => "Floor " + floor, TestData.FilesUri);
+
+        [Fact]
+        public void MetadataGivesPointsInUnityAxesFloorsPasswaysAndStart()
+        {
+            var meta = Meta();
+
+            Assert.Equal("Two-storey house", meta.Title);
+            Assert.Equal(new[] { 1, 2, 3 }, meta.Points.Keys.OrderBy(k => k));
+            Assert.Equal(new Vector3(4f, 1.5f, 1f), meta.Points[2].Position);
+            Assert.Equal(90f, meta.Points[2].Rotation.eulerAngles.y, 3);
+            Assert.Equal("Kitchen", meta.Points[2].Title);
+            Assert.Equal(new[] { 2, 3 }, meta.Points[1].Passways.Value.OrderBy(p => p));
+            Assert.Equal(new[] { 1, 4 }, meta.Points[3].Passways.Value.OrderBy(p => p));
+            Assert.Equal(2, meta.Points[3].FloorId);
+            Assert.Equal("Ground floor", meta.Floor[1].Title);
+            Assert.Equal("Floor 2", meta.Floor[2].Title);
+            Assert.Equal(new Uri(TestData.FilesUri, "tours/1/floors/2.png"), meta.Floor[2].BigImage);
+            Assert.Equal(1, meta.StartTourPointId);
+            Assert.True(meta.HasDollhouse);
+            Assert.Equal(new Uri(TestData.FilesUri, "tours/1/model.obj"), meta.ModelFileUrl);
+            Assert.Equal(new Uri(TestData.FilesUri, "tours/1/512/2-3.jpg?1"), meta.GetCenterCubemapTexturesPaths(2, 512).ElementAt(3));
+        }
+
+        [Fact]
+        public void ObjImportGivesMeshesMatchingTheFile()
+        {
+            var lines = File.ReadAllText(Path.Combine(TestData.FilesRoot, "tours/1/model.obj")).Split('\n');
+            var (objects, vertexData) = ObjParser.ParseObjects(lines);
+            var meshes = objects
+                .SelectMany(o => MeshExtractorFromObjects.ExecuteWithDividing(o, vertexData, b => b.ObjectGroup + "/" + b.MaterialName))
+                .ToArray();
+
+            Assert.Equal(new[] { "floor1/room1", "floor2/room2" }, meshes.Select(m => m.name));
+            var floor = meshes[0];
+            Assert.Equal(36, floor.vertexCount);
+            // "f 1/1/1 2/2/1 4/3/1 3/4/1": triangles (1,2,4) and (1,4,3), y and z swapped, winding reversed.
+            Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(6, 0, 0), new Vector3(6, 0, 3), new Vector3(0, 0, 0), new Vector3(0, 0, 3) },
+                floor.vertices.Take(3).Concat(floor.vertices.Skip(3).Take(3).Where((_, i) => i != 1)));
+            Assert.Equal(new[] { 2, 1, 0, 5, 4, 3 }, floor.triangles.Take(6));
+            Assert.Equal(new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 0), new Vector2(1, 1), new Vector2(0, 1) },
+                floor.uv.Take(6));
+            Assert.Equal(new Bounds(new Vector3(3, 1.5f, 1.5f), new Vector3(6, 3, 3)), floor.bounds);
+            Assert.Equal(Vector3.up, floor.normals[0]);
+        }
+
+        private class CountingFader : IFader
+        {
+            public int Calls;
+            public UniTask ToBlack() { Calls++; return UniTask.CompletedTask; }
+            public UniTask ToClear() { Calls++; return UniTask.CompletedTask; }
+        }
+
+        [Fact]
+        public void BuiltTourMovesToTheNearestPointAndAlongADirection()
+        {
+            var meta = Meta();
+            var root = new GameObject("Tour").transform;
+            var accessor = new DefaultAssetAccessor();
+            var tour = Frames.Await(() => TourBuilder.Build(new DefaultTourDetailsProvider(meta),
+                new DefaultTourAssetsProvider(meta, accessor, accessor, 512), new DefaultTourEnviroment(root)));
+            var regular = tour.GetModule<RegularModule>();
+            var fader = new CountingFader();
+            regular.teleportationDistance = 8f;
+            regular.fader = fader;
+            tour.Run();
+
+            var material = tour.MaterialController.UsualRenderers[0].sharedMaterial;
+            string Face(int i) => material.GetTexture("txB" + i)?.name;
+            string[] Faces(int point) => meta.GetCenterCubemapTexturesPaths(point, 512).Select(u => u.AbsoluteUri).ToArray();
+            Frames.Until(() => Face(0) == Faces(1)[0], "the start point's faces");
+
+            tour.RawPoint.OnNext(meta.Points[2].Position + new Vector3(0.3f, 0.2f, 0f));
+            Frames.Until(() => Vector3.Distance(regular.Spectator.Position, meta.Points[2].Position) < 0.01f, "the move to point 2");
+            Assert.Equal(2, tour.CurrentTourPoint.Id);
+            Assert.Equal(Faces(2), Enumerable.Range(0, 6).Select(Face));
+            Assert.Equal(0, fader.Calls);
+
+            tour.MoveTowards.OnNext(new Vector3(-1f, 0.5f, 0.1f));
+            Frames.Until(() => tour.CurrentTourPoint.Id == 1 && Vector3.Distance(regular.Spectator.Position, meta.Points[1].Position) < 0.01f,
+                "the move back to point 1");
+
+            tour.Dispose();
+            UnityEngine.Object.Destroy(root.gameObject);
+        }
+    }
+}
