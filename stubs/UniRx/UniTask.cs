@@ -48,11 +48,19 @@ namespace UniRx.Async
             Delay(TimeSpan.FromMilliseconds(millisecondsDelay), ignoreTimeScale, delayTiming, cancellationToken);
 
         /// <summary>
-        /// Waits in real time; a cancelled token throws OperationCanceledException.
+        /// Waits in real time, then resumes in the given phase of a later frame, however short the
+        /// delay; a cancelled token throws OperationCanceledException.
         /// </summary>
         public static UniTask Delay(TimeSpan delayTimeSpan, bool ignoreTimeScale = false,
             PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default) =>
-            new UniTask(Task.Delay(delayTimeSpan < TimeSpan.Zero ? TimeSpan.Zero : delayTimeSpan, cancellationToken));
+            DelayCore(delayTimeSpan, delayTiming, cancellationToken);
+
+        private static async UniTask DelayCore(TimeSpan delay, PlayerLoopTiming timing, CancellationToken cancellationToken)
+        {
+            if (delay.TotalMilliseconds >= 1) await Task.Delay(delay, cancellationToken);
+            await Yield(timing);
+            cancellationToken.ThrowIfCancellationRequested();
+        }
 
         /// <summary>
         /// Resumes in the given phase of a later frame of the engine loop.

@@ -2,12 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using Core;
-using Core.DefaultBehaviours;
-using Core.TourBuilder;
-using Core.TourModules.RegularModule;
 using Core.Utils.ModelImport;
 using Core.Utils.TourMetaDataDeserializing;
-using UniRx.Async;
 using UnityEngine;
 using Xunit;
 
@@ -62,44 +58,20 @@ namespace Tours.Tests
             Assert.Equal(Vector3.up, floor.normals[0]);
         }
 
-        private class CountingFader : IFader
-        {
-            public int Calls;
-            public UniTask ToBlack() { Calls++; return UniTask.CompletedTask; }
-            public UniTask ToClear() { Calls++; return UniTask.CompletedTask; }
-        }
-
         [Fact]
         public void BuiltTourMovesToTheNearestPointAndAlongADirection()
         {
-            var meta = Meta();
-            var root = new GameObject("Tour").transform;
-            var accessor = new DefaultAssetAccessor();
-            var tour = Frames.Await(() => TourBuilder.Build(new DefaultTourDetailsProvider(meta),
-                new DefaultTourAssetsProvider(meta, accessor, accessor, 512), new DefaultTourEnviroment(root)));
-            var regular = tour.GetModule<RegularModule>();
-            var fader = new CountingFader();
-            regular.teleportationDistance = 8f;
-            regular.fader = fader;
-            tour.Run();
+            using var t = TestTour.Launch();
 
-            var material = tour.MaterialController.UsualRenderers[0].sharedMaterial;
-            string Face(int i) => material.GetTexture("txB" + i)?.name;
-            string[] Faces(int point) => meta.GetCenterCubemapTexturesPaths(point, 512).Select(u => u.AbsoluteUri).ToArray();
-            Frames.Until(() => Face(0) == Faces(1)[0], "the start point's faces");
+            t.Tour.RawPoint.OnNext(t.Meta.Points[2].Position + new Vector3(0.3f, 0.2f, 0f));
+            Frames.Until(() => Vector3.Distance(t.Regular.Spectator.Position, t.Meta.Points[2].Position) < 0.01f, "the move to point 2");
+            Assert.Equal(2, t.Tour.CurrentTourPoint.Id);
+            Assert.Equal(t.Faces(2), Enumerable.Range(0, 6).Select(t.Face));
+            Assert.Equal(0, t.Fader.Calls);
 
-            tour.RawPoint.OnNext(meta.Points[2].Position + new Vector3(0.3f, 0.2f, 0f));
-            Frames.Until(() => Vector3.Distance(regular.Spectator.Position, meta.Points[2].Position) < 0.01f, "the move to point 2");
-            Assert.Equal(2, tour.CurrentTourPoint.Id);
-            Assert.Equal(Faces(2), Enumerable.Range(0, 6).Select(Face));
-            Assert.Equal(0, fader.Calls);
-
-            tour.MoveTowards.OnNext(new Vector3(-1f, 0.5f, 0.1f));
-            Frames.Until(() => tour.CurrentTourPoint.Id == 1 && Vector3.Distance(regular.Spectator.Position, meta.Points[1].Position) < 0.01f,
-                "the move back to point 1");
-
-            tour.Dispose();
-            UnityEngine.Object.Destroy(root.gameObject);
+            t.Tour.MoveTowards.OnNext(new Vector3(-1f, 0.5f, 0.1f));
+            Frames.Until(() => t.Tour.CurrentTourPoint.Id == 1 &&
+                Vector3.Distance(t.Regular.Spectator.Position, t.Meta.Points[1].Position) < 0.01f, "the move back to point 1");
         }
     }
 }
