@@ -77,6 +77,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// The folder the program runs from.
+        /// </summary>
+        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
+
         public static string persistentDataPath => Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", companyName, productName);
 
@@ -84,6 +89,7 @@ namespace UnityEngine
 
         public static void Quit()
         {
+            EngineLoop.ApplicationQuit();
             PlayerPrefs.Save();
             quitting?.Invoke();
             EngineLoop.QuitRequested = true;

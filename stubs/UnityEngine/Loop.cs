@@ -125,6 +125,11 @@ namespace UnityEngine
 
         internal static void Register(MonoBehaviour behaviour) => Behaviours.Add(behaviour);
         internal static void Unregister(MonoBehaviour behaviour) => Behaviours.Remove(behaviour);
+        internal static void ApplicationQuit()
+        {
+            foreach (var b in Behaviours.ToArray()) b.RunApplicationQuit();
+        }
+
         internal static void Register(IFrameTicker ticker) => Tickers.Add(ticker);
         internal static void Unregister(IFrameTicker ticker) => Tickers.Remove(ticker);
 

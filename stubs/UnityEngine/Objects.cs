@@ -178,6 +178,15 @@ namespace UnityEngine
         }
     }
 
+    public static class Resources
+    {
+        /// <summary>
+        /// Every live GameObject, or every component of the type, active or not.
+        /// </summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object =>
+            GameObject.All.ToArray().SelectMany(g => g.components.Cast<Object>().Prepend(g)).OfType<T>().ToArray();
+    }
+
     public class GameObject : Object
     {
         internal static readonly List<GameObject> All = new List<GameObject>();
@@ -507,7 +516,7 @@ namespace UnityEngine
     {
         private sealed class Messages
         {
-            public MethodInfo Awake, OnEnable, OnDisable, Start, Update, LateUpdate, FixedUpdate, OnDestroy;
+            public MethodInfo Awake, OnEnable, OnDisable, Start, Update, LateUpdate, FixedUpdate, OnDestroy, OnApplicationQuit;
         }
 
         private static readonly Dictionary<Type, Messages> MessagesByType = new Dictionary<Type, Messages>();
@@ -535,6 +544,7 @@ namespace UnityEngine
                         LateUpdate = Lookup(type, "LateUpdate"),
                         FixedUpdate = Lookup(type, "FixedUpdate"),
                         OnDestroy = Lookup(type, "OnDestroy"),
+                        OnApplicationQuit = Lookup(type, "OnApplicationQuit"),
                     };
                     MessagesByType[type] = messages;
                 }
@@ -602,7 +612,7 @@ namespace UnityEngine
         internal void RunLateUpdate() { if (isActiveAndEnabled && started) Call(Msgs.LateUpdate); }
         internal void RunFixedUpdate() { if (isActiveAndEnabled && started) Call(Msgs.FixedUpdate); }
 
-        internal bool HasFixedUpdate => Msgs.FixedUpdate != null;
+        internal void RunApplicationQuit() => Call(Msgs.OnApplicationQuit);
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

@@ -3,6 +3,7 @@ using Domain.Entities;
 using Domain.UseCases.Api;
 using Domain.UseCases.Api.Server;
 using Newtonsoft.Json;
+using Semver;
 using UniRx.Async;
 using UnityEngine;
 
@@ -43,7 +44,7 @@ namespace App.Gateways
                 return new UpdateInfo
                 {
                     Message = info.message ?? string.Empty,
-                    Version = info.current_version,
+                    Version = SemVersion.Parse(info.current_version, SemVersionStyles.Any),
                     DownloadLink = info.download_url,
                     IsCritical = info.critical
                 };

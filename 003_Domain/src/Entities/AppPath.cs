@@ -32,7 +32,7 @@ namespace Domain.Entities
 		/// <summary>
 		/// Путь к папке кэша по умолчанию в AppData/Local
 		/// </summary>
-		public static readonly string DefaultCache = Path.Combine(Local, "cache\\");
+		public static readonly string DefaultCache = Path.Combine(Local, "cache/");
 
 		/// <summary>
 		/// Путь к конфиг файлу

@@ -5,6 +5,11 @@ namespace Domain.Entities
         /// <summary>
         /// The declaration order gives NotPlaying the value 0, so it is the default status.
         /// </summary>
-        NotPlaying, Launching, Playing, Stoping
+        NotPlaying, Launching, Playing, Stoping,
+
+        /// <summary>
+        /// Before the first status is set.
+        /// </summary>
+        InTransition
     }
 }

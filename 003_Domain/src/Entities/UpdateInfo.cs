@@ -1,3 +1,5 @@
+using Semver;
+
 namespace Domain.Entities
 {
     /// <summary>

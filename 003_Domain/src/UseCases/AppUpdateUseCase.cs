@@ -5,6 +5,7 @@ using Domain.Entities;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
+using Semver;
 
 namespace Domain.UseCases {
     public class AppUpdateUseCase {
@@ -19,13 +20,13 @@ namespace Domain.UseCases {
         /// <summary>
         /// Parsed again on every access from the Unity player version.
         /// </summary>
-        private SemVersion Version => SemVersion.Parse(Application.version, false);
+        private SemVersion Version => SemVersion.Parse(Application.version, SemVersionStyles.Any);
 
         public async UniRx.Async.UniTask<bool> CheckForUpdate() {
             var updateInfo = await updateInfoRepository.Get();
 
             // A server version that is the same or older means there is nothing to offer.
-            if (updateInfo.Version <= Version) {
+            if (SemVersion.ComparePrecedence(updateInfo.Version, Version) <= 0) {
                 return false;
             }
 

@@ -101,6 +101,10 @@ namespace Domain.UseCases {
                 // progress.
                 Uri[] files2 = files.Where(uri => binaryCache.Has(uri) == false).ToArray();
                 int count = files2.Length;
+
+                // Files another tour already cached are linked to this tour too, so deleting the
+                // other tour keeps them.
+                linker.LinkBunch(args.TourId, files.Except(files2).Select(uri => uri.AbsoluteUri));
                     
                 // Share already present, e.g. 40 files with 10 missing gives (40-10)/40*100 = 75.
                 report.Progress.Value = (int)(((float)(length - count) / length) * 100);

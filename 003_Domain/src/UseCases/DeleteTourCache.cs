@@ -28,9 +28,9 @@ namespace Domain.UseCases {
             linker.UnlinkAll(tourId);
             
             foreach (var record in records) {
-                // A file is deleted only when at most one link to it remains, so files shared with
-                // other tours are kept.
-                if (linker.LinkCount(record.Id) <= 1) {
+                // A file is deleted only when no link to it remains, so files shared with other
+                // tours are kept.
+                if (linker.LinkCount(record.Id) == 0) {
                     File.Delete(Path.Combine(AppPath.Cache, record.Destination));
                     cacheDatabase.Remove(record.Id);
                 }

@@ -65,7 +65,7 @@ namespace Domain.UseCases {
             // Error responses throw here, before they can reach the cache.
             VelvovexErrorDeserializer.ThrowIfVelvovexError(raw);
 
-            estatesCache.Put(ParamsToKey(api.Token), raw, false);
+            estatesCache.Put(ParamsToKey(api.Token), raw, true);
 
             return estateDeserializer.Deserialize(raw);
         }

@@ -63,7 +63,7 @@ namespace Domain.UseCases {
             // Error responses throw here, before they can reach the cache.
             VelvovexErrorDeserializer.ThrowIfVelvovexError(raw);
 
-            estatesCache.Put(cacheKey, raw, false);
+            estatesCache.Put(cacheKey, raw, true);
 
             return estateDeserializer.Deserialize(raw);
         }

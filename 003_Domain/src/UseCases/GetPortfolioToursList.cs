@@ -56,7 +56,7 @@ namespace Domain.UseCases {
             // Error responses throw here, before they can reach the cache.
             VelvovexErrorDeserializer.ThrowIfVelvovexError(raw);
 
-            toursCache.Put(ParamsToKey(estateId), raw, false);
+            toursCache.Put(ParamsToKey(estateId), raw, true);
 
             return toursDeserializer.Deserialize(raw);
         }

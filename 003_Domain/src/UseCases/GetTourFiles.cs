@@ -10,12 +10,6 @@ using Domain.UseCases.Api.Server;
 using UniRx.Async;
 
 namespace Domain.UseCases {
-    public struct GetTourFilesParams {
-        public int    TourId;
-        public string AuthToken;
-        public int    Resolution;
-    }
-
     /// <summary>
     ///     InteractorName 'GetTourFiles'
     /// </summary>

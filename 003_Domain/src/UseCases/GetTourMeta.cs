@@ -4,6 +4,7 @@ using Domain.Contracts.Cache;
 using Domain.Entities;
 using Domain.UseCases.Api.Server;
 using UniRx.Async;
+using TourMetaDataDeserializing = Core.Utils.TourMetaDataDeserializing;
 
 namespace Domain.UseCases {
     /// <summary>

@@ -58,7 +58,7 @@ namespace Domain.UseCases {
             // Error responses throw here, before they can reach the cache.
             VelvovexErrorDeserializer.ThrowIfVelvovexError(raw);
 
-            toursCache.Put(ParamsToKey(api.Token, estateId), raw, false);
+            toursCache.Put(ParamsToKey(api.Token, estateId), raw, true);
 
             return toursDeserializer.Deserialize(raw);
         }

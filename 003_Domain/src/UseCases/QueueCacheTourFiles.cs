@@ -7,7 +7,6 @@ namespace Domain.UseCases
 	using System.Linq;
 	using System.Threading;
 	using UniRx;
-	using Domain.Entities.TourFileCaching;
 
 	/// <summary>
 	/// Runs cache jobs one at a time in enqueue order; each tour id has at most one pending or

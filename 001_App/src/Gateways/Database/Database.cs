@@ -161,7 +161,7 @@ namespace App.Gateways.Database
         {
             var updated = DateTime.Now;
             connection.Execute(
-                $"INSERT OR REPLACE INTO {TourStateRecordTable} VALUES ({tourId}, {(isOffline ? 1 : 0)}, '{updated:yyyy-MM-dd HH:mm:ss+hh:mm}')");
+                $"INSERT OR REPLACE INTO {TourStateRecordTable} VALUES ({tourId}, {(isOffline ? 1 : 0)}, '{updated:yyyy-MM-dd HH:mm:sszzz}')");
         }
 
         public TourStateRecord? Get(int tourId)
