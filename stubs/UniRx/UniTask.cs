@@ -109,6 +109,10 @@ namespace UniRx.Async
 
         public TaskAwaiter<T> GetAwaiter() => AsTask().GetAwaiter();
 
+        public UniTask ContinueWith(Action<T> continuationFunction) => Continue(this, continuationFunction);
+
+        private static async UniTask Continue(UniTask<T> task, Action<T> continuationFunction) => continuationFunction(await task);
+
         public static implicit operator UniTask(UniTask<T> task) => new UniTask(task.AsTask());
 
         public static implicit operator UniTask<T>(Task<T> task) => new UniTask<T>(task);
@@ -198,8 +202,43 @@ namespace UniRx.Async
             inner.AwaitUnsafeOnCompleted(ref awaiter, ref stateMachine);
     }
 
+    public static class UniTaskExtensions
+    {
+        public static TaskAwaiter<T[]> GetAwaiter<T>(this IEnumerable<Task<T>> tasks) => Task.WhenAll(tasks).GetAwaiter();
+
+        public static TaskAwaiter<T[]> GetAwaiter<T>(this IEnumerable<UniTask<T>> tasks) => UniTask.WhenAll(tasks).GetAwaiter();
+
+    }
+
     public static class UnityAsyncExtensions
     {
+        /// <summary>
+        /// Steps the coroutine once a frame in the given phase; a cancelled token throws
+        /// OperationCanceledException.
+        /// </summary>
+        public static async UniTask ConfigureAwait(this System.Collections.IEnumerator enumerator,
+            PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        {
+            var stack = new Stack<System.Collections.IEnumerator>();
+            stack.Push(enumerator);
+            while (stack.Count > 0)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                var top = stack.Peek();
+                if (!top.MoveNext())
+                {
+                    stack.Pop();
+                    continue;
+                }
+                if (top.Current is System.Collections.IEnumerator nested)
+                {
+                    stack.Push(nested);
+                    continue;
+                }
+                await UniTask.Yield(timing);
+            }
+        }
+
         public static UnityWebRequestAwaiter GetAwaiter(this UnityWebRequestAsyncOperation operation) =>
             new UnityWebRequestAwaiter(operation);
 

@@ -21,6 +21,7 @@ namespace UnityEngine
                 Console.Out.WriteLine(type == LogType.Log ? text : $"{type}: {text}");
                 Console.Out.Flush();
             }
+            Application.Log(text, type == LogType.Exception && message is Exception e ? e.StackTrace ?? "" : "", type);
         }
 
         public static void Log(object message) => Write(LogType.Log, message);
@@ -86,6 +87,12 @@ namespace UnityEngine
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", companyName, productName);
 
         public static event Action quitting;
+
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+
+        internal static void Log(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
 
         public static void Quit()
         {

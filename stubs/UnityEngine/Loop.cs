@@ -17,7 +17,7 @@ namespace UnityEngine
     {
         internal static readonly Stopwatch Clock = Stopwatch.StartNew();
 
-        public static float deltaTime { get; internal set; }
+        public static float deltaTime { get; internal set; } = 1f / 60f;
         public static float unscaledDeltaTime { get; internal set; }
         public static float smoothDeltaTime => deltaTime;
         public static float time { get; internal set; }
@@ -82,7 +82,7 @@ namespace UnityEngine
         void Tick(float deltaTime);
     }
 
-    public static class EngineLoop
+    public static partial class EngineLoop
     {
         private static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         private static readonly List<IFrameTicker> Tickers = new List<IFrameTicker>();
@@ -123,7 +123,18 @@ namespace UnityEngine
             lock (queue) queue.Enqueue(action);
         }
 
-        internal static void Register(MonoBehaviour behaviour) => Behaviours.Add(behaviour);
+        /// <summary>
+        /// Behaviours run in the order of their DefaultExecutionOrder, then in the order they came.
+        /// </summary>
+        internal static void Register(MonoBehaviour behaviour)
+        {
+            var order = Order(behaviour);
+            var index = Behaviours.FindLastIndex(b => Order(b) <= order);
+            Behaviours.Insert(index + 1, behaviour);
+        }
+
+        private static int Order(MonoBehaviour behaviour) =>
+            behaviour.GetType().GetCustomAttributes(typeof(DefaultExecutionOrder), true).Cast<DefaultExecutionOrder>().FirstOrDefault()?.order ?? 0;
         internal static void Unregister(MonoBehaviour behaviour) => Behaviours.Remove(behaviour);
         internal static void ApplicationQuit()
         {
@@ -143,7 +154,7 @@ namespace UnityEngine
             Install();
             Pace();
             var now = Time.Clock.Elapsed.TotalSeconds;
-            var elapsed = lastFrameStart < 0 ? 0f : (float)(now - lastFrameStart);
+            var elapsed = lastFrameStart < 0 ? 1f / 60f : (float)(now - lastFrameStart);
             lastFrameStart = now;
             Time.frameCount++;
             Time.unscaledDeltaTime = Mathf.Min(elapsed, Time.maximumDeltaTime);
@@ -151,6 +162,7 @@ namespace UnityEngine
             Time.unscaledTime += Time.unscaledDeltaTime;
             Time.time += Time.deltaTime;
 
+            Input.BeginFrame();
             RunStarts();
 
             fixedAccumulator += Time.deltaTime;

@@ -33,7 +33,11 @@ namespace UnityEngine
     public sealed class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8f) { } }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
+    public sealed class RequireComponent : Attribute
+    {
+        public RequireComponent(Type type) { }
+        public RequireComponent(Type type, Type type2) { }
+    }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DisallowMultipleComponent : Attribute { }
@@ -180,6 +184,13 @@ namespace UnityEngine
 
     public static class Resources
     {
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var operation = new AsyncOperation();
+            operation.Complete();
+            return operation;
+        }
+
         /// <summary>
         /// Every live GameObject, or every component of the type, active or not.
         /// </summary>

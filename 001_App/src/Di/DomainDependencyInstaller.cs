@@ -29,12 +29,12 @@ namespace App.Di
 		public override void InstallBindings()
 		{
 			var api = new Domain.UseCases.Api.Api(
-				Configuration.Value<string>(Cfg.BaseDomain),
-				Configuration.Value<string>(Cfg.AssetsDomain),
+				Configuration.Value<string>(Cfg.AppDomain),
+				Configuration.Value<string>(Cfg.ApiDomain),
 				ApiClientType,
 				Application.version,
 				ApiVersion,
-				Configuration.Value<string>(Cfg.Language),
+				Configuration.Value<string>(Cfg.Lang),
 				new ProjectDependencyMonoInstaller.JsonConverter<UsersDotAuthorizeResponse>()
 			);
 			Container.BindInterfacesAndSelfTo<Domain.UseCases.Api.Api>().FromInstance(api).AsSingle();

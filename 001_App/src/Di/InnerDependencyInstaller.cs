@@ -18,7 +18,7 @@ namespace App.Di
 
 		public override void InstallBindings()
 		{
-			var frameRateConfig = Configuration.Value<int>(Cfg.TargetFrameRate);
+			var frameRateConfig = Configuration.Value<int>(Cfg.Fps);
 			// A setting at or below 30 is ignored and the engine default frame rate is kept.
 			if (frameRateConfig > MinimalFrameRate)
 			{

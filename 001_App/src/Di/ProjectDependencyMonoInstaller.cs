@@ -22,7 +22,7 @@ namespace App.Di
 			// instead.
 			try
 			{
-				Localization.Load(Configuration.Value<string>(Cfg.Language));
+				Localization.Load(Configuration.Value<string>(Cfg.Lang));
 			}
 			catch (Exception)
 			{

@@ -40,7 +40,7 @@ namespace App.Presentation
         private void Start()
         {
             modal.Close.Subscribe(unit => Close.Execute());
-            modal.SetTitle(Localization.Localized(R.Authorization));
+            modal.SetTitle(Localization.Localized(R.AuthSignIn));
 
             // The async lambda runs as async void, so every failure has to be caught here or it is
             // lost. AddTo ends the subscription when this object is destroyed.
@@ -57,7 +57,7 @@ namespace App.Presentation
                 }
                 catch (NetworkException)
                 {
-                    errorMessage.text = Localization.Localized(R.WebFail);
+                    errorMessage.text = Localization.Localized(R.NoInternetConnectionMessage);
                 }
                 catch (VelvovexErrorException e)
                 {
@@ -69,7 +69,7 @@ namespace App.Presentation
                 }
                 catch (Exception e)
                 {
-                    errorMessage.text = Localization.Localized(R.MessageWithMessage, e);
+                    errorMessage.text = Localization.Localized(R.UnknownExceptionMessage_f, e);
                 }
             }).AddTo(this);
 

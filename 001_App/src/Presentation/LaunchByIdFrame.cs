@@ -1,5 +1,4 @@
 using Domain.Entities;
-using Gateways;
 using TMPro;
 using UniRx;
 using UnityEngine;
@@ -28,14 +27,14 @@ namespace App.Presentation
         {
             // A close from the modal chrome is forwarded as this frame's Close.
             modal.Close.Subscribe(unit => { Close.Execute(); });
-            modal.SetTitle(Localization.Localized(R.GetTourId));
+            modal.SetTitle(Localization.Localized(R.LaunchByIdModalTitle));
             submitButton.OnClickAsObservable().Subscribe(_ =>
             {
                 var tourId = TourIdRegexExtractor.Execute(Input.text);
 
                 if (!tourId.HasValue)
                 {
-                    errorMessage.text = Localization.Localized(R.InvalidToUrFormat);
+                    errorMessage.text = Localization.Localized(R.InvalidTourId);
                     errorMessage.gameObject.SetActive(true);
                     return;
                 }

@@ -1,6 +1,5 @@
 using App.Gateways.TourLauncher;
 using App.Presentation.ButtonsBarComponents;
-using App.Presentation.MenuLabelComponent;
 using App.Presentation.ModalComponent;
 using App.Presentation.Settings;
 using App.Presentation.TabBarComponent;

@@ -31,6 +31,7 @@ namespace Domain.Entities
 			{Cfg.HintMode, HintMode.OncePerLaunch},
 			{Cfg.TeleportDistance, 8f},
 			{Cfg.Teleport, true},
+			{Cfg.UmpEnabled, false},
 		};
 
 		/// <summary>

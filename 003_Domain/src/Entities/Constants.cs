@@ -16,6 +16,8 @@ namespace Domain.Entities
 
         TeleportDistance,
         Teleport,
+
+        UmpEnabled,
     }
 
     public enum HintMode
@@ -116,5 +118,8 @@ namespace Domain.Entities
         DiscardChanges,
         TeleportationDistance,
         TeleportationDistanceMeter,
+
+        HintFire,
+        AllHintFire,
     }
 }

@@ -31,6 +31,11 @@ namespace App.Gateways.TourLauncher
         /// </summary>
         [Tooltip("Порог сдвига курсора для срабатывания драга (в пикселях)")] public float DragThreshold = 10f;
 
+        /// <summary>
+        /// Scales the arrow keys' turning step, horizontally and vertically.
+        /// </summary>
+        public Vector2 sensitivity = Vector2.one;
+
         public IObservable<float> Wheel;
 
         private RaycastHit hit;

@@ -146,7 +146,7 @@ namespace App.Gateways.TourLauncher
             var regularModule = tourObject.GetModule<RegularModule>();
             // With teleporting disabled the distance limit is infinite; when it is enabled, the
             // configured maximum is used.
-            regularModule.teleportationDistance = Configuration.Value<bool>(Cfg.CanTeleport) ? Configuration.Value<float>(Cfg.MaxTeleportationDistance) : float.MaxValue;
+            regularModule.teleportationDistance = Configuration.Value<bool>(Cfg.Teleport) ? Configuration.Value<float>(Cfg.TeleportDistance) : float.MaxValue;
             regularModule.fader = new Fader(camBoxController);
             // Runs before the change event, so subscribers get a tour that is already running.
             tourObject.Run();

@@ -180,7 +180,7 @@ namespace App.Presentation.BadgesComponents
         {
             // Preview paths are resolved against the configured base URL; an absolute preview path
             // replaces it entirely.
-            var baseUri = new Uri(Configuration.Value<string>(Cfg.BaseUrl), UriKind.Absolute);
+            var baseUri = new Uri(Configuration.Value<string>(Cfg.AppDomain), UriKind.Absolute);
 
             // Previews for all items are fetched at once, and the grid changes only after every
             // one has finished.
@@ -211,7 +211,7 @@ namespace App.Presentation.BadgesComponents
         /// </summary>
         private async UniTask RenderEstates(Estate[] estates)
         {
-            var baseUri = new Uri(Configuration.Value<string>(Cfg.BaseUrl), UriKind.Absolute);
+            var baseUri = new Uri(Configuration.Value<string>(Cfg.AppDomain), UriKind.Absolute);
 
             var payloads = await estates.Select(async estate =>
             {

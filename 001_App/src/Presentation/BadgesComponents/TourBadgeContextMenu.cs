@@ -47,8 +47,8 @@ namespace App.Presentation.BadgesComponents
             gameObject.SetActive(true);
             transform.position = position;
             extra = ex;
-            deleteText.text = Localized(R.system_delete);
-            launchText.text = Localized(R.system_launch);
+            deleteText.text = R.CtxDeleteFromDisk.Localized();
+            launchText.text = R.CtxLaunchOnline.Localized();
             // Any left mouse release after opening, including a click on one of the menu's
             // buttons, hides the menu once.
             Observable.EveryUpdate().Where(_ => Input.GetMouseButtonUp(0)).Take(1).Subscribe(_ =>
@@ -70,23 +70,23 @@ namespace App.Presentation.BadgesComponents
                         break;
                     case TourBadgeExtraBehaviour.ExtraStatus.AvailableForDownload:
                         SetActiveTopButton(true);
-                        SetMidButton(unit => extra.DownloadThis.Execute(), Localized(R.system_download), active: true);
+                        SetMidButton(unit => extra.DownloadThis.Execute(), R.CtxDownload.Localized(), active: true);
                         SetActiveBottomButton(false);
                         break;
                     case TourBadgeExtraBehaviour.ExtraStatus.AvailableForUpdate:
                         SetActiveTopButton(true);
-                        SetMidButton(unit => extra.DownloadThis.Execute(), Localized(R.system_update), active: true);
+                        SetMidButton(unit => extra.DownloadThis.Execute(), R.CtxUpdate.Localized(), active: true);
                         SetActiveBottomButton(true);
                         break;
                     case TourBadgeExtraBehaviour.ExtraStatus.Offline:
                         SetActiveTopButton(true);
                         // An offline tour shows a disabled "offline" caption with no action.
-                        SetMidButton(unit => { }, Localized(R.system_offline), active: false);
+                        SetMidButton(unit => { }, R.CtxDownloaded.Localized(), active: false);
                         SetActiveBottomButton(true);
                         break;
                     case TourBadgeExtraBehaviour.ExtraStatus.AnyProcess:
                         SetActiveTopButton(false);
-                        SetMidButton(unit => extra.StopThis.Execute(), Localized(R.system_cancel), active: true);
+                        SetMidButton(unit => extra.StopThis.Execute(), R.CtxStop.Localized(), active: true);
                         SetActiveBottomButton(false);
                         break;
                     default:

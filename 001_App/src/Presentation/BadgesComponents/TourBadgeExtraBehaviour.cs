@@ -87,12 +87,12 @@ namespace App.Presentation.BadgesComponents
         IDisposable progressButtonClickSubs;
 
         /// <summary>
-        /// Downloading and Patching count as running; a Completed, Faulted or Cancelled report does
-        /// not block a new download.
+        /// Pending and Progress count as running; a Success, Faulted or Canceled report does not
+        /// block a new download.
         /// </summary>
         public bool IsProcessing => attachedProcess != null
-                                    && (attachedProcess.Status.Value == CachingReport.CachingReportStatus.Downloading
-                                        || attachedProcess.Status.Value == CachingReport.CachingReportStatus.Patching);
+                                    && (attachedProcess.Status.Value == CachingReport.CachingReportStatus.Progress
+                                        || attachedProcess.Status.Value == CachingReport.CachingReportStatus.Pending);
 
 
         public void BindTourBadge(Domain.Entities.TourBadge badge)
@@ -196,7 +196,7 @@ namespace App.Presentation.BadgesComponents
                     ExtraStat.Value = ExtraStatus.AvailableForDownload;
                     
                     Toast t = new Toast();
-                    t.text = Localized(R.system_toast_reloadingNeed, tourName);
+                    t.text = R.TourDeletedSuccessfully_f.Localized(tourName);
                     t.Show();
                 })
                 .AddTo(subs);
@@ -285,14 +285,14 @@ namespace App.Presentation.BadgesComponents
                 Debug.Log($"Tour {tourId} Patch Status : {status}");
                 switch (status)
                 {
-                    case CachingReport.CachingReportStatus.Completed:
+                    case CachingReport.CachingReportStatus.Success:
                         progressButtonContainer.SetActive(false);
                         // A finished download hides the progress button and marks the tour
                         // offline.
                         ExtraStat.Value = ExtraStatus.Offline;
                         
                         Toast t1 = new Toast();
-                        t1.text = Localized(R.system_toast_tourLoaded, tourName);
+                        t1.text = R.TourDownloadedSuccesfully_f.Localized(tourName);
                         t1.Show();
                         break;
                     case CachingReport.CachingReportStatus.Faulted:
@@ -300,20 +300,18 @@ namespace App.Presentation.BadgesComponents
 
                         ExtraStat.Value = ExtraStatus.AvailableForDownload;
                         
-                        Toast.ErrorToast(Localized(R.system_toast_tourLoadError, tourName, attachedProcess.FaultedMessage), 2f).Show();
+                        Toast.ErrorToast(R.TourDownloadingFaulted_f2.Localized(tourName, attachedProcess.FaultedMessage), 2f).Show();
                         break;
-                    case CachingReport.CachingReportStatus.Cancelled:
+                    case CachingReport.CachingReportStatus.Canceled:
                         progressButton.Icon = iconBundle.download;
                         ExtraStat.Value = ExtraStatus.AvailableForDownload;
 
                         Toast t3 = new Toast();
-                        t3.text = Localized(R.system_toast_tourLoadCancelled, tourName);
+                        t3.text = R.TourDownloadingPaused_f.Localized(tourName);
                         t3.Show();
                         break;
-                    case CachingReport.CachingReportStatus.Downloading:
-                        break;
-                    case CachingReport.CachingReportStatus.Patching:
-                        ExtraStat.Value = ExtraStatus.AnyProcess;
+                    case CachingReport.CachingReportStatus.Pending:
+                    case CachingReport.CachingReportStatus.Progress:
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(status), status, null);

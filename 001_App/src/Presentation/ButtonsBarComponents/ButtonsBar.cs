@@ -35,7 +35,7 @@ namespace App.Presentation.ButtonsBarComponents
             // HeadsetOff is passed as the true sprite: while in VR the button shows the "off"
             // icon.
             var toggle = BarToggle.Create(scr.Prefab, propEveryFrame, scr.HeadsetOff, scr.HeadsetOn);
-            toggle.name = R.Headset.Localized();
+            toggle.name = R.Tooltip_VRTV_Mode.Localized();
             toggle.OnToggle.Subscribe(unit => { man.Switch(); });
             
             return toggle.gameObject;
@@ -51,7 +51,7 @@ namespace App.Presentation.ButtonsBarComponents
                 .ToReactiveProperty();
 
             var toggle = BarToggle.Create(scr.Prefab, propEveryFrame, scr.FullscreenOff, scr.FullscreenOn);
-            toggle.name = R.Fullscreen.Localized();
+            toggle.name = R.Tooltip_Fullscreen.Localized();
             toggle.OnToggle.Subscribe(unit =>
             {
                 // Only Windowed switches to Fullscreen; every other mode goes back to Windowed.
@@ -80,7 +80,7 @@ namespace App.Presentation.ButtonsBarComponents
 
                 // Mute true shows SoundOff, so the icon shows the current sound state.
                 var toggle = BarToggle.Create(barScriptable.Prefab, propEveryFrame, barScriptable.SoundOff, barScriptable.SoundOn);
-                toggle.name = R.Sound.Localized();
+                toggle.name = R.Tooltip_Sound.Localized();
                 toggle.OnToggle.Subscribe(unit =>
                 {
                     audioModule.Mute = !audioModule.Mute;
@@ -97,10 +97,10 @@ namespace App.Presentation.ButtonsBarComponents
                 // state throws.
                 bool IsDollhouseSide(DollhouseModule.DollhouseModuleTransactionState state) => state switch
                 {
-                    DollhouseModule.DollhouseModuleTransactionState.ToRegular => true,
-                    DollhouseModule.DollhouseModuleTransactionState.InDollhouse => true,
-                    DollhouseModule.DollhouseModuleTransactionState.ToDollhouse => false,
-                    DollhouseModule.DollhouseModuleTransactionState.InRegular => false,
+                    DollhouseModule.DollhouseModuleTransactionState.ToRegularBegin => true,
+                    DollhouseModule.DollhouseModuleTransactionState.ToDollhouseEnd => true,
+                    DollhouseModule.DollhouseModuleTransactionState.ToDollhouseBegin => false,
+                    DollhouseModule.DollhouseModuleTransactionState.ToRegularEnd => false,
                     _ => throw new System.ArgumentException()
                 };
 
@@ -130,7 +130,7 @@ namespace App.Presentation.ButtonsBarComponents
 
                 
             var quitButton = BarButton.Create(barScriptable.Prefab, barScriptable.Quit, uiController.IntentToLobby);
-            quitButton.name = R.Out.Localized();
+            quitButton.name = R.Tooltip_Quit.Localized();
 
             yield return quitButton;
         }
@@ -142,11 +142,11 @@ namespace App.Presentation.ButtonsBarComponents
         public IEnumerable<GameObject> GetLobbyBarScheme()
         {
             var settingsButton = BarButton.Create(barScriptable.Prefab, barScriptable.Settings,  monitorSpaceRouter.OpenSettingsModal);
-            settingsButton.name = R.Settings.Localized();
+            settingsButton.name = R.Tooltip_Settings.Localized();
             yield return settingsButton;
 
             var openTourByIdButton = BarButton.Create(barScriptable.Prefab, barScriptable.LaunchTourById, monitorSpaceRouter.OpenLaunchByIdModal);
-            openTourByIdButton.name = R.CodeButtonPlate.Localized();
+            openTourByIdButton.name = R.Tooltip_LaunchTourById.Localized();
             yield return openTourByIdButton;
 
 
@@ -159,7 +159,7 @@ namespace App.Presentation.ButtonsBarComponents
 
 
             var quitButton = BarButton.Create(barScriptable.Prefab, barScriptable.Quit, uiController.ApplicationQuit);
-            quitButton.name = R.Out.Localized();
+            quitButton.name = R.Tooltip_Quit.Localized();
             yield return quitButton;
         }
 

@@ -160,13 +160,13 @@ namespace App.Presentation.Lobby
 			catch (VelvovexErrorException e)
 			{
 				// This can call ShowBadges again while the error toast below is still shown.
-				if (e.FirstCode == HttpStatusCode.NoContent)
+				if (e.FirstCode == ErrorCode.EstateNotFound)
 				{
 					/*Переходим в /estate, т.к. файлы тура удалили и получаем NoContent*/
 					ToEstates(DataRefresher.isDemo);
 				}
 
-				Toast.ErrorToast(e.FirstMessage, 2);
+				Toast.ErrorToast(e.FirstMessage, 2).Show();
 				return;
 			}
 

@@ -28,8 +28,8 @@ namespace App.Presentation.LobbyTabBarComponent
 		{
 			// Tab order must match the LobbyTabs values: MyTours first, DemoTours second.
 			var tabsData = new Boo.Lang.List<TabDataBase>();
-			tabsData.Add(new LobbyTabData(Localization.Localized(R.MyTours)));
-			tabsData.Add(new LobbyTabData(Localization.Localized(R.DemoTours)));
+			tabsData.Add(new LobbyTabData(Localization.Localized(R.LobbyTabMyTours)));
+			tabsData.Add(new LobbyTabData(Localization.Localized(R.LobbyTabExamples)));
 
 			TabsData = tabsData;
 		}

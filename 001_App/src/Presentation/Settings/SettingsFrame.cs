@@ -64,9 +64,9 @@ namespace App.Presentation.Settings
         {
             // Selects the option for the configured language; throws if no option matches it.
             dropdown.value = dropdown.options
-                .IndexOf(dropdown.options.First(opt => GetLangIsoFromName(opt.text) == Configuration.Value<string>(Cfg.Language)));
+                .IndexOf(dropdown.options.First(opt => GetLangIsoFromName(opt.text) == Configuration.Value<string>(Cfg.Lang)));
             useAzimuth.isOn = Configuration.Value<bool>(Cfg.UseAzimuth);
-            teleportToggle.isOn = Configuration.Value<bool>(Cfg.TeleportEnabled);
+            teleportToggle.isOn = Configuration.Value<bool>(Cfg.Teleport);
             RefreshTeleportInputFieldActivity();
             teleportDistance.text = Configuration.Value<float>(Cfg.TeleportDistance).ToString(CultureInfo.InvariantCulture);
             // Cleared after the controls are set, because setting them raises change events that
@@ -88,7 +88,7 @@ namespace App.Presentation.Settings
             {
                 var selected = dropdown.options[index].text;
                 var iso = GetLangIsoFromName(selected);
-                this.Set(Cfg.Language, iso);
+                this.Set(Cfg.Lang, iso);
             });
             discard.OnClickAsObservable().Subscribe(unit => SetAsInConfig());
             // Applies and saves only when something has changed, but reports success every time.
@@ -102,7 +102,7 @@ namespace App.Presentation.Settings
                     }
                     journal.Clear();
                     Configuration.Save(new ProjectDependencyMonoInstaller.JsonConverter<Dictionary<Cfg, string>>());
-                    new Toast { text = Localization.Localized(R.SettingsSaved), durationInSeconds = Toast.Long }.Show();
+                    new Toast { text = Localization.Localized(R.SettingsReopenToApply), durationInSeconds = Toast.Long }.Show();
                 }
                 Success.Execute();
             });
@@ -114,7 +114,7 @@ namespace App.Presentation.Settings
             
             teleportToggle.onValueChanged.AsObservable().Subscribe(value =>
             {
-                this.Set(Cfg.TeleportEnabled, value);
+                this.Set(Cfg.Teleport, value);
                 RefreshTeleportInputFieldActivity();
             });
             
@@ -162,7 +162,7 @@ namespace App.Presentation.Settings
         private void Start()
         {
             modal.Close.Subscribe(unit => { Close.Execute(); });
-            modal.SetTitle(Localization.Localized(R.Settings));
+            modal.SetTitle(Localization.Localized(R.SettingsTitle));
         }
     }
 }

@@ -1,6 +1,4 @@
 using System;
-using App.Gateways.UseCases;
-using App.Gateways.UseCases.Authorization;
 using Domain.Contracts;
 using Domain.Entities;
 using Domain.UseCases.Authorization;
@@ -53,8 +51,8 @@ namespace App.Presentation.Settings
         {
             if (authService.HasAuth)
             {
-                title.text = Localization.Localized(R.LoggedInAs, authService.Credentials);
-                btnText.text = Localization.Localized(R.Logout);
+                title.text = Localization.Localized(R.SettingFrameLoggedInAs_f, authService.Credentials);
+                btnText.text = Localization.Localized(R.SettingFrameLogout);
                 click.Take(1).Subscribe(async unit =>
                 {
                     await logoutUseCase.ExecuteAsync();
@@ -65,8 +63,8 @@ namespace App.Presentation.Settings
             }
             else
             {
-                title.text = Localization.Localized(R.NotLoggedIn);
-                btnText.text = Localization.Localized(R.Login);
+                title.text = Localization.Localized(R.SettingFrameNotLogged);
+                btnText.text = Localization.Localized(R.SettingFrameLogin);
                 click.Take(1).Subscribe(unit =>
                 {
                     monitorSpaceRouter.OpenAuthModal();

@@ -4,7 +4,6 @@ using App.Gateways.VrStuff;
 using App.Presentation.Minimap;
 using Core;
 using Core.TourBuilder;
-using Core.TourBuilder.Managers.OperationHandler;
 using Core.TourBuilder.Spectators;
 using Core.TourModules.DollhouseModule;
 using Core.TourModules.RegularModule;
@@ -18,25 +17,65 @@ namespace App.Gateways.TourLauncher.Mappers
 		private const float keyRotationHorizontal = 5f;
 		private const float keyRotationVertical = 5f;
 
+		/// <summary>
+		/// The regular spectator turns a tenth of a degree per unit of RotateSpectator input.
+		/// </summary>
+		private const float spectatorDegreesPerUnit = 0.1f;
+
+		/// <summary>
+		/// Wires the monitor's mouse and keys to the tour: a click moves to the nearest point, the
+		/// left drag turns the view, the right drag pans and the wheel zooms the dollhouse, and the
+		/// minimap follows and moves the spectator. All of it ends when tvMap is cleared.
+		/// </summary>
+		public static void Map(ITourObject tourObject, ManipulatorTV man, App.Presentation.MinimapDataSource minimapDataSource, ref CompositeDisposable tvMap)
+		{
+			tvMap.Clear();
+			var regularSpectator = tourObject.GetModule<RegularModule>().Spectator;
+
+			man.Shot.Subscribe(tourObject.RawPoint.OnNext).AddTo(tvMap);
+			man.DeltaDragLmb.Subscribe(tourObject.RotateSpectator.OnNext).AddTo(tvMap);
+			man.Wheel.Subscribe(tourObject.Zoom.OnNext).AddTo(tvMap);
+
+			man.WithMinimap(tourObject, minimapDataSource, regularSpectator, tvMap);
+			man.WithKeyMovement(tourObject, regularSpectator, tvMap);
+
+			var dollhouse = tourObject.GetModule<DollhouseModule>();
+			if (dollhouse != null)
+			{
+				man.DeltaDragRmb.Subscribe(dollhouse.Pan.OnNext).AddTo(tvMap);
+				man.WithDollhouse(dollhouse, tvMap);
+			}
+		}
+
+		/// <summary>
+		/// The minimap spans the tour model's bounds: their lower corner is its origin and their
+		/// size its basis.
+		/// </summary>
+		private static (Vector3 start, Vector3 basis) MinimapFrame(ITourObject tourObject)
+		{
+			var bounds = tourObject.GetMeshBoundaries().Bounds;
+			return (bounds.min, bounds.size);
+		}
+
 
 		/// <summary>
 		/// Wires two ways: tour floor, position and heading drive the minimap, and minimap clicks
 		/// move the player.
 		/// </summary>
-		public static void WithMinimap(this ManipulatorTV man, ITourObject tourObject, IMinimapDataSource minimapDataSource)
+		public static void WithMinimap(this ManipulatorTV man, ITourObject tourObject, IMinimapDataSource minimapDataSource,
+			SimpleRegularSpectator spectator, CompositeDisposable map)
 		{
-			var startPosition = tourObject.ViewObject.transform.position;
-			var basis = TransformHelper.GetBasis(tourObject);
+			var (startPosition, basis) = MinimapFrame(tourObject);
 
 			// Sets the marker at once, so it is correct before the first position change arrives.
-			UpdateMinimapPositionToFloor(tourObject, minimapDataSource);
+			UpdateMinimapPositionToFloor(tourObject, minimapDataSource, spectator);
 
-			tourObject.CurrentFloor.Subscribe(point =>
+			tourObject.ObserveEveryValueChanged(t => t.CurrentTourPoint.Floor).Subscribe(floor =>
 			{
-				minimapDataSource.Floor.Value = point.Floor;
-			});
+				minimapDataSource.Floor.Value = floor;
+			}).AddTo(map);
 
-			tourObject.Spectator.Position.Subscribe(vector3 =>
+			spectator.ObserveEveryValueChanged(s => s.Position).Subscribe(vector3 =>
 			{
 				// Local position is the offset from the tour's start divided by the basis on x and
 				// z; with basis (10, _, 20), an offset of (5, _, 10) gives (0.5, 0.5).
@@ -46,12 +85,12 @@ namespace App.Gateways.TourLauncher.Mappers
 					floorSpacePosition.z / basis.z);
 
 				minimapDataSource.MarkerPosition.Value = currentPlayerLocalPosition;
-			});
+			}).AddTo(map);
 
-			tourObject.Spectator.Rotation.Subscribe(rot =>
+			spectator.ObserveEveryValueChanged(s => s.Rotation).Subscribe(rot =>
 			{
 				minimapDataSource.MarkerRotation.Value = rot.eulerAngles.y;
-			});
+			}).AddTo(map);
 
 			// The inverse mapping: start + local * basis, resolved to a tour point on the
 			// minimap's current floor.
@@ -59,32 +98,36 @@ namespace App.Gateways.TourLauncher.Mappers
 				.Select(vector2 => new Vector2(startPosition.x + vector2.x * basis.x,
 										startPosition.z + vector2.y * basis.z))
 				.Select(x => (v2: x, minimapDataSource.Floor.Value))
-				.SelectMany(tourObject.PointResolver.Resolve)
-				.Subscribe(tourObject.MoveToPoint);
+				.Subscribe(tourObject.RawPoint2D.OnNext)
+				.AddTo(map);
 		}
 
-		private static void UpdateMinimapPositionToFloor(ITourObject tourObject, IMinimapDataSource minimapDataSource)
+		private static void UpdateMinimapPositionToFloor(ITourObject tourObject, IMinimapDataSource minimapDataSource,
+			SimpleRegularSpectator spectator)
 		{
-			var startPosition = tourObject.ViewObject.transform.position;
-			var basis = TransformHelper.GetBasis(tourObject);
+			var (startPosition, basis) = MinimapFrame(tourObject);
 
-			var floorSpacePosition = tourObject.Spectator.Position.Value - startPosition;
+			var floorSpacePosition = spectator.Position - startPosition;
 
 			var currentPlayerLocalPosition = new Vector2(floorSpacePosition.x / basis.x,
 				floorSpacePosition.z / basis.z);
 
 			minimapDataSource.MarkerPosition.Value = currentPlayerLocalPosition;
-			minimapDataSource.MarkerRotation.Value = tourObject.Spectator.Rotation.Value.eulerAngles.y;
+			minimapDataSource.MarkerRotation.Value = spectator.Rotation.eulerAngles.y;
 		}
 
-		public static void WithDollhouse(this ManipulatorTV man, DollhouseModule dollhouseComponent)
+		public static void WithDollhouse(this ManipulatorTV man, DollhouseModule dollhouseComponent, CompositeDisposable map)
 		{
 			// The dollhouse view hits from both sides; regular view hits the front only.
-			dollhouseComponent.StateToRegular.Subscribe(state => man.SetRaycastMode(ManipulatorTV.RaycastMode.Front));
-			dollhouseComponent.StateToDollhouse.Subscribe(state => man.SetRaycastMode(ManipulatorTV.RaycastMode.FrontBack));
+			dollhouseComponent.TransactionState
+				.Where(state => state == DollhouseModule.DollhouseModuleTransactionState.ToRegularBegin)
+				.Subscribe(state => man.SetRaycastMode(ManipulatorTV.RaycastMode.Front)).AddTo(map);
+			dollhouseComponent.TransactionState
+				.Where(state => state == DollhouseModule.DollhouseModuleTransactionState.ToDollhouseBegin)
+				.Subscribe(state => man.SetRaycastMode(ManipulatorTV.RaycastMode.FrontBack)).AddTo(map);
 			
 			// Enter toggles between the dollhouse and regular views.
-			man.EnterKeyDown.Subscribe(b => 
+			man.KeyDown(KeyCode.Return).Subscribe(b => 
 			{
 				if (dollhouseComponent.IsInDollhouse)
 				{
@@ -94,46 +137,38 @@ namespace App.Gateways.TourLauncher.Mappers
 				{
 					dollhouseComponent.ToDollhouse();
 				}
-			});
+			}).AddTo(map);
 		}
 
-		public static void WithKeyMovement(this ManipulatorTV man, ITourObject tourObject, SimpleRegularSpectator regularSpectator)
+		public static void WithKeyMovement(this ManipulatorTV man, ITourObject tourObject, SimpleRegularSpectator regularSpectator,
+			CompositeDisposable map)
 		{
-			man.WSDown.Subscribe(_ => tourObject.MoveTowards.OnNext(regularSpectator.Rotation * Vector3.forward));
-			man.SSDown.Subscribe(_ => tourObject.MoveTowards.OnNext(regularSpectator.Rotation * Vector3.back));
-			man.ASDown.Subscribe(_ => tourObject.MoveTowards.OnNext(regularSpectator.Rotation * Vector3.left));
-			man.DSDown.Subscribe(_ => tourObject.MoveTowards.OnNext(regularSpectator.Rotation * Vector3.right));
+			man.KeyDown(KeyCode.W).Subscribe(_ => tourObject.MoveTowards.OnNext(regularSpectator.Rotation * Vector3.forward)).AddTo(map);
+			man.KeyDown(KeyCode.S).Subscribe(_ => tourObject.MoveTowards.OnNext(regularSpectator.Rotation * Vector3.back)).AddTo(map);
+			man.KeyDown(KeyCode.A).Subscribe(_ => tourObject.MoveTowards.OnNext(regularSpectator.Rotation * Vector3.left)).AddTo(map);
+			man.KeyDown(KeyCode.D).Subscribe(_ => tourObject.MoveTowards.OnNext(regularSpectator.Rotation * Vector3.right)).AddTo(map);
 
 			// Each arrow press is a fixed 5-degree step, scaled by the manipulator's sensitivity;
 			// near-zero steps are dropped.
-			Observable.Merge(new[]{man.RightArrow.Select(_ => new Vector2(keyRotationHorizontal, 0f)),
-				man.LeftArrow.Select(_ => new Vector2(-keyRotationHorizontal, 0f)),
-				man.UpArrow.Select(_ => new Vector2(0f, -keyRotationVertical)),
-				man.DownArrow.Select(_ => new Vector2(0f, keyRotationVertical))
+			Observable.Merge(new[]{man.KeyDown(KeyCode.RightArrow).Select(_ => new Vector2(keyRotationHorizontal, 0f)),
+				man.KeyDown(KeyCode.LeftArrow).Select(_ => new Vector2(-keyRotationHorizontal, 0f)),
+				man.KeyDown(KeyCode.UpArrow).Select(_ => new Vector2(0f, -keyRotationVertical)),
+				man.KeyDown(KeyCode.DownArrow).Select(_ => new Vector2(0f, keyRotationVertical))
 				})
 				.Select(v => Vector2.Scale(v, man.sensitivity))
 				.Where(v => v.sqrMagnitude > 0.0001)
 				.Select(v =>
 				{
-					// Yaw is capped at 355 degrees per step; its sign is cast to int, which keeps
-					// it at 1, -1 or 0.
-					var amount = (int)Mathf.Sign(v.x) * Mathf.Min(Mathf.Abs(v.x), 355f);
-					var rotateSpectator = SpectatorOperations.RotateOnAngles(regularSpectator, amount);
-					var curRot = rotateSpectator.newSpectator.Rotation.Value;
-					
-					var newEuler = curRot.eulerAngles;
-
-					// Pitch goes into the z euler angle, negated and capped at 35 degrees per
-					// step.
+					// Yaw is capped at 355 degrees per step and pitch at 35 degrees.
+					var amount = Mathf.Sign(v.x) * Mathf.Min(Mathf.Abs(v.x), 355f);
 					var nz = Mathf.Sign(v.y) * Mathf.Min(Mathf.Abs(v.y), 35f);
-					newEuler.z = -nz;
 
-					return (rotateSpectator, Quaternion.Euler(newEuler));
+					// RotateSpectator takes drag units: dragging right turns left, dragging down
+					// looks down.
+					return new Vector2(-amount, nz) / spectatorDegreesPerUnit;
 				})
-				.Subscribe(v=>
-				{
-					v.Item1.setRotator.OnNext(v.Item2);
-				});
+				.Subscribe(tourObject.RotateSpectator.OnNext)
+				.AddTo(map);
 
 		}
 	}

@@ -1,3 +1,4 @@
+using Core;
 using Core.TourBuilder;
 using UniRx;
 using UnityEngine;
@@ -6,9 +7,14 @@ using Zenject;
 namespace App.Gateways.TourLauncher.Mappers
 {
     /// <summary>
-    /// This class has no members.
+    /// In headset mode the monitor's mouse still moves between points; turning the view is left to
+    /// the headset.
     /// </summary>
     public class VrMouseMapper
     {
+        public static void Map(ITourObject tourObject, ManipulatorTV man, ref CompositeDisposable vrMap)
+        {
+            man.Shot.Subscribe(tourObject.RawPoint.OnNext).AddTo(vrMap);
+        }
     }
 }

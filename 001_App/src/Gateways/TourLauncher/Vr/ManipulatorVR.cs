@@ -86,6 +86,29 @@ namespace App.Gateways.TourLauncher.Vr
         private HintBehaviour hintBehaviour;
 
         /// <summary>
+        /// Maps the controllers onto the tour: a trigger on the pointer's controller moves to the
+        /// point it aims at, the DPad turns the view, and the rig root follows the spectator.
+        /// </summary>
+        public void Map(ITourObject tourObject)
+        {
+            map?.Clear();
+            map = map ?? new CompositeDisposable();
+
+            var align = rootObject.GetComponent<SpectatorAlign>() ?? rootObject.AddComponent<SpectatorAlign>();
+            align.target = tourObject.AttachablesContainer;
+
+            shot.Subscribe(tourObject.RawPoint.OnNext).AddTo(map);
+
+            // The speed is in degrees a frame; RotateSpectator turns a tenth of a degree per unit,
+            // and a negative horizontal unit turns right.
+            new AzimuthManipulation()
+                .Create(Observable.Merge(leftCtrl.Button, rightCtrl.Button), map)
+                .Where(speed => speed != 0f)
+                .Subscribe(speed => tourObject.RotateSpectator.OnNext(new Vector2(-speed / 0.1f, 0f)))
+                .AddTo(map);
+        }
+
+        /// <summary>
         /// Drops the input subscriptions and resets the rig root to the origin with no rotation.
         /// </summary>
         public void UnMap()

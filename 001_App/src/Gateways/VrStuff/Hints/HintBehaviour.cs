@@ -32,7 +32,7 @@ namespace App.Gateways.VrStuff.Hints
         
         private void Start()
         {
-            hintMode = Configuration.Value<HintMode>(Cfg.Hints);
+            hintMode = Configuration.Value<HintMode>(Cfg.HintMode);
 
             // In Once mode the presence of the key, not its value, marks hints as already seen in
             // an earlier launch.
@@ -121,7 +121,7 @@ namespace App.Gateways.VrStuff.Hints
                 PlayerPrefs.SetString(HintOnceKey, string.Empty);
             }
 
-            if (hintMode == HintMode.PerLaunch)
+            if (hintMode == HintMode.OncePerLaunch)
             {
                 // Lasts until this component is recreated, so hints return on the next launch.
                 isDisabledByPerLaunch = true;
