@@ -35,8 +35,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public RequireComponent(Type type) { }
-        public RequireComponent(Type type, Type type2) { }
+        public RequireComponent(Type type) { Types = new[] { type }; }
+        public RequireComponent(Type type, Type type2) { Types = new[] { type, type2 }; }
+        internal Type[] Types { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -286,6 +287,13 @@ namespace UnityEngine
                 components[components.IndexOf(transformValue)] = replacement;
                 transformValue = replacement;
                 return replacement;
+            }
+            foreach (RequireComponent requirement in type.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (var required in requirement.Types)
+                {
+                    if (GetComponent(required) == null) AddComponent(required);
+                }
             }
             var component = (Component)Activator.CreateInstance(type, true);
             component.Attach(this);

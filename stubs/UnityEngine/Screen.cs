@@ -260,7 +260,7 @@ namespace UnityEngine
                     break;
                 case "click":
                 case "rclick":
-                    Click(Find(w[1], typeof(IPointerClickHandler), typeof(IPointerDownHandler)),
+                    Click(Find(string.Join(" ", w[1..]), typeof(IPointerClickHandler), typeof(IPointerDownHandler)),
                         w[0] == "click" ? PointerEventData.InputButton.Left : PointerEventData.InputButton.Right);
                     break;
                 case "type":
@@ -285,11 +285,13 @@ namespace UnityEngine
                 case "mouse":
                 {
                     var parts = w[1..].SelectMany(p => p.Split(' ')).ToArray();
+                    EventSystem.current.PointerTarget = null;
                     Input.MoveMouse(new Vector2(Number(parts[0]), Number(parts[1])));
                     break;
                 }
                 case "drag":
                 {
+                    EventSystem.current.PointerTarget = null;
                     var parts = w[1..].SelectMany(p => p.Split(' ')).ToArray();
                     Input.Drag(parts[0] == "right" ? 1 : parts[0] == "left" ? 0 : throw new ArgumentException("left or right"),
                         new Vector2(Number(parts[1]), Number(parts[2])));
@@ -332,9 +334,18 @@ namespace UnityEngine
         /// </summary>
         public static GameObject Find(string name, params Type[] kinds)
         {
+            bool Has(GameObject g) => kinds.Any(k => g.GetComponent(k) != null);
             var matches = Walk().Where(g => { var p = PathOf(g); return p == name || p.EndsWith("/" + name); }).ToList();
-            var match = matches.FirstOrDefault(g => kinds.Any(k => g.GetComponent(k) != null)) ?? matches.FirstOrDefault();
-            return match ?? throw new ArgumentException($"no active object named {name}");
+            var match = matches.FirstOrDefault(Has) ?? matches.FirstOrDefault();
+            if (match != null) return match;
+            // Failing a name, the object that shows that text, or the nearest one above it that
+            // takes the pointer.
+            foreach (var g in Walk().Where(g => g.GetComponent<TMPro.TMP_Text>()?.text == name || g.GetComponent<UI.Text>()?.text == name))
+            {
+                for (var t = g.transform; t != null; t = t.parent)
+                    if (Has(t.gameObject)) return t.gameObject;
+            }
+            throw new ArgumentException($"no active object named {name}");
         }
 
         /// <summary>
@@ -350,16 +361,11 @@ namespace UnityEngine
                 pointerPressRaycast = hit, pointerCurrentRaycast = hit, pointerPress = target,
             };
             system.PointerTarget = target;
-            try
-            {
-                EventSystem.Execute<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown(d));
-                EventSystem.Execute<IPointerUpHandler>(target, data, (h, d) => h.OnPointerUp(d));
-                EventSystem.Execute<IPointerClickHandler>(target, data, (h, d) => h.OnPointerClick(d));
-            }
-            finally
-            {
-                system.PointerTarget = null;
-            }
+            EventSystem.Execute<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown(d));
+            EventSystem.Execute<IPointerUpHandler>(target, data, (h, d) => h.OnPointerUp(d));
+            EventSystem.Execute<IPointerClickHandler>(target, data, (h, d) => h.OnPointerClick(d));
+            // The mouse button goes down and up as well, over the clicked object.
+            Input.Drag((int)button, Vector2.zero);
         }
 
         private static bool Visible(Component c) =>

@@ -238,7 +238,10 @@ namespace UnityEngine.EventSystems
         /// </summary>
         internal GameObject PointerTarget { get; set; }
 
-        public bool IsPointerOverGameObject() => PointerTarget != null;
+        /// <summary>
+        /// After a click on an object the pointer stays over it, until the mouse moves.
+        /// </summary>
+        public bool IsPointerOverGameObject() => PointerTarget != null && PointerTarget.activeInHierarchy;
 
         public static bool Execute<T>(GameObject target, PointerEventData data, Action<T, PointerEventData> call) where T : class, IEventSystemHandler
         {
@@ -332,13 +335,20 @@ namespace UnityEngine.UI
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 
-    public class Selectable : EventSystems.UIBehaviour
+    /// <summary>
+    /// Takes the pointer press and release itself, so they do not reach the objects above it.
+    /// </summary>
+    public class Selectable : EventSystems.UIBehaviour, EventSystems.IPointerDownHandler, EventSystems.IPointerUpHandler
     {
         [SerializeField] private bool m_Interactable = true;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
 
         public bool IsInteractable() => m_Interactable && IsActive();
+
+        public virtual void OnPointerDown(EventSystems.PointerEventData eventData) { }
+
+        public virtual void OnPointerUp(EventSystems.PointerEventData eventData) { }
     }
 
     public class Button : Selectable, EventSystems.IPointerClickHandler

@@ -110,6 +110,7 @@ namespace App.Presentation.ButtonsBarComponents
                     .ToReactiveProperty();
 
                 var toggle = BarToggle.Create(barScriptable.Prefab, prop, barScriptable.Regular, barScriptable.Dollhouse);
+                toggle.name = R.Tooltip_RegularDollhouse.Localized();
                 toggle.OnToggle.Subscribe(unit =>
                 {
                     if (IsDollhouseSide(dollModule.TransactionState.Value))
