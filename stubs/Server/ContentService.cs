@@ -128,6 +128,8 @@ namespace Server
             {
                 case "users.authorize":
                 {
+                    if (string.IsNullOrEmpty(query["email"]) || string.IsNullOrEmpty(query["password"]))
+                        return Error(100, "Email and password are required");
                     var match = service["users"].AsArray().FirstOrDefault(u => (string)u["email"] == query["email"] && (string)u["password"] == query["password"]);
                     if (match == null) return Error(101, "Wrong email or password");
                     return new JsonObject
