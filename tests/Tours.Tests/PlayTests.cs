@@ -35,7 +35,9 @@ namespace Tours.Tests
             ITourObject tour = null;
             ((TourLauncher)scene.Get<ITourLauncherService>()).OnTourChanged.Subscribe(t => tour = t);
             scene.Do("click EstateBadge(Clone)");
-            Frames.Until(() => scene.Shows("Two-storey house"), "the estate's tours");
+            Frames.Until(() => scene.Shows("Grid/Header/Title: Demo house") && scene.Shows("Two-storey house"), "the estate's tours");
+            // The cached list shows first, then the list from the service: a second again.
+            scene.Do("wait 1");
             scene.Do("click TourBadge(Clone)");
             Frames.Until(() => scene.Get<UltimateUiController>().StateIs(UltimateUiController.State.Play), "the tour to open");
             Frames.Until(() => Face(tour) != null && Spectator(tour).Position == Point1, "the start point");

@@ -20,14 +20,18 @@ namespace Tours.Tests
         public readonly string CachePath = Path.Combine(Path.GetTempPath(), "tours-cache-" + Guid.NewGuid().ToString("N")) + "/";
         public readonly GameObject Root;
 
-        public TestScene(Dictionary<string, object> settings = null, Action<TestService> data = null)
+        /// <param name="restart">Keeps the settings and PlayerPrefs the last scene left, but for
+        /// the service's address and the cache.</param>
+        public TestScene(Dictionary<string, object> settings = null, Action<TestService> data = null, bool restart = false)
         {
-            PlayerPrefs.DeleteAll();
             data?.Invoke(Service);
-            var config = new Dictionary<string, object>
-            {
-                ["AppDomain"] = Service.AppDomain, ["ApiDomain"] = Service.ApiDomain, ["FilesDomain"] = CachePath, ["Lang"] = "en",
-            };
+            var config = restart
+                ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(AppPath.ConfigPath))
+                : new Dictionary<string, object> { ["Lang"] = "en" };
+            if (!restart) PlayerPrefs.DeleteAll();
+            config["AppDomain"] = Service.AppDomain;
+            config["ApiDomain"] = Service.ApiDomain;
+            config["FilesDomain"] = CachePath;
             foreach (var pair in settings ?? new Dictionary<string, object>()) config[pair.Key] = pair.Value;
             Directory.CreateDirectory(Path.GetDirectoryName(AppPath.ConfigPath));
             File.WriteAllText(AppPath.ConfigPath, JsonConvert.SerializeObject(config));
