@@ -1,5 +1,5 @@
-// Device stand-in for SteamVR (Valve.VR): no headset until Headset.Connect is called (the start's
-// --headset MODEL). A connected headset has two controllers, tracked and mapped to the hands; their
+// Device stand-in for SteamVR (the Valve.VR API, and the plugin's SteamVR_ classes, which it keeps in
+// the global namespace): no headset until Headset.Connect is called (the start's --headset MODEL). A connected headset has two controllers, tracked and mapped to the hands; their
 // render models are built from plain parts; their buttons are pressed by the typed command
 // "press left|right BUTTON [FRAMES]".
 using System;
@@ -66,11 +66,30 @@ namespace Valve.VR
             Devices[2] = new Device { Class = ETrackedDeviceClass.Controller, Role = ETrackedControllerRole.RightHand };
             Devices[3] = new Device { Class = ETrackedDeviceClass.TrackingReference };
             Devices[4] = new Device { Class = ETrackedDeviceClass.TrackingReference };
-            ViveInput.Start();
             TypedCommands.Register("press", Press);
-            foreach (var index in Devices.Keys) SteamVR_Events.DeviceConnected.Send((int)index, true);
-            ViveRole.DefaultHandRoleHandler.Map(HandRole.LeftHand, 1);
-            ViveRole.DefaultHandRoleHandler.Map(HandRole.RightHand, 2);
+            // The runtime reports its devices once the program is running.
+            EngineLoop.Schedule(LoopPhase.Update, () =>
+            {
+                ViveInput.Start();
+                foreach (var index in Devices.Keys.ToList()) SteamVR_Events.DeviceConnected.Send((int)index, true);
+                ViveRole.DefaultHandRoleHandler.Map(HandRole.LeftHand, 1);
+                ViveRole.DefaultHandRoleHandler.Map(HandRole.RightHand, 2);
+            });
+        }
+
+        /// <summary>
+        /// Unplugs the headset and its controllers.
+        /// </summary>
+        public static void Disconnect()
+        {
+            ViveRole.DefaultHandRoleHandler.UnMap(HandRole.LeftHand);
+            ViveRole.DefaultHandRoleHandler.UnMap(HandRole.RightHand);
+            foreach (var index in Devices.Keys.ToList()) SteamVR_Events.DeviceConnected.Send((int)index, false);
+            Devices.Clear();
+            XRSettings.isDeviceActive = false;
+            XRSettings.enabled = false;
+            XRDevice.model = "";
+            InputTracking.Positions.Clear();
         }
 
         private static void Press(string[] args)

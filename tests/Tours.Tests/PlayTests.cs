@@ -41,6 +41,11 @@ namespace Tours.Tests
             scene.Do("click TourBadge(Clone)");
             Frames.Until(() => scene.Get<UltimateUiController>().StateIs(UltimateUiController.State.Play), "the tour to open");
             Frames.Until(() => Face(tour) != null && Spectator(tour).Position == Point1, "the start point");
+            // With a headset the first move ends when each eye has its faces.
+            var stereo = tour.GetModule<Core.TourModules.BinocularModule.BinocularModule>()?.subspectator
+                .GetComponent<Core.TourModules.BinocularModule.BinocularBoxController>().Material;
+            Frames.Until(() => stereo == null || stereo.LeftValue.GetTexture("txA0") != null, "each eye's first faces");
+            EngineLoop.Frame();
             return tour;
         }
 
@@ -62,6 +67,7 @@ namespace Tours.Tests
             Assert.Same(tour, changes.Last());
             Assert.True(manager.tvMap.Count > 0);
             Assert.Equal(TourPlayingStatus.Playing, state.Get());
+            Assert.Null(tour.GetModule<Core.TourModules.BinocularModule.BinocularModule>());
             Frames.Until(() => Face(tour) != null, "the online faces");
 
             scene.Get<StopTourUseCase>().Execute();

@@ -22,8 +22,10 @@ namespace Tours.Tests
 
         /// <param name="restart">Keeps the settings and PlayerPrefs the last scene left, but for
         /// the service's address and the cache.</param>
-        public TestScene(Dictionary<string, object> settings = null, Action<TestService> data = null, bool restart = false)
+        /// <param name="headset">The model of a headset to connect, as the start's --headset.</param>
+        public TestScene(Dictionary<string, object> settings = null, Action<TestService> data = null, bool restart = false, string headset = null)
         {
+            if (headset != null) Valve.VR.Headset.Connect(headset);
             data?.Invoke(Service);
             var config = restart
                 ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(AppPath.ConfigPath))
@@ -67,6 +69,7 @@ namespace Tours.Tests
             foreach (var top in Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.transform.parent == null)) UnityEngine.Object.Destroy(top);
             Frames.Until(() => Root == null, "the scene to go");
             database.Dispose();
+            if (Valve.VR.Headset.IsConnected) Valve.VR.Headset.Disconnect();
             Service.Dispose();
             Directory.Delete(CachePath, true);
         }

@@ -200,8 +200,8 @@ namespace App.Gateways.TourLauncher
             eyesDisposable.Clear();
             // Needs the binocular module, which the launcher adds only when a headset is present.
             var binocular = tourObject.GetModule<Binocular>();
-            binocularDisposable.Add(binocular.subspectator.SetEyes(left, right));
-            binocularDisposable.Add(binocular.subspectator.SetMainDisplay(main));
+            binocularDisposable.Add(binocular.SetEyesCameras(left, right));
+            binocularDisposable.Add(binocular.SetMainDisplayCamera(main));
             manVr.Map(tourObject);
             VrMouseMapper.Map(tourObject, manTv, ref vrMap);
             tvMap.Clear();

@@ -43,7 +43,7 @@ namespace App.Presentation.Minimap
 			foreach (var floor in orderedFloors)
 			{
 				var item = Instantiate(itemPrefab, layout.transform, worldPositionStays: false);
-				item.GetComponentInChildren<TextMeshProUGUI>().text = floor.Value;
+				item.GetComponentInChildren<TextMeshProUGUI>(true).text = floor.Value;
 				items.Add(item);
 
 				// The key is copied into a local for the click closure to capture.
