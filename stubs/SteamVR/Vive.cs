@@ -32,7 +32,6 @@ namespace HTC.UnityPlugin.Vive
             return list;
         }
 
-        public static bool GetPress(HandRole role, ControllerButton button) => Pressed.Contains((role, button));
         public static bool GetPressDown(HandRole role, ControllerButton button) => Pressed.Contains((role, button)) && !pressedBefore.Contains((role, button));
         public static bool GetPressUp(HandRole role, ControllerButton button) => !Pressed.Contains((role, button)) && pressedBefore.Contains((role, button));
 
@@ -97,8 +96,6 @@ namespace HTC.UnityPlugin.Vive
 
             public static event Action<HandRole, uint> MapRole;
             public static event Action<HandRole> UnMapRole;
-
-            public static bool IsMapped(HandRole role) => Mapped.ContainsKey(role);
 
             internal static void Map(HandRole role, uint deviceIndex)
             {

@@ -275,8 +275,6 @@ namespace UniRx
         /// </summary>
         public static IObservable<long> EveryUpdate() => EveryFrame(LoopPhase.Update);
 
-        public static IObservable<long> EveryLateUpdate() => EveryFrame(LoopPhase.LateUpdate);
-
         internal static IObservable<long> EveryFrame(LoopPhase phase) => Rx.Create<long>(observer =>
         {
             var stopped = false;

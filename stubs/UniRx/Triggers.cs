@@ -106,6 +106,5 @@ namespace UniRx
 
         public static IObservable<Unit> OnClickAsObservable(this Button button) => button.onClick.AsObservable();
 
-        public static IObservable<bool> OnValueChangedAsObservable(this Toggle toggle) => toggle.onValueChanged.AsObservable();
     }
 }

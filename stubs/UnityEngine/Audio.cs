@@ -59,9 +59,7 @@ namespace UnityEngine
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public bool loop { get => m_Loop; set => m_Loop = value; }
         public bool mute { get => m_Mute; set => m_Mute = value; }
-        public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public float pitch { get; set; } = 1f;
-        public float spatialBlend { get; set; }
         public bool isPlaying { get; private set; }
         public float time { get; set; }
 
@@ -81,13 +79,6 @@ namespace UnityEngine
             if (!isPlaying) return;
             isPlaying = false;
             paused = true;
-        }
-
-        public void UnPause()
-        {
-            if (!paused) return;
-            paused = false;
-            isPlaying = true;
         }
 
         public void Stop()

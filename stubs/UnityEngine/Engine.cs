@@ -26,13 +26,10 @@ namespace UnityEngine
 
         public static void Log(object message) => Write(LogType.Log, message);
         public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
@@ -55,7 +52,6 @@ namespace UnityEngine
         public static string productName { get; set; } = "Tours";
         public static int targetFrameRate { get; set; } = -1;
         public static bool isPlaying => true;
-        public static bool runInBackground { get; set; }
 
         /// <summary>
         /// The project's 001_App/StreamingAssets, found from the working folder or the program's
@@ -152,10 +148,6 @@ namespace UnityEngine
             File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
         }
 
-        /// <summary>
-        /// Forgets the values in memory, so the next read comes from the file again.
-        /// </summary>
-        public static void Reload() => values = null;
     }
 
     public static class Screen
@@ -165,34 +157,15 @@ namespace UnityEngine
         public static bool fullScreen { get; set; }
     }
 
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
-    public enum StereoTargetEyeMask { None = 0, Left = 1, Right = 2, Both = 3 }
-
     public sealed class Camera : Behaviour
     {
         [SerializeField] private float m_FieldOfView = 60f;
         [SerializeField] private int m_CullingMask = -1;
         [SerializeField] private float m_Near = 0.3f;
-        [SerializeField] private float m_Far = 1000f;
-        [SerializeField] private float m_Depth;
-        [SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
-        [SerializeField] private Color m_BackgroundColor;
-        [SerializeField] private StereoTargetEyeMask m_StereoTargetEye = StereoTargetEyeMask.Both;
-        [SerializeField] private int m_TargetDisplay;
 
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
         public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
-        public float nearClipPlane { get => m_Near; set => m_Near = value; }
-        public float farClipPlane { get => m_Far; set => m_Far = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
-        public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
-        public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
-        public StereoTargetEyeMask stereoTargetEye { get => m_StereoTargetEye; set => m_StereoTargetEye = value; }
-        public int targetDisplay { get => m_TargetDisplay; set => m_TargetDisplay = value; }
         public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         /// <summary>
         /// The enabled camera tagged MainCamera.
@@ -222,17 +195,6 @@ namespace UnityEngine
             return new Ray(transform.position + direction * m_Near, direction);
         }
 
-        /// <summary>
-        /// Pixels from the bottom left, and the distance along the view axis in z.
-        /// </summary>
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            var tan = Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
-            var x = local.x / (local.z * tan * aspect);
-            var y = local.y / (local.z * tan);
-            return new Vector3((x + 1f) * 0.5f * Screen.width, (y + 1f) * 0.5f * Screen.height, local.z);
-        }
     }
 }
 
@@ -247,7 +209,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name => "Main";
-        public bool isLoaded => true;
     }
 
     public static class SceneManager

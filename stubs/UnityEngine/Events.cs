@@ -17,7 +17,6 @@ namespace UnityEngine.Events
         protected void RemoveDelegate(Delegate listener) => listeners.Remove(listener);
         protected Delegate[] Listeners => listeners.ToArray();
 
-        public void RemoveAllListeners() => listeners.Clear();
     }
 
     [Serializable]

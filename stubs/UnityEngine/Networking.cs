@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public bool isDone { get; private set; }
         public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
 
         /// <summary>
         /// A handler added after completion runs at once.

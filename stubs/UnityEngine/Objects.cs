@@ -12,8 +12,6 @@ namespace UnityEngine
 {
     public enum Space { World, Self }
 
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
-
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
@@ -67,10 +65,6 @@ namespace UnityEngine
             get => objectName;
             set => objectName = value;
         }
-
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => instanceId;
 
         private static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
 
@@ -240,7 +234,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         public bool activeSelf => activeSelfValue;
@@ -378,9 +371,6 @@ namespace UnityEngine
 
         public static GameObject Find(string name) =>
             All.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-
-        public static GameObject FindWithTag(string tag) =>
-            All.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -543,8 +533,6 @@ namespace UnityEngine
         private Messages messages;
         private bool started;
 
-        public bool useGUILayout { get; set; } = true;
-
         private Messages Msgs
         {
             get
@@ -664,7 +652,6 @@ namespace UnityEngine
             Call(method);
         }
 
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -690,12 +677,6 @@ namespace UnityEngine
         public Quaternion localRotation { get => localRotationValue; set { localRotationValue = value.normalized; hasChanged = true; } }
         public Vector3 localScale { get => localScaleValue; set { localScaleValue = value; hasChanged = true; } }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRotationValue.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale => parentValue == null ? localScaleValue : Vector3.Scale(parentValue.lossyScale, localScaleValue);
 
         public Vector3 position
@@ -720,8 +701,6 @@ namespace UnityEngine
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
 
-        public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
-
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -734,14 +713,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
-
-        public void SetPositionAndRotation(Vector3 p, Quaternion r)
-        {
-            position = p;
-            rotation = r;
-        }
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self)
         {
@@ -870,7 +841,6 @@ namespace UnityEngine
             siblings.Insert(Mathf.Clamp(index, 0, siblings.Count), this);
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public bool IsChildOf(Transform other)
@@ -880,11 +850,6 @@ namespace UnityEngine
                 if (ReferenceEquals(t, other)) return true;
             }
             return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var child in Children.ToArray()) child.SetParent(null);
         }
 
         public IEnumerator GetEnumerator() => Children.ToList().GetEnumerator();

@@ -11,10 +11,6 @@ namespace UnityEngine.Rendering
     public enum CullMode { Off = 0, Front = 1, Back = 2 }
 
     public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
-
-    public enum IndexFormat { UInt16, UInt32 }
-
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
 
 namespace UnityEngine
@@ -43,7 +39,6 @@ namespace UnityEngine
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = (Vector3[])value.Clone(); }
         public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
         public int vertexCount => m_Vertices.Length;
-        public Rendering.IndexFormat indexFormat { get; set; }
 
         internal Vector3[] VerticesNoCopy => m_Vertices;
         internal int[] TrianglesNoCopy => m_Triangles;
@@ -142,10 +137,6 @@ namespace UnityEngine
         private bool instanced;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
-        public int sortingOrder { get; set; }
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
-        public bool receiveShadows { get; set; }
 
         public Material sharedMaterial
         {
@@ -221,7 +212,6 @@ namespace UnityEngine
         [SerializeField] private bool m_Enabled = true;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isTrigger { get; set; }
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
 
@@ -230,7 +220,6 @@ namespace UnityEngine
         [SerializeField] private Mesh m_Mesh;
 
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        public bool convex { get; set; }
 
         internal override void OnAdded()
         {
@@ -286,7 +275,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<int, object> properties = new Dictionary<int, object>();
-        private readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material(Shader shader)
         {
@@ -300,7 +288,6 @@ namespace UnityEngine
             name = source.name;
             renderQueue = source.renderQueue;
             foreach (var p in source.properties) properties[p.Key] = p.Value;
-            keywords.UnionWith(source.keywords);
         }
 
         private Material() { }
@@ -311,7 +298,6 @@ namespace UnityEngine
         public int renderQueue { get; set; } = -1;
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         private T Get<T>(int id) => properties.TryGetValue(id, out var v) && v is T t ? t : default;
 
@@ -348,9 +334,6 @@ namespace UnityEngine
         public Color GetColor(int id) => properties.TryGetValue(id, out var v) && v is Color c ? c : Color.white;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
 
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public class Texture : Object
@@ -428,29 +411,12 @@ namespace UnityEngine
             return stream.ToArray();
         }
 
-        public byte[] EncodeToJPG(int quality = 75)
-        {
-            using var stream = new MemoryStream();
-            new StbImageWriteSharp.ImageWriter().WriteJpg(FlipRows(pixels, width, height), width, height,
-                StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
-            return stream.ToArray();
-        }
-
         public Color GetPixel(int x, int y)
         {
             x = Mathf.Clamp(x, 0, width - 1);
             y = Mathf.Clamp(y, 0, height - 1);
             var i = (y * width + x) * 4;
             return new Color(pixels[i] / 255f, pixels[i + 1] / 255f, pixels[i + 2] / 255f, pixels[i + 3] / 255f);
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            var i = (y * width + x) * 4;
-            pixels[i] = (byte)Mathf.RoundToInt(Mathf.Clamp01(color.r) * 255f);
-            pixels[i + 1] = (byte)Mathf.RoundToInt(Mathf.Clamp01(color.g) * 255f);
-            pixels[i + 2] = (byte)Mathf.RoundToInt(Mathf.Clamp01(color.b) * 255f);
-            pixels[i + 3] = (byte)Mathf.RoundToInt(Mathf.Clamp01(color.a) * 255f);
         }
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
@@ -485,8 +451,6 @@ namespace UnityEngine
 
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Layers[layer] ?? "" : "";
 
         public static int NameToLayer(string layerName)
         {

@@ -37,12 +37,9 @@ namespace UnityEngine
 
         public static Vector3 mousePosition => mouse;
         public static Vector2 mouseScrollDelta => scroll;
-        public static bool anyKey => Held.Count > 0 || Mouse.Any(b => b);
-        public static bool anyKeyDown => Held.Except(heldBefore).Any() || Enumerable.Range(0, 3).Any(GetMouseButtonDown);
 
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Held.Contains(key) && !heldBefore.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !Held.Contains(key) && heldBefore.Contains(key);
         public static bool GetMouseButton(int button) => Mouse[button];
         public static bool GetMouseButtonDown(int button) => Mouse[button] && !MouseBefore[button];
         public static bool GetMouseButtonUp(int button) => !Mouse[button] && MouseBefore[button];
@@ -201,7 +198,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-        public Vector3 GetPosition(int index) => m_Positions[index];
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -53,14 +53,10 @@ namespace UnityEngine
         [SerializeField] private Vector2 m_AnchoredPosition;
         [SerializeField] private Vector2 m_SizeDelta = new Vector2(100f, 100f);
         [SerializeField] private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
-        [SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        [SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
-        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
-        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
 
         /// <summary>
         /// The rect in local space, from the size and the pivot.
@@ -111,12 +107,7 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, border = border, name = texture?.name ?? "" };
     }
-
-    public enum SpriteMeshType { FullRect, Tight }
 
     public sealed class CanvasGroup : Behaviour
     {
@@ -124,7 +115,6 @@ namespace UnityEngine
 
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -132,10 +122,8 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         [SerializeField] private RenderMode m_RenderMode;
-        [SerializeField] private Camera m_Camera;
 
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
-        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
     }
 }
 
@@ -209,7 +197,6 @@ namespace UnityEngine.EventSystems
         public Vector2 pressPosition { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 scrollDelta { get; set; }
-        public int clickCount { get; set; } = 1;
         public RaycastResult pointerPressRaycast { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public GameObject pointerPress { get; set; }
@@ -388,8 +375,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
-
         public void OnPointerClick(EventSystems.PointerEventData eventData)
         {
             if (eventData.button != EventSystems.PointerEventData.InputButton.Left || !IsInteractable()) return;
@@ -414,12 +399,10 @@ namespace UnityEngine.UI
     public class LayoutElement : EventSystems.UIBehaviour
     {
         [SerializeField] private float m_MinWidth = -1f;
-        [SerializeField] private float m_MinHeight = -1f;
         [SerializeField] private float m_PreferredWidth = -1f;
         [SerializeField] private float m_PreferredHeight = -1f;
 
         public float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
-        public float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
         public float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
         public float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
     }
@@ -509,7 +492,6 @@ namespace TMPro
             }
         }
 
-        public void RefreshShownValue() { }
     }
 }
 

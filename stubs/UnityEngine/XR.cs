@@ -15,7 +15,6 @@ namespace UnityEngine.XR
     public static class XRDevice
     {
         public static string model { get; internal set; } = "";
-        public static bool isPresent => XRSettings.isDeviceActive;
     }
 
     public static class InputTracking

@@ -259,7 +259,6 @@ namespace Zenject
 
         public ConcreteIdArgConditionCopyNonLazyBinder AsSingle() => WithScope(Scope.Single);
         public ConcreteIdArgConditionCopyNonLazyBinder AsCached() => WithScope(Scope.Cached);
-        public ConcreteIdArgConditionCopyNonLazyBinder AsTransient() => WithScope(Scope.Transient);
 
         private ConcreteIdArgConditionCopyNonLazyBinder WithScope(Scope scope)
         {
@@ -289,11 +288,6 @@ namespace Zenject
             return this;
         }
 
-        public ScopeConcreteIdArgConditionCopyNonLazyBinder FromNew()
-        {
-            Info.Source = Source.New;
-            return this;
-        }
     }
 
     public class FromBinderGeneric<TContract> : FromBinder
