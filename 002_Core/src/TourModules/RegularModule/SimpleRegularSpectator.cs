@@ -19,7 +19,7 @@ namespace Core.TourModules.RegularModule
         /// <summary>
         /// Converts input units to degrees; 50 units of drag turn 5 degrees.
         /// </summary>
-        private const float RotFactor = 0.1f;
+        public const float RotFactor = 0.1f;
 
         public void LayOnHorizontalPlane()
         {

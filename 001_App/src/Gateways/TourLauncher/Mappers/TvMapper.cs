@@ -18,11 +18,6 @@ namespace App.Gateways.TourLauncher.Mappers
 		private const float keyRotationVertical = 5f;
 
 		/// <summary>
-		/// The regular spectator turns a tenth of a degree per unit of RotateSpectator input.
-		/// </summary>
-		private const float spectatorDegreesPerUnit = 0.1f;
-
-		/// <summary>
 		/// Wires the monitor's mouse and keys to the tour: a click moves to the nearest point, the
 		/// left drag turns the view, the right drag pans and the wheel zooms the dollhouse, and the
 		/// minimap follows and moves the spectator. All of it ends when tvMap is cleared.
@@ -165,7 +160,7 @@ namespace App.Gateways.TourLauncher.Mappers
 
 					// RotateSpectator takes drag units: dragging right turns left, dragging down
 					// looks down.
-					return new Vector2(-amount, nz) / spectatorDegreesPerUnit;
+					return new Vector2(-amount, nz) / SimpleRegularSpectator.RotFactor;
 				})
 				.Subscribe(tourObject.RotateSpectator.OnNext)
 				.AddTo(map);

@@ -99,12 +99,12 @@ namespace App.Gateways.TourLauncher.Vr
 
             shot.Subscribe(tourObject.RawPoint.OnNext).AddTo(map);
 
-            // The speed is in degrees a frame; RotateSpectator turns a tenth of a degree per unit,
+            // The speed is in degrees a frame; RotateSpectator turns RotFactor degrees per unit,
             // and a negative horizontal unit turns right.
             new AzimuthManipulation()
                 .Create(Observable.Merge(leftCtrl.Button, rightCtrl.Button), map)
                 .Where(speed => speed != 0f)
-                .Subscribe(speed => tourObject.RotateSpectator.OnNext(new Vector2(-speed / 0.1f, 0f)))
+                .Subscribe(speed => tourObject.RotateSpectator.OnNext(new Vector2(-speed / SimpleRegularSpectator.RotFactor, 0f)))
                 .AddTo(map);
         }
 
