@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using App.Di;
 using Domain.Entities;
 using Domain.UseCases;
 using Domain.UseCases.Api.Server;
@@ -47,8 +48,8 @@ namespace Tours.Tests
         public void EstateAndTourListsComeFromTheServiceAndTheCache()
         {
             using var app = new TestApp();
-            var estates = new Json<Estate[]>();
-            var tours = new Json<TourBadge[]>();
+            var estates = new ProjectDependencyMonoInstaller.JsonConverter<Estate[]>();
+            var tours = new ProjectDependencyMonoInstaller.JsonConverter<TourBadge[]>();
 
             var demo = Frames.Await(() => new GetPortfolioEstatesList(app.Api, app.StringCache, estates).ExecuteAsync());
             Assert.Equal(new[] { "Demo house" }, demo.Select(e => e.Title));

@@ -19,7 +19,7 @@ namespace Tours.Tests
         {
             EngineLoop.Install();
             var task = start().AsTask();
-            Assert.True(EngineLoop.RunUntil(() => task.IsCompleted, Timeout), "timed out");
+            Until(() => task.IsCompleted, "the task");
             return task.GetAwaiter().GetResult();
         }
 

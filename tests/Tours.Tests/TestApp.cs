@@ -5,10 +5,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
+using App.Di;
 using App.Gateways.Cache;
 using App.Gateways.Database;
 using App.Gateways.Server;
-using Domain.Contracts;
 using Domain.Entities;
 using Domain.UseCases;
 using Domain.UseCases.Api;
@@ -30,12 +30,6 @@ namespace Tours.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
         }
-    }
-
-    public sealed class Json<T> : IJsonDeserializer<T>, IJsonSerializer
-    {
-        public T Deserialize(string raw) => JsonConvert.DeserializeObject<T>(raw);
-        public string Serialize(object value) => JsonConvert.SerializeObject(value);
     }
 
     /// <summary>
@@ -112,7 +106,7 @@ namespace Tours.Tests
             };
             Directory.CreateDirectory(Path.GetDirectoryName(AppPath.ConfigPath));
             File.WriteAllText(AppPath.ConfigPath, JsonConvert.SerializeObject(settings));
-            var json = new Json<Dictionary<Cfg, object>>();
+            var json = new ProjectDependencyMonoInstaller.JsonConverter<Dictionary<Cfg, object>>();
             Configuration.Load(json, json);
 
             CreateCacheStorage.Execute(AppPath.Cache);
@@ -130,7 +124,7 @@ namespace Tours.Tests
         }
 
         public Api NewApi() => new Api(Service.AppDomain, Service.ApiDomain, "windowsplayer", Application.version, "2.0", "en",
-            new Json<UsersDotAuthorizeResponse>());
+            new ProjectDependencyMonoInstaller.JsonConverter<UsersDotAuthorizeResponse>());
 
         public CachingReport Download(int tourId)
         {
