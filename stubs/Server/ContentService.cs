@@ -78,7 +78,7 @@ namespace Server
                 }
                 else
                 {
-                    var file = Path.GetFullPath(Path.Combine(dataFolder, "files", path.TrimStart('/')));
+                    var file = Path.GetFullPath(Local(context.Request.Url));
                     if (file.StartsWith(Path.Combine(dataFolder, "files") + Path.DirectorySeparatorChar) && File.Exists(file))
                         Write(response, 200, "application/octet-stream", File.ReadAllBytes(file));
                     else
