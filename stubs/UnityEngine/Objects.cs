@@ -857,8 +857,9 @@ namespace UnityEngine
 
     /// <summary>
     /// Instantiate's work: a copy of the hierarchy with each component's serialized fields (public
-    /// or [SerializeField], not [NonSerialized]) copied; references into the copied hierarchy point
-    /// at the copy. Fields that are not serialized keep the values the constructor gives them.
+    /// or [SerializeField], not [NonSerialized], of a type Unity serializes) copied; references into
+    /// the copied hierarchy point at the copy. Fields that are not serialized keep the values the
+    /// constructor gives them.
     /// </summary>
     internal static class Cloner
     {
@@ -939,10 +940,18 @@ namespace UnityEngine
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!IsSerialized(f)) continue;
-                    f.SetValue(to, CopyValue(f.GetValue(from), f.FieldType, map));
+                    var value = f.GetValue(from);
+                    // A reference Unity cannot serialize is not copied: the clone keeps its own.
+                    if (value != null && !value.GetType().IsValueType && !IsSerializable(value)) continue;
+                    f.SetValue(to, CopyValue(value, f.FieldType, map));
                 }
             }
         }
+
+        private static bool IsSerializable(object value) =>
+            value is Object || value is string || value is Array ||
+            (value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>)) ||
+            (value.GetType().IsSerializable && !(value is Delegate));
 
         private static object CopyValue(object value, Type declared, Dictionary<Object, Object> map)
         {

@@ -143,28 +143,41 @@ namespace Tours.Tests
         [Fact]
         public void TourBadgeDownloadsStopsUpdatesAndDeletes()
         {
-            using var scene = new TestScene();
+            // The demo estate holds a second tour, whose badge and cache stay as they were.
+            using var scene = new TestScene(data: service => service.Change("service.json", s => s["tours"][1]["estate"] = 10));
             scene.Do("click EstateBadge(Clone)");
-            Frames.Until(() => scene.Shows("Two-storey house"), "the estate's tours");
+            Frames.Until(() => scene.Shows("Two-storey house") && scene.Shows("Flat"), "the estate's tours");
+            // The revalidated list binds the pooled badges again, in the other order.
+            scene.Do("wait 1");
             var badge = scene.Find<TourBadgeExtraBehaviour>("TourBadge(Clone)");
+            void OtherUnchanged()
+            {
+                Assert.Null(scene.Get<Domain.UseCases.QueueCacheTourFiles>().Get(2));
+                Assert.Null(scene.Get<Domain.Contracts.Cache.ITourCacheRecord>().Get(2));
+                var other = UnityEngine.Object.FindObjectsOfType<TourBadgeExtraBehaviour>().Single(b => b.tourId == 2);
+                Assert.Equal(ExtraStatus.AvailableForDownload, other.ExtraStat.Value);
+            }
+            int ProgressButtons() => TypedCommands.Show().Split('\n').Count(line => line.TrimEnd().EndsWith("Progress/Button"));
             var fill = scene.Find<Image>("TourBadge(Clone)/Progress/Fill");
             const string button = "click TourBadge(Clone)/Progress/Button";
 
             scene.Do(button);
             Frames.Until(() => fill.fillAmount > 0f, "some progress");
+            OtherUnchanged();
             scene.Do(button);
             Frames.Until(() => scene.Shows("Download of Two-storey house stopped"), "the stop");
             Assert.Equal(ExtraStatus.AvailableForDownload, badge.ExtraStat.Value);
             scene.Do(button);
             Frames.Until(() => scene.Shows("Two-storey house is downloaded"), "the download");
             Assert.Equal(ExtraStatus.Offline, badge.ExtraStat.Value);
-            Assert.False(scene.Shows("Progress/Button"));
+            Assert.Equal(1, ProgressButtons());
+            OtherUnchanged();
 
             scene.Service.Change("meta/1.json", m => m[0]["updated"] = DateTimeOffset.Now.AddDays(1).ToString("o"));
             scene.Do("click Header/Back");
             Frames.Until(() => scene.Shows("Demo house") && !scene.Shows("Two-storey house"), "the estates");
             scene.Do("click EstateBadge(Clone)");
-            Frames.Until(() => badge.ExtraStat.Value == ExtraStatus.AvailableForUpdate && scene.Shows("Progress/Button"), "the update state");
+            Frames.Until(() => badge.ExtraStat.Value == ExtraStatus.AvailableForUpdate && ProgressButtons() == 2, "the update state");
 
             scene.Do("rclick TourBadge(Clone)");
             Assert.True(scene.Shows("Action/Caption: Update"));
@@ -173,6 +186,7 @@ namespace Tours.Tests
             Frames.Until(() => scene.Shows("Two-storey house is deleted from disk"), "the delete's toast");
             Assert.Null(scene.Get<Domain.Contracts.Cache.ITourCacheRecord>().Get(1));
             Assert.False(scene.Get<Domain.Contracts.Cache.ICache<Uri, byte[]>>().Has(new Uri(new Uri(scene.Service.AppDomain), "tours/1/model.obj")));
+            OtherUnchanged();
         }
 
         [Fact]
