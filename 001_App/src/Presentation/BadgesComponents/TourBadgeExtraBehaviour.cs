@@ -124,11 +124,13 @@ namespace App.Presentation.BadgesComponents
                     {
                         Offline();
                         // This check runs after the badge has gone offline; if the tour is
-                        // deprecated, the badge then switches to the update state.
+                        // deprecated and the badge still shows it, the badge then switches to the
+                        // update state.
+                        var checkedTourId = tourId;
                         checkIfTourDeprecated.Execute(tourId)
                             .ContinueWith(depr =>
                             {
-                                if (depr)
+                                if (depr && tourId == checkedTourId)
                                 {
                                     ShowDeprecated();
                                 }
