@@ -942,14 +942,14 @@ namespace UnityEngine
                     if (!IsSerialized(f)) continue;
                     var value = f.GetValue(from);
                     // A reference Unity cannot serialize is not copied: the clone keeps its own.
-                    if (value != null && !value.GetType().IsValueType && !IsSerializable(value)) continue;
+                    if (value != null && !IsSerializable(value)) continue;
                     f.SetValue(to, CopyValue(value, f.FieldType, map));
                 }
             }
         }
 
         private static bool IsSerializable(object value) =>
-            value is Object || value is string || value is Array ||
+            value.GetType().IsValueType || value is Object || value is string || value is Array ||
             (value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>)) ||
             (value.GetType().IsSerializable && !(value is Delegate));
 
