@@ -16,6 +16,7 @@ namespace App
         [SerializeField] private Button foldButton;
         [SerializeField] private Button closeButton;
         [SerializeField] private Button openButton;
+        private IDisposable screenClick;
 
         /// <summary>
         /// The returned subscription is never kept by the callers here, so the binding lives as
@@ -53,10 +54,11 @@ namespace App
             });
 
             // Each non-null source routes screen clicks into its own Click command and opens the
-            // view; a new source adds another click subscription beside earlier ones.
+            // view; a new source takes the screen clicks over from the earlier one.
             DataSource.Where(x => null != x).Subscribe(source =>
             {
-                screenInput.Click.Subscribe(v2 => source.Click.Execute(v2));
+                screenClick?.Dispose();
+                screenClick = screenInput.Click.Subscribe(v2 => source.Click.Execute(v2));
                 Open.Execute();
             });
         }

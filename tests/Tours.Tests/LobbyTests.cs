@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using App.Presentation;
 using App.Presentation.BadgesComponents;
 using App.Presentation.PageView;
@@ -13,6 +14,7 @@ using Domain.Entities;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UniRx;
+using UniRx.Async;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -93,6 +95,9 @@ namespace Tours.Tests
             scene.Do("click Changes/Discard");
             Assert.False(azimuth.isOn);
             Assert.False(scene.Shows("Changes/Discard"));
+            scene.Do("type SettingsFrame/TeleportDistance far");
+            Assert.Equal("5", scene.Find<TMP_InputField>("SettingsFrame/TeleportDistance").text);
+            Assert.False(scene.Shows("Changes/Discard"));
 
             scene.Do("click Account/Button");
             SignIn(scene);
@@ -101,6 +106,19 @@ namespace Tours.Tests
             Assert.Equal("Signed in as anna@example.com", Text(scene, "Account/Title"));
             scene.Do("click Account/Button");
             Frames.Until(() => !scene.Shows("Anna's flat") && scene.Shows("Demo house") && !scene.Shows("Account/Title"), "the demo estates");
+
+            // Settings opened twice while signed in: the account button signs out once.
+            scene.Do("click Monitor/Tabs/TabLeft(Clone)");
+            SignIn(scene);
+            Frames.Until(() => scene.Shows("Anna's flat"), "the user's estates");
+            var logouts = 0;
+            scene.Get<ObserveLogoutHack>().logout.Subscribe(_ => logouts++);
+            scene.Do("click ButtonsBar/Settings");
+            scene.Do("click SettingsModal/Close");
+            scene.Do("click ButtonsBar/Settings");
+            scene.Do("click Account/Button");
+            Frames.Until(() => !scene.Shows("Anna's flat") && scene.Shows("Demo house"), "the demo estates");
+            Assert.Equal(1, logouts);
         }
 
         [Fact]
@@ -115,6 +133,7 @@ namespace Tours.Tests
                         ["id"] = id, ["title"] = $"Estate {id}", ["demo"] = true, ["preview"] = "/tours/1/preview.jpg", ["created"] = "2026-01-05T09:00:00+00:00",
                     });
                 }
+                s["tours"][1]["estate"] = 11;
             }));
             Frames.Until(() => scene.Shows("Estate 17"), "eight estates");
             // The cached list shows first, then the list from the service: a second again.
@@ -130,6 +149,14 @@ namespace Tours.Tests
             scene.Do("click PaginatorPin 1");
             Assert.Equal(1, pages.CurrentPageIndex);
 
+            // An estate without tours leaves no page dots.
+            scene.Do("click Estate 17");
+            Frames.Until(() => scene.Shows("Header/Title: Estate 17"), "the empty estate");
+            scene.Do("wait 1");
+            Assert.DoesNotContain(scene.Find<Paginator>("Pages/Paginator").transform.Cast<Transform>(), pin => pin.gameObject.activeSelf);
+            scene.Do("click Header/Back");
+            Frames.Until(() => scene.Shows("Estate 17") && !scene.Shows("Header/Title"), "the estates again");
+
             scene.Do("click EstateBadge(Clone)");
             Frames.Until(() => scene.Shows("Header/Title: Demo house") && scene.Shows("Two-storey house"), "the estate's tours");
             var preview = scene.Find<Image>("TourBadge(Clone)/Preview").overrideSprite;
@@ -138,6 +165,36 @@ namespace Tours.Tests
 
             scene.Do("click Header/Back");
             Frames.Until(() => scene.Shows("Estate 17") && !scene.Shows("Header/Title"), "the estates again");
+
+            // A second estate asked for while the first one's previews still load: only its tours show.
+            var refresher = UnityEngine.Object.FindObjectOfType<DataRefresher>();
+            var firstPreview = new TaskCompletionSource<Texture2D>();
+            Player.Scene.Set(refresher, "previewSource", new PreviewSource((uri, _) =>
+                uri.AbsolutePath.StartsWith("/tours/1/") ? firstPreview.Task : UniTask.FromResult<Texture2D>(null)));
+            refresher.gridMode = DataRefresher.GridMode.Tours;
+            refresher.EstateId = 10;
+            var first = refresher.Refresh().AsTask();
+            scene.Do("wait 1");
+            refresher.EstateId = 11;
+            Frames.Await(refresher.Refresh);
+            firstPreview.SetResult(null);
+            var stale = false;
+            Frames.Until(() => (stale |= scene.Shows("Two-storey house")) || first.IsCompleted, "the first estate's refresh");
+            Assert.False(stale);
+            Assert.True(scene.Shows("Flat"));
+            // A badge already gone, or a page view enabled before its data source, is let be.
+            TourBadgesBinder.Bind(null, new TourBadgesBinder.TourBadgeBindPayload { Title = "Flat" });
+            var unbound = new GameObject("Unbound", typeof(RectTransform));
+            unbound.SetActive(false);
+            var scroll = unbound.AddComponent<ScrollRect>();
+            scroll.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+            Player.Scene.Set(unbound.AddComponent<PageView>(), "scrollRect", scroll);
+            var exceptions = new List<string>();
+            Application.LogCallback log = (message, _, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+            Application.logMessageReceived += log;
+            unbound.SetActive(true);
+            Application.logMessageReceived -= log;
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -161,7 +218,11 @@ namespace Tours.Tests
             var fill = scene.Find<Image>("TourBadge(Clone)/Progress/Fill");
             const string button = "click TourBadge(Clone)/Progress/Button";
 
+            // The menu, moved on to the other tour, keeps that tour's actions when this one downloads.
+            scene.Do("rclick Two-storey house");
+            scene.Do("rclick Flat");
             scene.Do(button);
+            Assert.Equal("Download", scene.Root.transform.Find("World/TourMenu/Panel/Action/Caption").GetComponent<TextMeshProUGUI>().text);
             Frames.Until(() => fill.fillAmount > 0f, "some progress");
             OtherUnchanged();
             scene.Do(button);

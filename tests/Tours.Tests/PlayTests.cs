@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using App.Gateways.TourLauncher;
 using App.Presentation;
 using App.Presentation.Minimap;
@@ -13,6 +14,7 @@ using Domain.Entities;
 using Domain.UseCases;
 using Domain.UseCases.Playing;
 using UniRx;
+using UniRx.Async;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -129,6 +131,27 @@ namespace Tours.Tests
             Assert.EndsWith("floors/1-small.png", image.texture.name);
             scene.Do("click Floor 2");
             Frames.Until(() => image.texture.name.EndsWith("floors/2-small.png"), "the second floor's image");
+
+            // Another tour's minimap takes the screen clicks over from the first one's.
+            var wrapper = scene.Find<MinimapWrapper>("Minimap");
+            var first = wrapper.DataSource.Value;
+            var firstClicks = 0;
+            first.Click.Subscribe(_ => firstClicks++);
+            scene.Do("click ButtonsBar/Quit");
+            StartTour(scene);
+            scene.Do("click Minimap/Open/Map/Image");
+            Assert.Equal(0, firstClicks);
+
+            // The second floor's image, loaded after the ground floor was picked again, is not shown.
+            var secondFloor = new TaskCompletionSource<Texture2D>();
+            var groundFloor = new Texture2D(2, 2);
+            wrapper.DataSource.Value = new MinimapDataSource(((TourLauncher)scene.Get<ITourLauncherService>()).CurrentMetaData,
+                (uri, _) => uri.AbsolutePath.EndsWith("2-small.png") ? secondFloor.Task : UniTask.FromResult(groundFloor));
+            scene.Do("click Floor 2");
+            scene.Do("click Ground floor");
+            secondFloor.SetResult(new Texture2D(2, 2));
+            scene.Do("wait 0.1");
+            Assert.Same(groundFloor, image.texture);
         }
 
         [Fact]

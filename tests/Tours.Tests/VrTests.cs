@@ -16,9 +16,9 @@ namespace Tours.Tests
     {
         private const string Vive = "Vive MV";
 
-        private static TestScene InVr(Dictionary<string, object> settings = null, bool restart = false)
+        private static TestScene InVr(Dictionary<string, object> settings = null, bool restart = false, string headset = Vive)
         {
-            var scene = new TestScene(settings, restart: restart, headset: Vive);
+            var scene = new TestScene(settings, restart: restart, headset: headset);
             scene.Do("key F1");
             Frames.Until(() => scene.Get<ManipulatingManager>().IsInVr, "the headset rig");
             return scene;
@@ -79,6 +79,9 @@ namespace Tours.Tests
             var ui = scene.Get<UltimateUiController>();
             Assert.True(ui.StateIs(UltimateUiController.State.Lobby));
             Frames.Until(() => !minimap.gameObject.activeSelf, "the minimap to go");
+            // The tour's stereo module has given the eyes back.
+            var left = scene.Get<ManipulatingManager>().left;
+            Assert.Equal(0, left.cullingMask & 1 << LayerMask.NameToLayer("binocularLeft"));
 
             PlayTests.StartTour(scene);
             scene.Do("click ControllerButtons/Back");
@@ -103,12 +106,30 @@ namespace Tours.Tests
             }
             using (var scene = InVr(new Dictionary<string, object> { ["HintMode"] = "Every" }))
             {
+                // Back on the headset with the controllers' models ready, which are lost and loaded again.
+                scene.Do("key F1");
+                scene.Do("key F1");
+                Valve.VR.Headset.Disconnect();
+                Valve.VR.Headset.Connect(Vive);
+                scene.Do("wait 0.1");
                 PlayTests.StartTour(scene);
                 Frames.Until(() => scene.Shows(hint), "the hints");
                 scene.Do("press right Grip");
                 scene.Do("click ButtonsBar/Quit");
                 PlayTests.StartTour(scene);
                 Frames.Until(() => scene.Shows(hint), "the hints every time");
+            }
+            // A headset of another make shows no hints, and the first input hides none.
+            using (var scene = InVr(headset: "Pico Neo 3"))
+            {
+                PlayTests.StartTour(scene);
+                var exceptions = new List<string>();
+                Application.LogCallback log = (message, _, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+                Application.logMessageReceived += log;
+                scene.Do("press right Grip");
+                Application.logMessageReceived -= log;
+                Assert.Empty(exceptions);
+                Assert.False(scene.Shows(hint));
             }
         }
 

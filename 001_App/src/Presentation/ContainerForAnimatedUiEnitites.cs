@@ -7,6 +7,7 @@ namespace App.Presentation
     {
         private IAnimatedUiEntity previous;
         private IAnimatedUiEntity current;
+        private Action showNext;
 
         /// <summary>
         /// The next entity shows only after the previous one has finished hiding, so two entities
@@ -19,7 +20,9 @@ namespace App.Presentation
             if (previous != null)
             {
                 // The handler is added before Hide is called, so an entity that finishes hiding at
-                // once still triggers it.
+                // once still triggers it; one from a Replace still waiting for that hide is dropped.
+                previous.OnEndHide -= showNext;
+                showNext = Foo;
                 previous.OnEndHide += Foo;
                 previous.Hide();
             }

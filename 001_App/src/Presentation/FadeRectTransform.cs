@@ -29,7 +29,8 @@ namespace App.Presentation
         {
             OnBeginShow.Invoke();
             // Show always starts from alpha 0 and Hide from 1, so a fade interrupted halfway jumps
-            // back to its start value.
+            // back to its start value; the interrupted fade stops, so only one writes the alpha.
+            StopAllCoroutines();
             cvGroup.alpha = 0;
             gameObject.SetActive(true);
             StartCoroutine(ForShow());
@@ -38,6 +39,7 @@ namespace App.Presentation
         public virtual void Hide()
         {
             OnBeginHide.Invoke();
+            StopAllCoroutines();
             cvGroup.alpha = 1;
             StartCoroutine(ForHide());
         }

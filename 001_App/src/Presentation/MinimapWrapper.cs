@@ -29,6 +29,11 @@ namespace App.Presentation
         /// </summary>
         protected MinimapImageType type;
 
+        /// <summary>
+        /// Counts the texture loads started, so only the latest one sets the view.
+        /// </summary>
+        private int textureLoads;
+
         private void Awake()
         {
             Expand.Subscribe(unit =>
@@ -67,7 +72,13 @@ namespace App.Presentation
 
         protected virtual async UniTask<bool> SyncMinimapTexture()
         {
+            var load = ++textureLoads;
             var texture = await LoadCurrentFloorTexture();
+            // A later floor or size change has started its own load, which shows its image.
+            if (load != textureLoads)
+            {
+                return false;
+            }
 
             // With no image the whole minimap is hidden rather than showing a stale texture.
             if (texture == null)

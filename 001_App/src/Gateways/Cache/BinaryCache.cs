@@ -27,10 +27,11 @@ namespace App.Gateways.Cache
                 return null;
             }
 
-            var result = await UnityWebRequest
-                .Get(new Uri(cacheDatabase.Domain, rec.Value.Destination))
-                .SendWebRequest().ConfigureAwait(cancellation: token);
-            return result.downloadHandler.data;
+            using (var request = UnityWebRequest.Get(new Uri(cacheDatabase.Domain, rec.Value.Destination)))
+            {
+                var result = await request.SendWebRequest().ConfigureAwait(cancellation: token);
+                return result.downloadHandler.data;
+            }
         }
 
         protected override void WriteToDisk(string filePath, byte[] data)

@@ -73,21 +73,18 @@ namespace App.Gateways.Database
         }
 
         /// <summary>
-        /// This is async void, so callers cannot await it and exceptions are not returned to them.
-        /// It runs on a worker thread on the shared connection.
+        /// Runs on the caller's thread, as LinkBunch does, so no other statement on the shared
+        /// connection joins its transaction and errors reach the caller.
         /// </summary>
-        public async void UnlinkBunch(int tourId, IEnumerable<string> records)
+        public void UnlinkBunch(int tourId, IEnumerable<string> records)
         {
-            await System.Threading.Tasks.Task.Run(() =>
+            connection.BeginTransaction();
+            foreach (var record in records)
             {
-                connection.BeginTransaction();
-                foreach (var record in records)
-                {
-                    Unlink(tourId, record);
-                }
+                Unlink(tourId, record);
+            }
 
-                connection.Commit();
-            });
+            connection.Commit();
         }
 
         public void Link(int tourId, string recordId)

@@ -9,7 +9,7 @@ namespace App.Gateways.TourLauncher
     {
         /// <summary>
         /// Hands this spectator's eyes and main display camera to another spectator and disables
-        /// this one; disposing the result gives them back.
+        /// this one; disposing the result gives them back and enables it again.
         /// </summary>
         public static IDisposable Share(this BinocularSubSpectator @this, BinocularSubSpectator other)
         {
@@ -28,10 +28,12 @@ namespace App.Gateways.TourLauncher
                 // restored.
                 if (@this == null) return;
                 if (other == null) return;
-                composite.Dispose();
+                // Cameras are taken back before the other spectator's bindings release them.
                 @this.SetEyes(other.left, other.right);
                 @this.SetMainDisplay(other.mainDisplayCam);
+                composite.Dispose();
                 @this.name = @this.name.Replace(" (shared)", "");
+                @this.enabled = true;
             });
         }
 
@@ -60,6 +62,7 @@ namespace App.Gateways.TourLauncher
                 composite.Dispose();
                 Debug.Log("Correct");
                 @this.name = @this.name.Replace(" (shared)", "");
+                @this.enabled = true;
             });
         }
     }

@@ -31,9 +31,12 @@ namespace App.Gateways.TourLauncher
             if (binCache.Has(uri)) return Core.Utils.Mp3Loader.Load(await binCache.Get(uri, cancellationToken), uri.AbsoluteUri);
             try
             {
-                var request = await UnityWebRequest.Get(uri).SendWebRequest().ConfigureAwait(cancellation: cancellationToken);
-                request.ThrowIfError();
-                return Core.Utils.Mp3Loader.Load(request.downloadHandler.data, uri.AbsoluteUri);
+                using (var request = UnityWebRequest.Get(uri))
+                {
+                    await request.SendWebRequest().ConfigureAwait(cancellation: cancellationToken);
+                    request.ThrowIfError();
+                    return Core.Utils.Mp3Loader.Load(request.downloadHandler.data, uri.AbsoluteUri);
+                }
             }
             catch (Exception e)
             {

@@ -136,6 +136,8 @@ namespace App.Gateways.TourLauncher
                 SetMinimapDataSource(null);
                 if (isVr)
                 {
+                    // The old tour's binocular module gives the eye cameras back.
+                    binocularDisposable.Clear();
                     manVr.UnMap();
                     vrMap.Clear();
                 }

@@ -16,6 +16,8 @@ namespace App.Gateways.VrStuff
 
         public const int STUB_INDEX = -1;
 
+        private UnityAction<int, bool> deviceConnected;
+
         ETrackedControllerRole HandleInvalidRole()
         {
             // A controller without a role fills the right hand first, then the left; it can
@@ -50,7 +52,7 @@ namespace App.Gateways.VrStuff
 
         void Awake()
         {
-            SteamVR_Events.DeviceConnected.Listen(new UnityAction<int, bool>((int index, bool connected) =>
+            SteamVR_Events.DeviceConnected.Listen(deviceConnected = new UnityAction<int, bool>((int index, bool connected) =>
             {
                 // Events for headsets, trackers and other non-controller devices are ignored.
                 if (OpenVR.System.GetTrackedDeviceClass((uint) index) != ETrackedDeviceClass.Controller) return;
@@ -62,6 +64,11 @@ namespace App.Gateways.VrStuff
                 else
                     ControllerDisconnected(index);
             }));
+        }
+
+        private void OnDestroy()
+        {
+            SteamVR_Events.DeviceConnected.Remove(deviceConnected);
         }
     }
 }

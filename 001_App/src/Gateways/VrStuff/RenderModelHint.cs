@@ -17,10 +17,11 @@ namespace App.Gateways.VrStuff
         private static readonly int MainTex = Shader.PropertyToID("_MainTex");
         private Material sharedMaterial;
         public bool ModelIsLoaded { get; private set; }
+        private UnityEngine.Events.UnityAction<SteamVR_RenderModel, bool> modelLoaded;
 
         private void Awake()
         {
-            SteamVR_Events.RenderModelLoaded.Listen((mdl, b) =>
+            SteamVR_Events.RenderModelLoaded.Listen(modelLoaded = (mdl, b) =>
             {
                 if (ModelIsLoaded)
                 {
@@ -42,6 +43,11 @@ namespace App.Gateways.VrStuff
                 // texture is copied into each hint material.
                 sharedMaterial = ddd.sharedMaterial;
             });
+        }
+
+        private void OnDestroy()
+        {
+            SteamVR_Events.RenderModelLoaded.Remove(modelLoaded);
         }
 
         public void ShowHint(string elementKey, string text, Vector3 offset)

@@ -12,12 +12,13 @@ namespace App.Gateways.VrStuff
 
         [SerializeField] private Texture oculusControllerTexture;
         [SerializeField] private Texture viveControllerTexture;
+        private UnityAction<SteamVR_RenderModel, bool> modelLoaded;
 
 
         void Awake()
         {
             // after model loaded, you can modify it, because partly models will reseted when loaded
-            SteamVR_Events.RenderModelLoaded.Listen((SteamVR_RenderModel mdl, bool arg1) =>
+            SteamVR_Events.RenderModelLoaded.Listen(modelLoaded = (SteamVR_RenderModel mdl, bool arg1) =>
             {
                 // Changing the shared material affects every renderer that uses it, not one
                 // instance.
@@ -32,11 +33,16 @@ namespace App.Gateways.VrStuff
                         material.SetTexture(MainTex, viveControllerTexture);
                         break;
                     
-                    // Any headset type other than Oculus or Vive throws inside the event callback.
+                    // Any headset type other than Oculus or Vive keeps the model's own texture.
                     default:
-                        throw new ArgumentOutOfRangeException();
+                        break;
                 }
             });
+        }
+
+        private void OnDestroy()
+        {
+            SteamVR_Events.RenderModelLoaded.Remove(modelLoaded);
         }
     }
 }

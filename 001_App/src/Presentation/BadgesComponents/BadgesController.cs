@@ -60,9 +60,11 @@ namespace App.Presentation.BadgesComponents
             // Six badges per page: for example, 13 items give 3 pages.
             PagesCount = Mathf.CeilToInt(data.Length / 6f);
             
-            // Если нет элементов, то отобразить нечего
+            // Если нет элементов, то отобразить нечего: the page view still frees the old pages
+            // and reports that none are left.
             if (PagesCount < 1)
             {
+                pageView.Refresh();
                 return;
             }
                 

@@ -66,30 +66,32 @@ namespace App.Presentation.BadgesComponents
          /// </summary>
          async UniTask RefreshTours()
         {
+            // This call's own token, so a later Refresh that replaces the source cancels it.
+            var token = processCancellationTokenSource.Token;
             try
             {
                 TourBadge[] tours;
                 if (isDemo)
                 {
-                    tours = await getPortfolioToursList.ExecuteAsync(EstateId, processCancellationTokenSource.Token);
+                    tours = await getPortfolioToursList.ExecuteAsync(EstateId, token);
                 }
                 else
                 {
-                    tours = await getToursList.ExecuteAsync(EstateId, processCancellationTokenSource.Token);
+                    tours = await getToursList.ExecuteAsync(EstateId, token);
                 }
 
-                await RenderTours(tours);
+                await RenderTours(tours, token);
                 
                 if (isDemo)
                 {
-                    tours = await getPortfolioToursList.ExecuteForceRevalidateAsync(EstateId, processCancellationTokenSource.Token);
+                    tours = await getPortfolioToursList.ExecuteForceRevalidateAsync(EstateId, token);
                 }
                 else
                 {
-                    tours = await getToursList.ExecuteForceRevalidateAsync(EstateId, processCancellationTokenSource.Token);
+                    tours = await getToursList.ExecuteForceRevalidateAsync(EstateId, token);
                 }
 
-                await RenderTours(tours);
+                await RenderTours(tours, token);
             }
             catch (NetworkException)
             {
@@ -104,30 +106,31 @@ namespace App.Presentation.BadgesComponents
         
         async UniTask RefreshEstates()
         {
+            var token = processCancellationTokenSource.Token;
             try
             {
                 Estate[] estates;
                 if (isDemo)
                 {
-                    estates = await getPortfolioEstates.ExecuteAsync(processCancellationTokenSource.Token);
+                    estates = await getPortfolioEstates.ExecuteAsync(token);
                 }
                 else
                 {
-                    estates = await getEstates.ExecuteAsync(processCancellationTokenSource.Token);
+                    estates = await getEstates.ExecuteAsync(token);
                 }
 
-                await RenderEstates(estates);
+                await RenderEstates(estates, token);
                 
                 if (isDemo)
                 {
-                    estates = await getPortfolioEstates.ExecuteForceRevalidateAsync(processCancellationTokenSource.Token);
+                    estates = await getPortfolioEstates.ExecuteForceRevalidateAsync(token);
                 }
                 else
                 {
-                    estates = await getEstates.ExecuteForceRevalidateAsync(processCancellationTokenSource.Token);
+                    estates = await getEstates.ExecuteForceRevalidateAsync(token);
                 }
                 
-                await RenderEstates(estates);
+                await RenderEstates(estates, token);
             }
             catch (NetworkException)
             {
@@ -176,7 +179,7 @@ namespace App.Presentation.BadgesComponents
             }
         }
 
-        private async UniTask RenderTours(TourBadge[] tours)
+        private async UniTask RenderTours(TourBadge[] tours, CancellationToken token)
         {
             // Preview paths are resolved against the configured base URL; an absolute preview path
             // replaces it entirely.
@@ -195,6 +198,8 @@ namespace App.Presentation.BadgesComponents
                     Model = tour
                 };
             }).ToArray();
+            // A Refresh made while the previews loaded renders its own list instead.
+            token.ThrowIfCancellationRequested();
 
             badgesController.Refresh(
                 tourBadgeCreator,
@@ -209,7 +214,7 @@ namespace App.Presentation.BadgesComponents
         /// <summary>
         /// Same rendering as tours, but Processing is left as set by Refresh.
         /// </summary>
-        private async UniTask RenderEstates(Estate[] estates)
+        private async UniTask RenderEstates(Estate[] estates, CancellationToken token)
         {
             var baseUri = new Uri(Configuration.Value<string>(Cfg.AppDomain), UriKind.Absolute);
 
@@ -224,6 +229,7 @@ namespace App.Presentation.BadgesComponents
                     Model = estate
                 };
             }).ToArray();
+            token.ThrowIfCancellationRequested();
 
             badgesController.Refresh(
                 estateBadgeCreator, 

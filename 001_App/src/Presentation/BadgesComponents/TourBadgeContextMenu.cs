@@ -42,6 +42,7 @@ namespace App.Presentation.BadgesComponents
         [SerializeField]
         private TextMeshProUGUI deleteText;
         private TourBadgeExtraBehaviour extra;
+        private IDisposable statusSubscription;
         public void Attach(Vector3 position, TourBadgeExtraBehaviour ex)
         {
             gameObject.SetActive(true);
@@ -56,9 +57,10 @@ namespace App.Presentation.BadgesComponents
                 gameObject.SetActive(false);
             });
 
-            // Each Attach adds a subscription that is never disposed, so earlier badges keep
-            // driving the buttons whenever their status changes.
-            extra.ExtraStat.Subscribe(status =>
+            // Each Attach replaces the status subscription, so only the attached badge drives the
+            // buttons.
+            statusSubscription?.Dispose();
+            statusSubscription = extra.ExtraStat.Subscribe(status =>
             {
                 switch (status)
                 {

@@ -29,13 +29,12 @@ namespace App.Presentation.BadgesComponents
 
         public static void Bind(TourBadgeView badge, TourBadgeBindPayload data)
         {
-            // Title and Preview are set before the null check below.
-            badge.Title = data.Title;
-            badge.Preview = data.Preview;
-            
             if (badge == null)
                 // Датаконтекст не биндабле из-за прерванного OnDestroy-вызова.
                 return;
+
+            badge.Title = data.Title;
+            badge.Preview = data.Preview;
 
             // Вручную внедряем данные о модельке.
             badge.GetComponent<TourBadgeExtraBehaviour>().BindTourBadge(data.Model);

@@ -12,12 +12,15 @@ namespace App.Presentation
     {
         [SerializeField] private RaycastInput raycastInput;
         [SerializeField] private RectTransform panel;
+        private System.IDisposable pointerClick;
 
         private void Start()
         {
             DataSource.Where(source => source != null).Subscribe(source =>
             {
-                raycastInput.Click.Subscribe(v2 => source.Click.Execute(v2)).AddTo(this);
+                // A new source takes the pointer clicks over from the earlier one.
+                pointerClick?.Dispose();
+                pointerClick = raycastInput.Click.Subscribe(v2 => source.Click.Execute(v2)).AddTo(this);
                 Expand.Execute();
             });
         }

@@ -14,9 +14,9 @@ namespace App.Presentation.PageView
 		[SerializeField] private ScrollRect scrollRect;
 
 		/// <summary>
-		/// Индекс текущей станицы
+		/// Индекс текущей станицы; -1, no page, until Refresh makes pages.
 		/// </summary>
-		public int CurrentPageIndex { get; private set; }
+		public int CurrentPageIndex { get; private set; } = -1;
 
 		public event Action<int> OnPageIndexChanged;
 		public event Action OnDataRefreshed;
@@ -76,6 +76,7 @@ namespace App.Presentation.PageView
 
 			if (dataSource.PagesCount < 1)
 			{
+				OnDataRefreshed?.Invoke();
 				return;
 			}
 

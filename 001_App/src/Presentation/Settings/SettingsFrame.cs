@@ -120,8 +120,13 @@ namespace App.Presentation.Settings
             
             teleportDistance.onEndEdit.AsObservable().Subscribe(value =>
             {
-                // Throws on text that is not an invariant-culture number.
-                this.Set(Cfg.TeleportDistance, float.Parse(value, CultureInfo.InvariantCulture));
+                // Text that is not an invariant-culture number goes back to the saved distance.
+                if (!float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var distance))
+                {
+                    distance = Configuration.Value<float>(Cfg.TeleportDistance);
+                    teleportDistance.text = distance.ToString(CultureInfo.InvariantCulture);
+                }
+                this.Set(Cfg.TeleportDistance, distance);
             });
         }
 

@@ -32,6 +32,7 @@ namespace App.Presentation.Settings
         private ObserveLogoutHack observeLogoutHack;
 
         private IObservable<Unit> click;
+        private IDisposable clickSubscription;
 
         void Awake()
         {
@@ -44,16 +45,17 @@ namespace App.Presentation.Settings
         }
 
         /// <summary>
-        /// Each call adds a new one-shot click subscription, so one click does either the logout or
-        /// the login.
+        /// Each call replaces the one-shot click subscription, so one click does either the logout
+        /// or the login.
         /// </summary>
         private void UpdateState()
         {
+            clickSubscription?.Dispose();
             if (authService.HasAuth)
             {
                 title.text = Localization.Localized(R.SettingFrameLoggedInAs_f, authService.Credentials);
                 btnText.text = Localization.Localized(R.SettingFrameLogout);
-                click.Take(1).Subscribe(async unit =>
+                clickSubscription = click.Take(1).Subscribe(async unit =>
                 {
                     await logoutUseCase.ExecuteAsync();
                     observeLogoutHack.logout.Execute();
@@ -65,7 +67,7 @@ namespace App.Presentation.Settings
             {
                 title.text = Localization.Localized(R.SettingFrameNotLogged);
                 btnText.text = Localization.Localized(R.SettingFrameLogin);
-                click.Take(1).Subscribe(unit =>
+                clickSubscription = click.Take(1).Subscribe(unit =>
                 {
                     monitorSpaceRouter.OpenAuthModal();
                 });

@@ -38,6 +38,7 @@ namespace App.Presentation.TabBarComponent
                 return;
             }
 
+            Destroy();
             Create();
         }
 

@@ -88,9 +88,9 @@ namespace App.Presentation.ToastComponent
         public async void Show(float durationInSec)
         {
             // Example: with a duration of 2 the wait after the fade is 1.7 seconds; with 0.2 the
-            // duration becomes 0, the wait would be negative, and the hide starts straight after
-            // the fade-in.
-            if (durationInSec < FadeDuration) durationInSec = 0;
+            // duration becomes the fade's, the wait is 0, and the hide starts straight after the
+            // fade-in.
+            if (durationInSec < FadeDuration) durationInSec = FadeDuration;
 
             try
             {

@@ -26,7 +26,7 @@ namespace App.Presentation.Widgets
         [ContextMenu("ResetScroll")]
         private void ResetScroll()
         {
-            Content.anchoredPosition = new Vector3(Content.position.x, 0);
+            Content.anchoredPosition = new Vector2(Content.anchoredPosition.x, 0);
         }
         /// <summary>
         /// Rebuilds the list: old widgets and their click subscription are removed first, so clicks

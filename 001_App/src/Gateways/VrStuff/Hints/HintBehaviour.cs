@@ -60,8 +60,9 @@ namespace App.Gateways.VrStuff.Hints
                     break;
                 
                 default:
-                    // Unknown headsets never show hints; the hint lists stay null, so HideAll
-                    // would throw on them.
+                    // Unknown headsets never show hints; their hint lists are empty, so HideAll
+                    // hides nothing.
+                    hintsLeft = hintsRight = System.Linq.Enumerable.Empty<Hint>();
                     isDisabledByError = true;
                     break;
             }

@@ -53,11 +53,10 @@ namespace App.Gateways.VrStuff.Hints
             if (model.ready.Value)
             {
                 ReadyToHint.Value = true;
-                return;
             }
 
             // The waiter keeps firing on each later ready, not only once, until OnDisable disposes
-            // it.
+            // it, so a model lost and loaded again while enabled is ready to hint again.
             modelReadyWaiter = model.ready.Where(x => x).Subscribe(_ =>
             {
                 ReadyToHint.Value = true;
