@@ -178,6 +178,13 @@ namespace Core {
             }
             Debug.Log($"Point {tourPoint.Id}");
             transaction.End();
+
+            // A point picked while the start move ran was buffered; it runs now.
+            if (bufferedPoint.HasValue) {
+                var bpoint = bufferedPoint.Value;
+                bufferedPoint = null;
+                await DoTransaction(bpoint);
+            }
         }
 
         /// <summary>
@@ -205,7 +212,8 @@ namespace Core {
                         await interrupter.GetInterruption(tourPoint, cancellationToken: cancellationTokenSource.Token);
                     }
                 }
-                catch (InterruptionAbortException e) {
+                catch (Exception e) when (!(e is OperationCanceledException)) {
+                    // Any failure of an interrupter aborts the move and ends its transaction.
                     InterruptionSubject.OnNext(false);
                     Debug.LogException(e);
                     var msg = "ABORT Transaction : " + e.Message;
@@ -220,9 +228,11 @@ namespace Core {
                     // Unlike the immediate move, the point is set before the move modules start.
                     pointCtrl.CurrentPoint.Value = tourPoint;
                     await UniTask.WhenAll(moveModules.Select(m => m.OnMoveToPoint(tourPoint, cancellationToken: cancellationTokenSource.Token)));
-                } catch (Exception e) {
+                } catch (Exception e) when (!(e is OperationCanceledException)) {
+                    // A failed move ends its transaction, so later moves run instead of waiting.
                     Console.WriteLine(e);
-                    throw;
+                    transaction.End();
+                    return;
                 }
                 
                 // After Dispose, cancellation ends the method here and the outer catch handles it.

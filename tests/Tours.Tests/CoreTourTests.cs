@@ -4,6 +4,7 @@ using System.Linq;
 using Core;
 using Core.Utils.ModelImport;
 using Core.Utils.TourMetaDataDeserializing;
+using UniRx.Async;
 using UnityEngine;
 using Xunit;
 
@@ -56,6 +57,13 @@ namespace Tours.Tests
                 floor.uv.Take(6));
             Assert.Equal(new Bounds(new Vector3(3, 1.5f, 1.5f), new Vector3(6, 3, 3)), floor.bounds);
             Assert.Equal(Vector3.up, floor.normals[0]);
+
+            // The same file ending on a face line, with a smoothing line before the second group.
+            var variant = lines.Take(lines.Length - 1).ToList();
+            variant.Insert(variant.IndexOf("g floor2"), "s off");
+            var (variantObjects, _) = ObjParser.ParseObjects(variant.ToArray());
+            Assert.Equal(objects.Select(o => (o.ObjectGroup, o.MaterialName, o.Polygons.Count)),
+                variantObjects.Select(o => (o.ObjectGroup, o.MaterialName, o.Polygons.Count)));
         }
 
         [Fact]
@@ -65,6 +73,8 @@ namespace Tours.Tests
 
             t.Tour.RawPoint.OnNext(t.Meta.Points[2].Position + new Vector3(0.3f, 0.2f, 0f));
             Frames.Until(() => Vector3.Distance(t.Regular.Spectator.Position, t.Meta.Points[2].Position) < 0.01f, "the move to point 2");
+            Frames.Await(() => UniTask.Delay(TimeSpan.FromSeconds(0.5)));
+            Assert.Equal(t.Meta.Points[2].Position.x, t.Regular.Spectator.Position.x);
             Assert.Equal(2, t.Tour.CurrentTourPoint.Id);
             Assert.Equal(t.Faces(2), Enumerable.Range(0, 6).Select(t.Face));
             Assert.Equal(0, t.Fader.Calls);
@@ -72,6 +82,14 @@ namespace Tours.Tests
             t.Tour.MoveTowards.OnNext(new Vector3(-1f, 0.5f, 0.1f));
             Frames.Until(() => t.Tour.CurrentTourPoint.Id == 1 &&
                 Vector3.Distance(t.Regular.Spectator.Position, t.Meta.Points[1].Position) < 0.01f, "the move back to point 1");
+
+            // A move that fails in a module (a jump with no fader) ends, and the next move runs.
+            t.Regular.fader = null;
+            t.Regular.teleportationDistance = 1f;
+            t.Tour.RawPoint.OnNext(t.Meta.Points[2].Position);
+            Frames.Until(() => t.Tour.CurrentTourPoint.Id == 2, "the failed jump");
+            t.Regular.teleportationDistance = 8f;
+            t.MoveTo(1);
         }
     }
 }

@@ -70,7 +70,10 @@ namespace Tours.Tests
             Assert.True(manager.tvMap.Count > 0);
             Assert.Equal(TourPlayingStatus.Playing, state.Get());
             Assert.Null(tour.GetModule<Core.TourModules.BinocularModule.BinocularModule>());
+            // A point picked while the tour still moves to its start is gone to next.
+            tour.RawPoint.OnNext(Point2);
             Frames.Until(() => Face(tour) != null, "the online faces");
+            Frames.Until(() => tour.CurrentTourPoint.Id == 2, "the point picked during the start");
 
             scene.Get<StopTourUseCase>().Execute();
             Assert.Null(changes.Last());
@@ -161,9 +164,12 @@ namespace Tours.Tests
             var tour = StartTour(scene);
             var spectator = Spectator(tour);
             var box = scene.Find<CamBox>("CamBox");
+            var point1Face = Face(tour);
 
             scene.Do("key W");
             Frames.Until(() => tour.CurrentTourPoint.Id == 2 && box.currentState == CamBox.BoxState.Clear, "the jump to point 2");
+            // The jump gives the first point's faces back.
+            Assert.True(point1Face == null);
 
             var black = false;
             var slid = false;
@@ -187,6 +193,13 @@ namespace Tours.Tests
             var doll = tour.GetModule<DollhouseModule>();
             var eye = tour.AttachablesContainer;
 
+            // The model's textures fail to load once: the view stays as it was, and opens next time.
+            var room = System.IO.Path.Combine(scene.Service.Folder, "files", "tours", "1", "room1.jpg");
+            var image = System.IO.File.ReadAllBytes(room);
+            System.IO.File.Delete(room);
+            scene.Do("key Return");
+            scene.Do("wait 1");
+            System.IO.File.WriteAllBytes(room, image);
             scene.Do("key Return");
             Frames.Until(() => doll.IsInDollhouse, "the dollhouse");
             var orbit = eye.position;

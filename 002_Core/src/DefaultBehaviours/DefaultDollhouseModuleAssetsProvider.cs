@@ -43,10 +43,10 @@ namespace Core.DefaultBehaviours
                                         .Split('\n');
                 return MaterialLibraryImporter.GetMaterialLibrary(data);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 // Wraps download and parse failures into one exception, with the cause kept as the
-                // inner exception.
+                // inner exception; a cancellation stays one.
                 throw new Exception("Getting material library exception", ex);
             }
         }

@@ -16,12 +16,15 @@ namespace Core.DefaultBehaviours
     {
         public static async UniTask<string> Get(Uri uri, CancellationToken cancellationToken)
         {
-            var f = await UnityWebRequest.Get(uri)
-                .SendWebRequest()
-                .ConfigureAwait(null, PlayerLoopTiming.Update, cancellationToken);
-            // HTTP and network errors are turned into exceptions before the body is read.
-            f.ThrowIfError();
-            return Encoding.UTF8.GetString(f.downloadHandler.data);
+            using (var request = UnityWebRequest.Get(uri))
+            {
+                var f = await request
+                    .SendWebRequest()
+                    .ConfigureAwait(null, PlayerLoopTiming.Update, cancellationToken);
+                // HTTP and network errors are turned into exceptions before the body is read.
+                f.ThrowIfError();
+                return Encoding.UTF8.GetString(f.downloadHandler.data);
+            }
         }
     }
 }

@@ -17,11 +17,15 @@ namespace Core.DefaultBehaviours
     {
         public static async UniTask<Texture2D> Get(Uri uri, CancellationToken cancellationToken = default)
         {
-            var future = await UnityWebRequestTexture.GetTexture(uri)
-                .SendWebRequest()
-                .ConfigureAwait(null, PlayerLoopTiming.Update, cancellationToken);
-            future.ThrowIfError();
-            var extractedTexture = DownloadHandlerTexture.GetContent(future);
+            Texture2D extractedTexture;
+            using (var request = UnityWebRequestTexture.GetTexture(uri))
+            {
+                var future = await request
+                    .SendWebRequest()
+                    .ConfigureAwait(null, PlayerLoopTiming.Update, cancellationToken);
+                future.ThrowIfError();
+                extractedTexture = DownloadHandlerTexture.GetContent(future);
+            }
             extractedTexture.anisoLevel = 1;
             // Clamping stops bilinear filtering from sampling the opposite edge, which would show
             // as seams between cube faces.

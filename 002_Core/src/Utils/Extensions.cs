@@ -49,7 +49,8 @@ namespace Core.Utils {
                 },
                 position => {
                     // Any seek reopens the file and decoding restarts from the beginning, whatever
-                    // position is asked for.
+                    // position is asked for; the old decoder closes its file.
+                    mpegFile.Dispose();
                     mpegFile = new MpegFile(filename);
                 }
             );
@@ -70,6 +71,7 @@ namespace Core.Utils {
                 position => {
                     // Rewinds by decoding the same byte array again, so it must stay unchanged
                     // while the clip lives.
+                    mpegFile.Dispose();
                     mpegFile = new MpegFile(new MemoryStream(bytes));
                 }
             );

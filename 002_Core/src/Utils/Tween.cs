@@ -42,7 +42,8 @@ namespace Core.Utils {
                 // On cancellation it throws OperationCanceledException, leaving the last value it
                 // applied.
                 cancellationToken.ThrowIfCancellationRequested();
-                time += Time.deltaTime;
+                // Held at the duration, so the last step lands exactly on the target.
+                time = Mathf.Min(time + Time.deltaTime, duration);
 
                 var t = InOutCubicEase(time, duration);
                 setter(eval(t));

@@ -50,10 +50,20 @@ namespace Core.TourModules.AudioModule
             if (clip == null)
                 return null;
 
+            // A manager disposed during the load keeps no new source, and the clip goes back.
+            if (cts == null)
+            {
+                assets.FreeClip(clip);
+                return null;
+            }
+
             // Checked again after the await because another call for the same key may have created
-            // the source meanwhile, which would make Add throw.
+            // the source meanwhile, which would make Add throw; the clip loaded twice goes back.
             if (sources.ContainsKey(name))
+            {
+                assets.FreeClip(clip);
                 return sources[name];
+            }
             
             var source = new GameObject().AddComponent<AudioSource>();
             source.clip = clip;

@@ -51,6 +51,7 @@ namespace Core.TourModules.BinocularModule
         private void Foo(TourPoint point)
         {
             assets.FreeTextures(0, toFreeCubemaps.leftTextures, toFreeCubemaps.rightTextures);
+            toFreeCubemaps = default;
             binocularMaterial.ApplyCubemaps(cubemaps.leftTextures, cubemaps.rightTextures, point.Rotation);
             Tween01(Token);
         }
@@ -58,21 +59,26 @@ namespace Core.TourModules.BinocularModule
         public async UniTask GetInterruption(TourPoint point, CancellationToken cancellationToken)
         {
             if (IsPseudoOnly) return;
+            var left = assets.GetTexturesForPointLeftEyeAsync(point.Id, cancellationToken);
+            var right = assets.GetTexturesForPointRightEyeAsync(point.Id, cancellationToken);
 
             try
             {
-                var (t1, t2) = await UniTask.WhenAll(
-                    assets.GetTexturesForPointLeftEyeAsync(point.Id, cancellationToken),
-                    assets.GetTexturesForPointRightEyeAsync(point.Id, cancellationToken)
-                );
+                var (t1, t2) = await UniTask.WhenAll(left, right);
             
                 // Keeps the previous pair so it can be freed after the fade-out, while the new
-                // pair is shown.
-                toFreeCubemaps = cubemaps;
+                // pair is shown. A pair still pending means the last move never swapped its pair
+                // in: that unshown pair is freed, and the shown one stays pending.
+                if (toFreeCubemaps.leftTextures != null || toFreeCubemaps.rightTextures != null)
+                    assets.FreeTextures(0, cubemaps.leftTextures, cubemaps.rightTextures);
+                else
+                    toFreeCubemaps = cubemaps;
                 cubemaps = (t1, t2);
             }
             catch (Exception)
             {
+                // The eye whose load succeeded gives its textures back, since the pair is dropped.
+                assets.FreeTextures(0, Loaded(left), Loaded(right));
                 throw new InterruptionAbortException("BinocularModule :: GetInterruption");
             }
         }
@@ -154,7 +160,11 @@ namespace Core.TourModules.BinocularModule
         public override void Dispose()
         {
             FreeCurrentTexturesBuffer();
+            base.Dispose();
         }
+
+        private static Texture2D[] Loaded(UniTask<Texture2D[]> eye) =>
+            eye.AsTask().IsCompletedSuccessfully ? eye.AsTask().Result : null;
 
         public void FreeCurrentTexturesBuffer()
         {

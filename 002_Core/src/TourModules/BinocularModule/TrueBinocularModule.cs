@@ -63,6 +63,7 @@ namespace Core.TourModules.BinocularModule
         private void Foo(TourPoint point)
         {
             assets.FreeTextures(0, toFreeCubemaps.left, toFreeCubemaps.right);
+            toFreeCubemaps = default;
 
             binocularMaterial.ApplyCubemaps(cubemaps.left, cubemaps.right, point.Rotation);
             Tween01(Token);
@@ -76,21 +77,27 @@ namespace Core.TourModules.BinocularModule
         public async UniTask GetInterruption(TourPoint point, System.Threading.CancellationToken cancellationToken)
         {
             (Texture2D[] left, Texture2D[] right) texturesPair;
+            var left = assets.GetTexturesForPointLeftEyeAsync(point.Id, cancellationToken);
+            var right = assets.GetTexturesForPointRightEyeAsync(point.Id, cancellationToken);
             
             try
             {
-                texturesPair = await UniTask.WhenAll(
-                    assets.GetTexturesForPointLeftEyeAsync(point.Id, cancellationToken),
-                    assets.GetTexturesForPointRightEyeAsync(point.Id, cancellationToken));
+                texturesPair = await UniTask.WhenAll(left, right);
             }
             catch (Exception)
             {
+                // The eye whose load succeeded gives its textures back, since the pair is dropped.
+                assets.FreeTextures(0, Loaded(left), Loaded(right));
                 throw new InterruptionAbortException($"{nameof(TrueBinocularModule)} :: {nameof(GetInterruption)}");
             }
             
             // Rotation happens only on success, so a failed load leaves the shown pair and the
-            // pending-free pair untouched.
-            toFreeCubemaps = cubemaps;
+            // pending-free pair untouched. A pair still pending means the last move never swapped
+            // its pair in: that unshown pair is freed, and the shown one stays pending.
+            if (toFreeCubemaps.left != null || toFreeCubemaps.right != null)
+                assets.FreeTextures(0, cubemaps.left, cubemaps.right);
+            else
+                toFreeCubemaps = cubemaps;
             cubemaps = texturesPair;
             return;
         }
@@ -174,7 +181,11 @@ namespace Core.TourModules.BinocularModule
         public override void Dispose()
         {
            FreeCurrentTexturesBuffer();
+           base.Dispose();
         }
+
+        private static Texture2D[] Loaded(UniTask<Texture2D[]> eye) =>
+            eye.AsTask().IsCompletedSuccessfully ? eye.AsTask().Result : null;
 
         public void FreeCurrentTexturesBuffer()
         {

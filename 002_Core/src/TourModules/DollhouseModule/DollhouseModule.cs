@@ -98,10 +98,21 @@ namespace Core.TourModules.DollhouseModule
                 // ready, before the camera starts moving.
                 InterruptionSubject.OnNext(true);
                 strategy = new DollhouseMaterialStrategyForBatchedMeshes(baseComponent.MaterialController, assets);
-                await strategy.PullAssets(Token);
-                InterruptionSubject.OnNext(false);
-                // Short pause before the tween starts, 200 ms.
-                await UniTask.Delay(TimeSpan.FromMilliseconds(DelayBeforeTweenInMs), cancellationToken: Token);
+                try
+                {
+                    await strategy.PullAssets(Token);
+                    InterruptionSubject.OnNext(false);
+                    // Short pause before the tween starts, 200 ms.
+                    await UniTask.Delay(TimeSpan.FromMilliseconds(DelayBeforeTweenInMs), cancellationToken: Token);
+                }
+                catch (Exception)
+                {
+                    // A failed or cancelled load leaves the first-person view at rest, so moves
+                    // and the model view work again.
+                    InterruptionSubject.OnNext(false);
+                    transactionState.Value = DollhouseModuleTransactionState.ToRegularEnd;
+                    throw;
+                }
                 try
                 {
                     await ToDollhouse0(Token);

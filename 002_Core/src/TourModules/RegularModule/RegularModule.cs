@@ -75,8 +75,8 @@ namespace Core.TourModules.RegularModule
             // the previous point's textures are shown at the new position.
             matStrategy.ApplyCubemap(texturesBuffer, point.Position, point.Rotation);
             Spectator.transform.position = point.Position;
-            // Jumps the fraction to 1 so only the new cube is visible; unlike Tween01 this does
-            // not free the previous textures.
+            // Jumps the fraction to 1 so only the new cube is visible; like Tween01 this frees
+            // the previous textures.
             matStrategy.Tween01Immediately();
         }
 
@@ -214,6 +214,7 @@ namespace Core.TourModules.RegularModule
         public void Tween01Immediately()
         {
             SetFraction(1f);
+            freeCubemaps(previousState.Textures);
         }
 
         private void SetFraction(float value)

@@ -39,11 +39,11 @@ namespace Core.Utils.ModelImport
                 {
                     vertexDataBuffer.AddVertex(ObjImportUtils.GetVector3(parseResult));
                     // Consecutive same-type lines are consumed in an inner loop; line-- undoes the
-                    // final step because the for loop increments again. A file ending in a v or vt
-                    // line reads past the end and throws IndexOutOfRange.
+                    // final step because the for loop increments again. The run also ends at the
+                    // end of the file.
                     line++;
                     
-                    while (OnTheFlow(Flow.Vertex, raw[line]))
+                    while (line < raw.Length && OnTheFlow(Flow.Vertex, raw[line]))
                     {
                         parseResult = OptimizeAndCut(raw[line]);
                         vertexDataBuffer.AddVertex(ObjImportUtils.GetVector3(parseResult));
@@ -55,7 +55,7 @@ namespace Core.Utils.ModelImport
                 {
                     vertexDataBuffer.AddTexCoord(ObjImportUtils.GetVector2(parseResult));
                     line++;
-                    while (OnTheFlow(Flow.Texcoord, raw[line]))
+                    while (line < raw.Length && OnTheFlow(Flow.Texcoord, raw[line]))
                     {
                         parseResult = OptimizeAndCut(raw[line]);
                         vertexDataBuffer.AddTexCoord(ObjImportUtils.GetVector2(parseResult));
@@ -79,12 +79,18 @@ namespace Core.Utils.ModelImport
                     currentObjectBuffer.Polygons.Enqueue(ObjImportUtils.GetPolygon(parseResult));
                     line++;
                     // IsMstu skips smoothing ('s') and empty lines inside a face run by advancing
-                    // line itself; the bounds check then stops at file end.
-                    while (OnTheFlow(Flow.Face, raw[line]) || IsMstu(raw[line], ref line))
+                    // line itself; the bounds checks then stop at file end, and a line after a
+                    // skipped one is parsed only if it is a face.
+                    while (line < raw.Length && (OnTheFlow(Flow.Face, raw[line]) || IsMstu(raw[line], ref line)))
                     {
                         if (line >= raw.Length)
                         {
                             break;
+                        }
+
+                        if (!OnTheFlow(Flow.Face, raw[line]))
+                        {
+                            continue;
                         }
 
                         parseResult = OptimizeAndCut(raw[line]);
