@@ -31,6 +31,10 @@ namespace Tours.Tests
             Assert.False(app.Api.HasAuth);
 
             SignIn(app);
+            // A later error keeps its own errors to itself.
+            Assert.Throws<VelvovexErrorException>(() => Frames.Await(() =>
+                new GetToursList(app.Api, app.StringCache, new ProjectDependencyMonoInstaller.JsonConverter<TourBadge[]>()).ExecuteAsync(10)));
+            Assert.Equal("Wrong email or password", wrong.Message);
             Assert.Equal("token-anna", app.Api.Token);
             Assert.Equal("token-anna", PlayerPrefs.GetString("token"));
             Assert.Equal("token-anna", app.NewApi().Token);
@@ -106,6 +110,14 @@ namespace Tours.Tests
             Assert.True(app.Database.Get(1).Value.IsOffline);
             var model = Frames.Await(() => app.BinaryCache.Get(new Uri(files[0])));
             Assert.Equal(File.ReadAllBytes(Path.Combine(TestData.FilesRoot, "tours/1/model.obj")), model);
+
+            // A file the service loses on the way fails the download, and the tour is not offline.
+            SignIn(app);
+            var other = app.Queue.Enqueue(new CacheTourFilesParams { TourId = 2, AuthToken = app.Api.Token });
+            other.Progress.Subscribe(p => { if (p > 0) File.Delete(Path.Combine(app.Service.Folder, "files", "tours", "2", "512", "5-5.jpg")); });
+            Frames.Until(() => app.Queue.Get(2) == null, "the download of tour 2");
+            Assert.Equal(Status.Faulted, other.Status.Value);
+            Assert.False(app.Database.Get(2).Value.IsOffline);
         }
 
         [Fact]

@@ -106,18 +106,24 @@ namespace Domain.UseCases {
                 // other tour keeps them.
                 linker.LinkBunch(args.TourId, files.Except(files2).Select(uri => uri.AbsoluteUri));
                     
-                // Share already present, e.g. 40 files with 10 missing gives (40-10)/40*100 = 75.
-                report.Progress.Value = (int)(((float)(length - count) / length) * 100);
+                // Share already present, e.g. 40 files with 10 missing gives (40-10)/40*100 = 75;
+                // a tour without files has them all.
+                report.Progress.Value = length == 0 ? 100 : (int)(((float)(length - count) / length) * 100);
                 
                 Debug.Log($"len {length}");
 
                 foreach (var uri in files2) {
                     report.ThrowIfCancellationRequested();
                     
-                    var uwr = await UnityWebRequest.Get(uri).SendWebRequest();
-                    // The file is stored before it is linked, so a link is added only for data
-                    // already in the cache.
-                    binaryCache.Put(uri, uwr.downloadHandler.data, true);
+                    using (var request = UnityWebRequest.Get(uri))
+                    {
+                        var uwr = await request.SendWebRequest();
+                        // A file that failed to arrive fails the download instead of being cached.
+                        uwr.ThrowIfError();
+                        // The file is stored before it is linked, so a link is added only for data
+                        // already in the cache.
+                        binaryCache.Put(uri, uwr.downloadHandler.data, true);
+                    }
 
                     // DeleteTourCache uses these links to decide which files may be removed.
                     linker.Link(args.TourId, uri.AbsoluteUri);

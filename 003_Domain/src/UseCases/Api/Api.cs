@@ -183,11 +183,14 @@ namespace Domain.UseCases.Api
 		/// </summary>
 		private async UniTask<string> GetStringAsync(string uri)
 		{
-			UnityWebRequest uwr = await UnityWebRequest.Get(apiDomain + uri).SendWebRequest();
+			using (var request = UnityWebRequest.Get(apiDomain + uri))
+			{
+				UnityWebRequest uwr = await request.SendWebRequest();
 
-			uwr.ThrowIfError();
+				uwr.ThrowIfError();
 
-			return uwr.downloadHandler.text;
+				return uwr.downloadHandler.text;
+			}
 		}
 
 		public UniTask<string> EstatesDotGetListAsync(string authToken)

@@ -13,8 +13,8 @@ namespace Domain.UseCases.Api.Server
 		}
 
 		/// <summary>
-		/// Returns null when the JSON does not match the errors model; callers treat null as no
-		/// error.
+		/// Returns null when the text is not JSON or does not match the errors model; callers
+		/// treat null as no error.
 		/// </summary>
 		public static IEnumerable<App.Gateways.Server.VelvovexError> Deserialize(string json)
 		{
@@ -22,18 +22,18 @@ namespace Domain.UseCases.Api.Server
 			{
                 return JsonConvert.DeserializeObject<VelvovexErrorsModel>(json).errors;
             }
-			catch (JsonSerializationException)
+			catch (JsonException)
 			{
 				return null;
 			}
 		}
 
 		/// <summary>
-		/// Passes Deserialize's result straight through, including null.
+		/// Passes Deserialize's result through; JSON without errors gives an exception with none.
 		/// </summary>
 		public static VelvovexErrorException DeserializeAsException(string json)
 		{
-			return new VelvovexErrorException(Deserialize(json));
+			return new VelvovexErrorException(Deserialize(json) ?? new App.Gateways.Server.VelvovexError[0]);
 		}
 
 		/// <summary>

@@ -8,9 +8,9 @@ namespace Domain.UseCases.Api.Server
 	public class VelvovexErrorException : System.Exception
 	{
 		/// <summary>
-		/// Static: each new exception replaces the list seen by all earlier instances.
+		/// This exception's own errors.
 		/// </summary>
-		public static List<VelvovexError> ErrorsList;
+		public List<VelvovexError> ErrorsList;
 
 		public VelvovexErrorException(IEnumerable<VelvovexError> errors)
 		{
@@ -18,9 +18,9 @@ namespace Domain.UseCases.Api.Server
 		}
 
 		/// <summary>
-		/// Messages are concatenated without separators.
+		/// Messages are concatenated without separators; no errors give an empty message.
 		/// </summary>
-		public override string Message => ErrorsList.Select(error => error.Message).Aggregate(string.Concat);
+		public override string Message => string.Concat(ErrorsList.Select(error => error.Message));
 
 		/// <summary>
 		/// First and FirstCode require at least one error.
