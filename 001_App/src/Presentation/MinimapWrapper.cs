@@ -29,6 +29,8 @@ namespace App.Presentation
         /// </summary>
         protected MinimapImageType type;
 
+        private readonly CompositeDisposable sourceSubscriptions = new CompositeDisposable();
+
         /// <summary>
         /// Counts the texture loads started, so only the latest one sets the view.
         /// </summary>
@@ -48,20 +50,21 @@ namespace App.Presentation
                 SyncMinimapTexture();
             });
 
-            // Each new source gets its own subscriptions; those made for an earlier source are not
-            // disposed here.
+            // Each new source gets its own subscriptions; those made for an earlier source are
+            // disposed first.
             DataSource
                 .Where(source => source != null)
                 .Subscribe(source =>
                 {
-                    DataSource.Value.MarkerPosition.Subscribe(v2 => { marker.Position = v2; });
-                    DataSource.Value.MarkerRotation.Subscribe(q => { marker.Rotation = q; });
+                    sourceSubscriptions.Clear();
+                    DataSource.Value.MarkerPosition.Subscribe(v2 => { marker.Position = v2; }).AddTo(sourceSubscriptions);
+                    DataSource.Value.MarkerRotation.Subscribe(q => { marker.Rotation = q; }).AddTo(sourceSubscriptions);
                     DataSource.Value.Floor.Subscribe(i =>
                     {
                         // A floor change reloads the image, including the initial value a
                         // ReactiveProperty emits on subscribe.
                         SyncMinimapTexture();
-                    });
+                    }).AddTo(sourceSubscriptions);
 
                     floorSelector.SetFloors(DataSource.Value.Floors);
                 });

@@ -37,10 +37,13 @@ namespace App.Violation
             {
                 // Faces load from streamingAssets/{extra}/0.png through 5.png, one request at a
                 // time and in index order.
-                var request = UnityWebRequestTexture.GetTexture(Path.Combine(Application.streamingAssetsPath, $"{extra}/{i}.png"));
-                await request.SendWebRequest();
+                Texture2D texture2D;
+                using (var request = UnityWebRequestTexture.GetTexture(Path.Combine(Application.streamingAssetsPath, $"{extra}/{i}.png")))
+                {
+                    await request.SendWebRequest();
 
-                var texture2D = DownloadHandlerTexture.GetContent(request);
+                    texture2D = DownloadHandlerTexture.GetContent(request);
+                }
                 // Clamp keeps face edges from sampling the opposite side of the texture, which
                 // would show as seams.
                 texture2D.wrapMode = TextureWrapMode.Clamp;

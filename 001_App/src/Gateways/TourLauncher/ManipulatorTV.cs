@@ -87,6 +87,10 @@ namespace App.Gateways.TourLauncher
                 }
                 
             }
+            else
+            {
+                hit = default;
+            }
             HandleLmb();
             HandleRmb();
         }
@@ -120,9 +124,9 @@ namespace App.Gateways.TourLauncher
             if (!Input.GetMouseButtonUp(0)) return;
             if (!dragLmb)
             {
-                // A release without a drag counts as a click and shoots at the last raycast hit
-                // point; this may be stale if the latest raycast missed.
-                if (!IsOverUI()) Shot.Execute(hit.point);
+                // A release without a drag counts as a click and shoots at this frame's raycast hit
+                // point; a ray that hit nothing shoots nowhere.
+                if (!IsOverUI() && hit.collider != null) Shot.Execute(hit.point);
             }
 
             dragLmb = false;

@@ -21,6 +21,7 @@ namespace App.Gateways.VrStuff
         private bool ModelLoaded;
         public bool scheduledHintEnabling = false;
         public bool hintsEnabled = false;
+        private UnityEngine.Events.UnityAction<SteamVR_RenderModel, bool> modelLoaded;
 
         void Start()
         {
@@ -31,7 +32,7 @@ namespace App.Gateways.VrStuff
                 return;
             }
 
-            SteamVR_Events.RenderModelLoaded.Listen((mdl, b) =>
+            SteamVR_Events.RenderModelLoaded.Listen(modelLoaded = (mdl, b) =>
             {
                 if (ModelLoaded)
                 {
@@ -59,6 +60,11 @@ namespace App.Gateways.VrStuff
                 {
                     DisableHints();
                 });
+        }
+
+        private void OnDestroy()
+        {
+            SteamVR_Events.RenderModelLoaded.Remove(modelLoaded);
         }
 
         public void EnableHints()

@@ -20,6 +20,8 @@ namespace App.Gateways.VrStuff
             // after model loaded, you can modify it, because partly models will reseted when loaded
             SteamVR_Events.RenderModelLoaded.Listen(modelLoaded = (SteamVR_RenderModel mdl, bool arg1) =>
             {
+                // A model that failed to load has no renderer to change.
+                if (!arg1) return;
                 // Changing the shared material affects every renderer that uses it, not one
                 // instance.
                 var material = mdl.GetComponentInChildren<MeshRenderer>().sharedMaterial;

@@ -37,7 +37,9 @@ namespace App.Presentation.ButtonsBarComponents
                 // True shows spriteTrue, false shows spriteFalse, so callers pick which sprite
                 // means which state.
                 image.sprite = value ? spriteTrue : spriteFalse;
-            });
+            }).AddTo(go);
+            // The property was made for this toggle, so its polling ends with the toggle too.
+            (prop as IDisposable)?.AddTo(go);
 
             return toggle;
         }

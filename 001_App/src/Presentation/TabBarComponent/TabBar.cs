@@ -42,6 +42,11 @@ namespace App.Presentation.TabBarComponent
             Create();
         }
 
+        private void OnDestroy()
+        {
+            tabClickDisposable.Clear();
+        }
+
         private void Destroy()
         {
             foreach (var tab in tabs)

@@ -45,6 +45,11 @@ namespace App.Presentation.ToastComponent
             background.material = new Material(toastBackgroundMaterialReference);
         }
 
+        private void OnDestroy()
+        {
+            Destroy(background.material);
+        }
+
         /// <summary>
         /// Присваиваем данные из DTO
         /// </summary>

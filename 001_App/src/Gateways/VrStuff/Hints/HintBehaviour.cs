@@ -118,8 +118,10 @@ namespace App.Gateways.VrStuff.Hints
 
             if (hintMode == HintMode.Once)
             {
-                // Only the key's presence is checked in Start, so an empty value is enough.
+                // Only the key's presence is checked in Start, so an empty value is enough; this
+                // launch stops showing them at once.
                 PlayerPrefs.SetString(HintOnceKey, string.Empty);
+                isDisabledByOnce = true;
             }
 
             if (hintMode == HintMode.OncePerLaunch)

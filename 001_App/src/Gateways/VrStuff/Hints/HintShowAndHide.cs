@@ -83,6 +83,7 @@ namespace App.Gateways.VrStuff.Hints
                 // Destroys the per-element copy before putting the stored material back.
                 Destroy(childMesh.material);
                 childMesh.material = materialHolder.material;
+                Destroy(materialHolder);
             }
         }
     }
