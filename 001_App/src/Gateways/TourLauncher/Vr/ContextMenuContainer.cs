@@ -35,7 +35,7 @@ namespace App.Gateways.TourLauncher.Vr
                         // Reattaching before activation keeps the menu from appearing for one
                         // frame on the other hand.
                         contextMenuAttacher.AttachTo(left.transform);
-                        wrapper.BottomRightAlign2();
+                        wrapper.BottomRightAlign();
                         wrapper.gameObject.SetActive(true);
                     }
                     else
@@ -51,7 +51,7 @@ namespace App.Gateways.TourLauncher.Vr
                     {
                         contextMenuAttacher.AttachTo(right.transform);
                         // The right hand aligns bottom-left and the left hand aligns bottom-right.
-                        wrapper.BottomLeftAlign2();
+                        wrapper.BottomLeftAlign();
                         wrapper.gameObject.SetActive(true);
                     }
                     else

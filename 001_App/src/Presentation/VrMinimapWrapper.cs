@@ -28,11 +28,11 @@ namespace App.Presentation
         /// <summary>
         /// The panel hangs below the hand and to its right, for the left hand.
         /// </summary>
-        public void BottomRightAlign2() => panel.pivot = new Vector2(0f, 1f);
+        public void BottomRightAlign() => panel.pivot = new Vector2(0f, 1f);
 
         /// <summary>
         /// The panel hangs below the hand and to its left, for the right hand.
         /// </summary>
-        public void BottomLeftAlign2() => panel.pivot = new Vector2(1f, 1f);
+        public void BottomLeftAlign() => panel.pivot = new Vector2(1f, 1f);
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace App.Presentation.PageView
 {
-	public class PageViewExxtendedExtraControls : MonoBehaviour, IScrollHandler
+	public class PageViewExtendedExtraControls : MonoBehaviour, IScrollHandler
 	{
 		[SerializeField] private PageView pageView;
 		

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace App.Presentation
 {
-    public class ContainerForAnimatedUiEnitites : MonoBehaviour, IContainer<IAnimatedUiEntity>
+    public class ContainerForAnimatedUiEntities : MonoBehaviour, IContainer<IAnimatedUiEntity>
     {
         private IAnimatedUiEntity previous;
         private IAnimatedUiEntity current;
