@@ -30,9 +30,9 @@ namespace App.Di
 			Container.Bind<ITourLauncherService>().FromComponentInHierarchy().AsSingle().NonLazy();
 			Container.Bind<IInterruptionNotificator>().FromComponentInHierarchy().AsSingle().NonLazy();
 
-			BindViaAsCachedSingle<ITourStateObservableRepository, Gateways.TourStateObservableRepository>();
-			BindViaAsCachedSingle<ICurrentUserStorage, CurrentUserStorage>();
-			BindViaAsCachedSingle<ICurrentMetaRepository, Gateways.TourMetaDataRepository.CurrentMetaRepository>();
+			BindAsSingle<ITourStateObservableRepository, Gateways.TourStateObservableRepository>();
+			BindAsSingle<ICurrentUserStorage, CurrentUserStorage>();
+			BindAsSingle<ICurrentMetaRepository, Gateways.TourMetaDataRepository.CurrentMetaRepository>();
 
 			Container.Bind<HasHeadsetRepository>().AsSingle();
 			Container.Bind<IsDemoTourService>().AsSingle();
@@ -49,12 +49,12 @@ namespace App.Di
 		/// <summary>
 		/// AsSingle means one shared TR for every request of T.
 		/// </summary>
-		private ConcreteIdArgConditionCopyNonLazyBinder BindViaAsCachedSingle<T, TR>() where TR : T
+		private ConcreteIdArgConditionCopyNonLazyBinder BindAsSingle<T, TR>() where TR : T
 		{
 			return Container.Bind<T>().To<TR>().AsSingle();
 		}
 
-		private ConcreteIdArgConditionCopyNonLazyBinder BindViaWithId<T, TR>(object id) where TR : T
+		private ConcreteIdArgConditionCopyNonLazyBinder BindWithId<T, TR>(object id) where TR : T
 		{
 			return Container.Bind<T>().WithId(id).To<TR>().AsSingle();
 		}

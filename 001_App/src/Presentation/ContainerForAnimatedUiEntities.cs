@@ -22,17 +22,17 @@ namespace App.Presentation
                 // The handler is added before Hide is called, so an entity that finishes hiding at
                 // once still triggers it; one from a Replace still waiting for that hide is dropped.
                 previous.OnEndHide -= showNext;
-                showNext = Foo;
-                previous.OnEndHide += Foo;
+                showNext = ShowReplacement;
+                previous.OnEndHide += ShowReplacement;
                 previous.Hide();
             }
             else
             {
-                Foo();
+                ShowReplacement();
             }
 
             // ReSharper disable once InconsistentNaming
-            void Foo()
+            void ShowReplacement()
             {
                 current = co;
                 // The null check lets Clear hide the current entity without showing anything.
@@ -42,7 +42,7 @@ namespace App.Presentation
                 {
                     // Removes the handler so a later hide of the same entity does not show this
                     // one again.
-                    previous.OnEndHide -= Foo;
+                    previous.OnEndHide -= ShowReplacement;
                 }
             }
         }

@@ -62,14 +62,14 @@ namespace App.Presentation
         /// </summary>
         public static int? Execute(string input)
         {
-            int? result = MethodOne(input);
+            int? result = FromTourLink(input);
             if (result.HasValue) return result.Value;
 
-            result = MethodTwo(input);
+            result = FromFirstNumber(input);
             return result;
         }
 
-        private static int? MethodOne(string input)
+        private static int? FromTourLink(string input)
         {
             var match = System.Text.RegularExpressions.Regex.Match(
                 input, @"\s*https?:\/\/velvovex.com\/tour\/(\d+)\s*"
@@ -84,7 +84,7 @@ namespace App.Presentation
 
             return null;
         }
-        private static int? MethodTwo(string input)
+        private static int? FromFirstNumber(string input)
         {
             var match = System.Text.RegularExpressions.Regex.Match(
                 input, @"\d+"

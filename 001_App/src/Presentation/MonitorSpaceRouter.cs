@@ -30,7 +30,7 @@ namespace App.Presentation
         public ReactiveCommand SkipUpdate = new ReactiveCommand();
 
         [Inject] private HasHeadsetRepository HasHeadsetRepository;
-        [Inject] private ManipulatingManager manman;
+        [Inject] private ManipulatingManager manipulatingManager;
         [Inject] private MonitorSpaceRouter monitorSpaceRouter;
         [Inject] private UltimateUiController uiController;
         [Inject] private LogoutUseCase logoutUseCase;
@@ -128,7 +128,7 @@ namespace App.Presentation
         {
             Debug.Log("MonitorSpaceRouter :: ToLobby");
 
-            buttonsBar.Do(buttonsBar.GetLobbyBarScheme());
+            buttonsBar.ApplyScheme(buttonsBar.GetLobbyBarScheme());
 
             // Each layout clears the root first, so an open modal is dropped from the screen as
             // well.
@@ -142,7 +142,7 @@ namespace App.Presentation
         {
             Debug.Log("MonitorSpaceRouter :: ToPlay");
 
-            buttonsBar.Do(buttonsBar.GetPlayBarScheme(tourObject, meta));
+            buttonsBar.ApplyScheme(buttonsBar.GetPlayBarScheme(tourObject, meta));
 
             root.Clear();
 

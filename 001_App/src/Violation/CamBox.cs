@@ -19,7 +19,7 @@ namespace App.Violation
         private readonly int prop_black = Shader.PropertyToID("_Black");
         private readonly int prop_alpha = Shader.PropertyToID("_Alpha");
 
-        private Material m;
+        private Material material;
         [SerializeField] private string extra;
 
         private DefaultStrategyShaderState stA;
@@ -30,7 +30,7 @@ namespace App.Violation
         public BoxState nextState = BoxState.None;
         public CancellationTokenSource cts;
 
-        private async UniTask<Texture2D[]> GetSteamingCubemap()
+        private async UniTask<Texture2D[]> GetStreamingCubemap()
         {
             var texture2Ds = new Texture2D[6];
             for (var i = 0; i < 6; i++)
@@ -59,7 +59,7 @@ namespace App.Violation
             get => black;
             set
             {
-                m.SetFloat(prop_black, value);
+                material.SetFloat(prop_black, value);
                 black = value;
             }
         }
@@ -69,7 +69,7 @@ namespace App.Violation
             get => alpha;
             set
             {
-                m.SetFloat(prop_alpha, value);
+                material.SetFloat(prop_alpha, value);
                 alpha = value;
             }
         }
@@ -80,7 +80,7 @@ namespace App.Violation
         {
             // The shader gets the box's world position every frame so the projection follows the
             // box as it moves.
-            m.SetVector(prop_position, transform.position);
+            material.SetVector(prop_position, transform.position);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace App.Violation
         /// overshoot never sticks. Example: 1 down to 0 with step 0.016 takes about 63 frames.
         /// Equal values end at once without calling finish.
         /// </summary>
-        private System.Collections.IEnumerator Foo(Action<float> set, Func<float> get, float target, float step, Action finish = null)
+        private System.Collections.IEnumerator FadeTo(Action<float> set, Func<float> get, float target, float step, Action finish = null)
         {
             var currentValue = get();
 
@@ -119,7 +119,7 @@ namespace App.Violation
             finish?.Invoke();
         }
 
-        public System.Collections.IEnumerator GetE(BoxState state)
+        public System.Collections.IEnumerator GetTransition(BoxState state)
         {
             // Null means no transition is needed; To treats it as done.
             if (currentState == state) return null;
@@ -132,12 +132,12 @@ namespace App.Violation
                         case BoxState.Black:
                             // Black to Cubemap only fades the black value, since Alpha is already
                             // 1 in both.
-                            return Foo(val => Black = val, () => Black, 0f, Time.deltaTime);
+                            return FadeTo(val => Black = val, () => Black, 0f, Time.deltaTime);
                         case BoxState.Clear:
                             // From Clear the black value is set first so the fade-in shows the
                             // target colour from its first frame.
                             Black = 0f;
-                            return Foo(val => Alpha = val, () => Alpha, 1f, Time.deltaTime);
+                            return FadeTo(val => Alpha = val, () => Alpha, 1f, Time.deltaTime);
                     }
 
                     break;
@@ -147,10 +147,10 @@ namespace App.Violation
                     switch (currentState)
                     {
                         case BoxState.Cubemap:
-                            return Foo(val => Black = val, () => Black, 1f, Time.deltaTime);
+                            return FadeTo(val => Black = val, () => Black, 1f, Time.deltaTime);
                         case BoxState.Clear:
                             Black = 1f;
-                            return Foo(val => Alpha = val, () => Alpha, 1f, Time.deltaTime);
+                            return FadeTo(val => Alpha = val, () => Alpha, 1f, Time.deltaTime);
                     }
 
                     break;
@@ -161,10 +161,10 @@ namespace App.Violation
                     {
                         case BoxState.Cubemap:
                             Black = 0f;
-                            return Foo(val => Alpha = val, () => Alpha, 0f, Time.deltaTime);
+                            return FadeTo(val => Alpha = val, () => Alpha, 0f, Time.deltaTime);
                         case BoxState.Black:
                             Black = 1f;
-                            return Foo(val => Alpha = val, () => Alpha, 0f, Time.deltaTime);
+                            return FadeTo(val => Alpha = val, () => Alpha, 0f, Time.deltaTime);
                     }
 
                     break;
@@ -221,13 +221,13 @@ namespace App.Violation
         {
             SafeCancel();
 
-            var enumerator = GetE(state);
+            var enumerator = GetTransition(state);
             if (null == enumerator) return;
 
             try
             {
-                // The fade runs on FixedUpdate timing yet steps by Time.deltaTime read when GetE
-                // ran.
+                // The fade runs on FixedUpdate timing yet steps by Time.deltaTime read when
+                // GetTransition ran.
                 cts = new CancellationTokenSource();
                 nextState = state;
                 await enumerator.ConfigureAwait(PlayerLoopTiming.FixedUpdate, cts.Token);
@@ -244,18 +244,18 @@ namespace App.Violation
         {
             // Each box gets its own material instance, so fades on one box do not touch the
             // others.
-            m = new Material(Shader.Find("Velvovex/LobbyBoxShader"));
-            GetComponent<Renderer>().material = m;
+            material = new Material(Shader.Find("Velvovex/LobbyBoxShader"));
+            GetComponent<Renderer>().material = material;
 
             stA = new DefaultStrategyShaderState("A");
 
             // Front-face culling draws the inside of the box, where the camera sits.
-            m.SetInt("_Cull", (int) UnityEngine.Rendering.CullMode.Front);
-            m.renderQueue = (int) UnityEngine.Rendering.RenderQueue.Geometry + 1;
+            material.SetInt("_Cull", (int) UnityEngine.Rendering.CullMode.Front);
+            material.renderQueue = (int) UnityEngine.Rendering.RenderQueue.Geometry + 1;
             // Starts black so nothing shows until the faces are loaded.
             ImmediatelyTo(BoxState.Black);
 
-            var texture2Ds = await GetSteamingCubemap();
+            var texture2Ds = await GetStreamingCubemap();
 
             ApplyCubemap(texture2Ds, transform.position);
         }
@@ -272,11 +272,11 @@ namespace App.Violation
 
             for (var i = 0; i < 6; i++)
             {
-                m.SetTexture(stA.prop_textureArray[i], stA.textureArray[i]);
+                material.SetTexture(stA.prop_textureArray[i], stA.textureArray[i]);
             }
 
-            m.SetMatrix(stA.prop_matrix, stA.matrix);
-            m.SetVector(stA.prop_position, stA.position);
+            material.SetMatrix(stA.prop_matrix, stA.matrix);
+            material.SetVector(stA.prop_position, stA.position);
         }
 
         public enum BoxState

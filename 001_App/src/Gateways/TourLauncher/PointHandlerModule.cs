@@ -13,10 +13,10 @@ namespace App.Gateways.TourLauncher
 	/// </summary>
 	public class PointHandlerModule : IMoveToPointModule, IDisposable
 	{
-		private readonly Subject<TourPoint> s = new Subject<TourPoint>();
+		private readonly Subject<TourPoint> points = new Subject<TourPoint>();
 		
-		public IObservable<TourPoint>    AsObservable()                                                               => s;
-		public UniTask                   OnMoveToPoint(TourPoint point, CancellationToken cancellationToken = default) { s.OnNext(point); return UniTask.CompletedTask; }
+		public IObservable<TourPoint>    AsObservable()                                                               => points;
+		public UniTask                   OnMoveToPoint(TourPoint point, CancellationToken cancellationToken = default) { points.OnNext(point); return UniTask.CompletedTask; }
 
 		/// <summary>
 		/// The subject is not completed here, so subscribers are never told the stream ended.

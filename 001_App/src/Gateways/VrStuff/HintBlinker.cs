@@ -8,7 +8,7 @@ namespace App.Gateways.VrStuff
         public float blinkRate = 5f;
 
         private float level;
-        private Material m;
+        private Material material;
 
         private static readonly int ColorLevel = Shader.PropertyToID("_ColorLevel");
 
@@ -16,15 +16,15 @@ namespace App.Gateways.VrStuff
         {
             // The .material property gives a copy for this renderer, so blinking does not change
             // other objects using the same material.
-            m = GetComponent<MeshRenderer>().material;
-            Assert.IsNotNull(m);
+            material = GetComponent<MeshRenderer>().material;
+            Assert.IsNotNull(material);
         }
 
         void Update()
         {
             // Sine wave mapped to 0..1; at blinkRate 5 it makes one cycle about every 1.26 s.
             level = Mathf.Sin(Time.time * blinkRate) * 0.5f + 0.5f;
-            m.SetFloat(ColorLevel, level);
+            material.SetFloat(ColorLevel, level);
         }
     }
 }

@@ -37,11 +37,11 @@ namespace App.Gateways.VrStuff
                     return;
                 }
 
-                var ddd = renderModelGameObject.transform.GetComponentInChildren<MeshRenderer>();
+                var meshRenderer = renderModelGameObject.transform.GetComponentInChildren<MeshRenderer>();
 
                 // The untouched shared material is kept so HideHint can put it back, and its
                 // texture is copied into each hint material.
-                sharedMaterial = ddd.sharedMaterial;
+                sharedMaterial = meshRenderer.sharedMaterial;
             });
         }
 
@@ -69,9 +69,9 @@ namespace App.Gateways.VrStuff
 
             // A fresh material per element so tinting one part does not change the shared material
             // used by the other parts.
-            var matt = new Material(hintMaterial);
-            matt.SetTexture(MainTex, sharedMaterial.GetTexture(MainTex));
-            childMesh.material = matt;
+            var material = new Material(hintMaterial);
+            material.SetTexture(MainTex, sharedMaterial.GetTexture(MainTex));
+            childMesh.material = material;
 
             // The label is parented under the element's first child, so every hinted element needs
             // at least one child.

@@ -96,14 +96,14 @@ namespace App.Presentation.BadgesComponents
                 }
             });
         }
-        IDisposable actsub;
-        public void SetMidButton(Action<Unit> u, string caption, bool active = true)
+        IDisposable midButtonSubscription;
+        public void SetMidButton(Action<Unit> action, string caption, bool active = true)
         {
             actText.text = caption;
             // Drops the previous handler so a click on the middle button runs only the action for
             // the current status.
-            actsub?.Dispose();
-            actsub = act.OnClickAsObservable().Subscribe(u);
+            midButtonSubscription?.Dispose();
+            midButtonSubscription = act.OnClickAsObservable().Subscribe(action);
             SetActiveMidButton(active);
         }
         public static void SetActiveButton(Button btn, TextMeshProUGUI text, bool active)

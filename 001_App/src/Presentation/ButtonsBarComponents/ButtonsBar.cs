@@ -169,7 +169,7 @@ namespace App.Presentation.ButtonsBarComponents
         /// Destroys the current children, then reparents the new items. Destroy is deferred to the
         /// end of the frame, so old and new buttons share the transform briefly.
         /// </summary>
-        public void Do(IEnumerable<GameObject> scheme)
+        public void ApplyScheme(IEnumerable<GameObject> scheme)
         {
             foreach (Transform child in gameObject.transform)
             {

@@ -9,7 +9,7 @@ namespace App.Presentation.ButtonsBarComponents
     public class ButtonsBarScriptableObject : ScriptableObject
     {
         /// <summary>
-        /// The prefab must carry Button and Image, and Tooltip for the bar's Do.
+        /// The prefab must carry Button and Image, and Tooltip for the bar's ApplyScheme.
         /// </summary>
         [SerializeField] public GameObject Prefab;
         

@@ -49,7 +49,7 @@ namespace App.Presentation.Lobby
 		[Inject] LogoutUseCase logoutUseCase;
 		[SerializeField] private TabBar TabBar;
 		[Inject] private ObserveLogoutHack observeLogout;
-		[Inject] private IsDemoTourService isdm;
+		[Inject] private IsDemoTourService isDemoTourService;
 
 		public void Initialize()
 		{

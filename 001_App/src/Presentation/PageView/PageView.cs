@@ -41,7 +41,7 @@ namespace App.Presentation.PageView
 		/// </summary>
 		public int PagesCount => dataSource.PagesCount;
 
-		private readonly List<RectTransform> makedPages = new List<RectTransform>();
+		private readonly List<RectTransform> madePages = new List<RectTransform>();
 
 		/// <summary>
 		/// Очищает состояние
@@ -61,12 +61,12 @@ namespace App.Presentation.PageView
 		{
 			// Pages are handed back to the data source before the null check, so a null dataSource
 			// with made pages throws here.
-			foreach (var page in makedPages)
+			foreach (var page in madePages)
 			{
 				dataSource.Free(page);
 			}
 
-			makedPages.Clear();
+			madePages.Clear();
 			Clear();
 
 			if (dataSource == null)
@@ -85,7 +85,7 @@ namespace App.Presentation.PageView
 				.Select((index) =>
 				{
 					var pageTransform = dataSource.MakePage(index);
-					makedPages.Add(pageTransform);
+					madePages.Add(pageTransform);
 					pageTransform.SetParent(Content.transform, worldPositionStays: false);
 					return pageTransform;
 				})

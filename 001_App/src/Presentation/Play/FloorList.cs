@@ -18,8 +18,8 @@ namespace App.Presentation.Play
 
 		public CompositeDisposable Subs = new CompositeDisposable();
 
-		public IObservable<int> ClickOnFloor => subj;
-		public Subject<int> subj = new Subject<int>();
+		public IObservable<int> ClickOnFloor => clickOnFloor;
+		public Subject<int> clickOnFloor = new Subject<int>();
 
 		public void Set(IDictionary<int, Floor> data)
 		{
@@ -33,7 +33,7 @@ namespace App.Presentation.Play
 
 				floorWidgetObj.GetComponent<Button>()
 					.OnClickAsObservable()
-					.Subscribe((unit => { subj.OnNext(floor.Key); })).AddTo(Subs);
+					.Subscribe((unit => { clickOnFloor.OnNext(floor.Key); })).AddTo(Subs);
 
 				floorWidgetObj.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = "Floor " + floor.Key;
 				

@@ -155,12 +155,12 @@ namespace App.Gateways.TourLauncher.Mappers
 				.Select(v =>
 				{
 					// Yaw is capped at 355 degrees per step and pitch at 35 degrees.
-					var amount = Mathf.Sign(v.x) * Mathf.Min(Mathf.Abs(v.x), 355f);
-					var nz = Mathf.Sign(v.y) * Mathf.Min(Mathf.Abs(v.y), 35f);
+					var yaw = Mathf.Sign(v.x) * Mathf.Min(Mathf.Abs(v.x), 355f);
+					var pitch = Mathf.Sign(v.y) * Mathf.Min(Mathf.Abs(v.y), 35f);
 
 					// RotateSpectator takes drag units: dragging right turns left, dragging down
 					// looks down.
-					return new Vector2(-amount, nz) / SimpleRegularSpectator.RotFactor;
+					return new Vector2(-yaw, pitch) / SimpleRegularSpectator.RotFactor;
 				})
 				.Subscribe(tourObject.RotateSpectator.OnNext)
 				.AddTo(map);

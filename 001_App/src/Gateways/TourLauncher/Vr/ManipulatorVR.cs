@@ -69,9 +69,9 @@ namespace App.Gateways.TourLauncher.Vr
                 }).Select(_ => Eval(1.5f, clockwiseRotationTime) * clockwiseRotation);
             }
 
-            private static float Eval(float maxspd, float time)
+            private static float Eval(float maxSpeed, float time)
             {
-                return Mathf.Lerp(0, maxspd, time);
+                return Mathf.Lerp(0, maxSpeed, time);
             }
         }
 

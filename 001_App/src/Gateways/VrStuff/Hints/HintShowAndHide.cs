@@ -28,21 +28,21 @@ namespace App.Gateways.VrStuff.Hints
             
             var childMesh = el.GetComponent<MeshRenderer>();
 
-            var matt = new Material(hintMaterial);
+            var material = new Material(hintMaterial);
             // The original texture is copied into the hint material so the part keeps its look.
-            matt.SetTexture(MainTex, childMesh.sharedMaterial.GetTexture(MainTex));
+            material.SetTexture(MainTex, childMesh.sharedMaterial.GetTexture(MainTex));
 
             // Showing twice adds a second holder, and the second one stores the hint material;
             // Hide reads only the first holder.
             el.gameObject.AddComponent<MaterialHolder>().material = childMesh.sharedMaterial;
-            childMesh.material = matt;
+            childMesh.material = material;
             
             // The label is placed under the element's first child, so every hinted element must
             // have a child.
-            var hintTextPromise = Instantiate(textHintPrefab, el.GetChild(0).transform);
-            hintTextPromise.Text = Localization.Localized(hint.Message);
-            hintTextPromise.Offset = hint.Offset;
-            hintTextPromise.GetComponentInChildren<Billboard>().target = billTarget.transform;
+            var textHint = Instantiate(textHintPrefab, el.GetChild(0).transform);
+            textHint.Text = Localization.Localized(hint.Message);
+            textHint.Offset = hint.Offset;
+            textHint.GetComponentInChildren<Billboard>().target = billTarget.transform;
 
             el.gameObject.AddComponent<HintBlinker>();
         }

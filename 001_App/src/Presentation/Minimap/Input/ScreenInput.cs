@@ -15,7 +15,7 @@ namespace App.Presentation.Minimap.Input
 
 	    public IObservable<Vector2> Click =>
 			trigger.OnPointerClickAsObservable().Select(data => 
-			    GetLocalNormalPosition2(data.position, minimapImageTransform))
+			    GetLocalNormalPositionAtRightEdge(data.position, minimapImageTransform))
 		    ;
 
 	    static Vector2 GetLocalNormalPosition(Vector2 screenPosition, RectTransform rect, Camera eventCam)
@@ -31,15 +31,15 @@ namespace App.Presentation.Minimap.Input
 		    return localPosition / factor + rect.pivot;
 	    }
 
-	    static Vector2 GetLocalNormalPosition2(Vector2 p, RectTransform rect)
+	    static Vector2 GetLocalNormalPositionAtRightEdge(Vector2 screenPosition, RectTransform rect)
 	    {
 		    var factor = rect.sizeDelta;
-		    var tw = Screen.width;
+		    var screenWidth = Screen.width;
 
 		    // Assumes the image sits against the right screen edge, one image width wide; e.g. a
 		    // screen 1920 wide with a 300-wide image starts at x 1620.
-		    var x = p.x - (tw - factor.x);
-		    var y = p.y;
+		    var x = screenPosition.x - (screenWidth - factor.x);
+		    var y = screenPosition.y;
 
 		    return new Vector2(x, y) / factor + rect.pivot;
 	    }
