@@ -56,7 +56,7 @@ namespace App.Presentation
 
             Rect rect = GetPixelAdjustedRect();
             // Borders are converted from sprite pixels to UI units, then scaled to fit the rect.
-            Vector4 vector4 = GetAdjustedBorders(border / pixelsPerUnit, rect);
+            Vector4 adjustedBorders = GetAdjustedBorders(border / pixelsPerUnit, rect);
 
             s_VertScratch[0] = new Vector2(0f, 0f);
             s_VertScratch[3] = new Vector2(rect.width, rect.height);
@@ -65,9 +65,9 @@ namespace App.Presentation
             // a 300x40 rect the caps span 0..20 and 280..300, so the ends stay round at any width.
             s_VertScratch[1].x = rect.height / 2;
             // Vertical slicing still uses the adjusted sprite borders for bottom and top.
-            s_VertScratch[1].y = vector4.y;
+            s_VertScratch[1].y = adjustedBorders.y;
             s_VertScratch[2].x = rect.width - rect.height / 2;
-            s_VertScratch[2].y = rect.height - vector4.w;
+            s_VertScratch[2].y = rect.height - adjustedBorders.w;
 
             // Scratch points are built relative to the rect's origin, then shifted by the pivot
             // offset held in rect.x and rect.y.
@@ -123,16 +123,16 @@ namespace App.Presentation
                 // A zero-size rect would divide by zero, so the first scaling is skipped.
                 if (rect.size[i] != 0.0)
                 {
-                    num = ((float)adjustedRect.size[i] / rect.size[i]);
+                    num = adjustedRect.size[i] / rect.size[i];
                     border[i] *= num;
                     border[i + 2] *= num;
                 }
 
                 num = border[i] + border[i + 2];
 
-                if ((float)adjustedRect.size[i] < num && (num != 0.0))
+                if (adjustedRect.size[i] < num && (num != 0.0))
                 {
-                    num = ((float)adjustedRect.size[i] / num);
+                    num = adjustedRect.size[i] / num;
                     border[i] *= num;
                     border[i + 2] *= num;
                 }

@@ -52,7 +52,7 @@ namespace App.Presentation
 
         private void HideAllPins()
         {
-            foreach (Transform pin in transform) { pin.gameObject.gameObject.SetActive(false); }
+            foreach (Transform pin in transform) { pin.gameObject.SetActive(false); }
         }
 
         private static void ActiveChildsCount(Transform transform, out int active, out int any)

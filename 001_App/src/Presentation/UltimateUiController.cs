@@ -7,6 +7,7 @@ using Domain.Contracts;
 using Domain.UseCases;
 using Domain.UseCases.Playing;
 using UniRx;
+using UniRx.Async;
 using UnityEngine;
 using Zenject;
 using LobbyTabs = App.Presentation.LobbyTabBarComponent.LobbyTabBarDelegate.LobbyTabs;
@@ -99,7 +100,7 @@ namespace App.Presentation
             await OfferUpdate();
         }
 
-        private async UniRx.Async.UniTask OfferUpdate()
+        private async UniTask OfferUpdate()
         {
             try
             {

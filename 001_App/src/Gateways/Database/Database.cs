@@ -128,7 +128,7 @@ namespace App.Gateways.Database
                 return connection.Query<CacheRecord>(
                     "SELECT * FROM CacheRecord WHERE Id = ? LIMIT 1", recordKey).First();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
@@ -170,7 +170,7 @@ namespace App.Gateways.Database
                         $"SELECT * FROM {TourStateRecordTable} WHERE {TourStateRecordTourId} = {tourId}")
                     .First();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }

@@ -59,7 +59,7 @@ namespace App.Gateways.TourLauncher
         [Inject] private GetPreviewImageUseCase getPreviewImageUseCase; 
         [SerializeField] public MinimapWrapper tvMinimapWrapper;
         [SerializeField] public MinimapWrapper vrMinimapWrapper;
-        private App.Presentation.MinimapDataSource minimapDataSource;
+        private MinimapDataSource minimapDataSource;
 
         public Transform lobbyMainCamHook;
         public Transform playerMainCamHook;
@@ -116,7 +116,7 @@ namespace App.Gateways.TourLauncher
             });
         }
 
-        private void SetMinimapDataSource(App.Presentation.MinimapDataSource source)
+        private void SetMinimapDataSource(MinimapDataSource source)
         {
             this.minimapDataSource = source;
             tvMinimapWrapper.DataSource.Value = this.minimapDataSource;
@@ -162,7 +162,7 @@ namespace App.Gateways.TourLauncher
                 {
                     // A failure here is logged and then rethrown, so the tour is never attached
                     // without a minimap source.
-                    SetMinimapDataSource(new App.Presentation.MinimapDataSource(launcher.CurrentMetaData, getPreviewImageUseCase.ExecuteAsync));
+                    SetMinimapDataSource(new MinimapDataSource(launcher.CurrentMetaData, getPreviewImageUseCase.ExecuteAsync));
                 }
                 catch (System.Exception e)
                 {
@@ -172,7 +172,7 @@ namespace App.Gateways.TourLauncher
                 }
                 tourObject.ErrorObservable.Subscribe(exception =>
                 {
-                    Toast.ErrorToast(exception.Message, 2f).Show();
+                    Toast.ErrorToast(exception.Message, Toast.Short).Show();
                 }).AddTo(tourChangedToSomeDisposable);
                 tourObject.AttachToSpectator(transform);
                 

@@ -97,12 +97,11 @@ namespace App.Gateways.TourLauncher
 
             CurrentMetaData = metaRepository.Get();
 
-            var accessor = cacheSupportAssetAccessor;
 			var tourDetailsProvider = new DefaultTourDetailsProvider(CurrentMetaData);
 			// Assets are requested at the highest resolution the metadata offers; with no
 			// resolutions, Max throws.
 			var resolution = CurrentMetaData.Resolutions.Max();
-			var tourAssetsProvider = new DefaultTourAssetsProvider(CurrentMetaData, accessor, accessor, resolution);
+			var tourAssetsProvider = new DefaultTourAssetsProvider(CurrentMetaData, cacheSupportAssetAccessor, cacheSupportAssetAccessor, resolution);
             environment = new MyEnvironment(transform);
             sw.Stop();
             UnityEngine.Debug.Log($"Stopwatch :: A :: {sw.ElapsedMilliseconds}ms");
@@ -114,7 +113,7 @@ namespace App.Gateways.TourLauncher
             sw.Restart();
             if (CurrentMetaData.HasDollhouse)
             {
-                var dollhouseModuleAssetsProvider = new DefaultDollhouseModuleAssetsProvider(accessor, accessor, CurrentMetaData);
+                var dollhouseModuleAssetsProvider = new DefaultDollhouseModuleAssetsProvider(cacheSupportAssetAccessor, cacheSupportAssetAccessor, CurrentMetaData);
                 // Uses the field of view of the assigned camera, so cameraForFov must be set
                 // whenever a tour has a dollhouse.
                 var dollhouseModule = new DollhouseModule(tourObject, cameraForFov.fieldOfView, tourObject.GetMeshBoundaries(), dollhouseModuleAssetsProvider, environment);
@@ -126,7 +125,7 @@ namespace App.Gateways.TourLauncher
                 Debug.Log($"Истинная бинокулярность {CurrentMetaData.HasBinocular}");
                 // The module is added for any headset; stereo assets load only when the tour has
                 // them, otherwise the provider is null.
-                var binocularModule = new Binocular(tourObject, environment, "binocularLeft", "binocularRight", CurrentMetaData.HasBinocular ? new DefaultBinocularTourAssetsProvider(CurrentMetaData, accessor, resolution) : null);
+                var binocularModule = new Binocular(tourObject, environment, "binocularLeft", "binocularRight", CurrentMetaData.HasBinocular ? new DefaultBinocularTourAssetsProvider(CurrentMetaData, cacheSupportAssetAccessor, resolution) : null);
                 tourObject.AddModule(binocularModule);
                 binocularModule.SetSeparation(DefaultSeparation);
             }
@@ -134,7 +133,7 @@ namespace App.Gateways.TourLauncher
 
             if (CurrentMetaData.Audio != null)
             {
-                var audioModuleAssetsProvider = new DefaultAudioModuleAssetsProvider(accessor);
+                var audioModuleAssetsProvider = new DefaultAudioModuleAssetsProvider(cacheSupportAssetAccessor);
                 var audioModule = new AudioModule(CurrentMetaData.Audio, audioModuleAssetsProvider);
                 tourObject.AddModule(audioModule);
             }

@@ -5,7 +5,7 @@ namespace App.Gateways.TourMetaDataRepository
 {
     public class CurrentMetaRepository : ICurrentMetaRepository
     {
-        private Core.Utils.TourMetaDataDeserializing.TourMetaData value;
+        private TourMetaData value;
 
         /// <summary>
         /// Get before any Set throws; Set(null) makes Get throw again.

@@ -28,7 +28,7 @@ namespace App.Presentation.BadgesComponents
             if (cache.ContainsKey(preview))
                 return cache[preview];
 
-            var t = await getTexture(preview, CancellationToken.None);
+            var texture = await getTexture(preview, CancellationToken.None);
 
             // Checked again after the await, because another call for the same URI may have filled
             // the cache meanwhile, and Add would throw on a duplicate key.
@@ -37,13 +37,13 @@ namespace App.Presentation.BadgesComponents
 
             // A null texture is not cached, so the next call for that URI tries the load again and
             // gets a fresh white placeholder sprite.
-            if (t == null)
+            if (texture == null)
             {
                 nullSprite = CreateSprite(Texture2D.whiteTexture);
                 return nullSprite;
             }
 
-            var sprite = CreateSprite(t);
+            var sprite = CreateSprite(texture);
 
             cache.Add(preview, sprite);
 

@@ -60,7 +60,7 @@ namespace App.Presentation.BadgesComponents
         [Inject]
         LaunchTourUseCase launcher;
 
-        [Inject] App.Gateways.IsDemoTourService IsDemoTourService;
+        [Inject] IsDemoTourService IsDemoTourService;
         public ReactiveProperty<ExtraStatus> ExtraStat = new ReactiveProperty<ExtraStatus>();
 
         public int tourId;
@@ -95,7 +95,7 @@ namespace App.Presentation.BadgesComponents
                                         || attachedProcess.Status.Value == CachingReport.CachingReportStatus.Pending);
 
 
-        public void BindTourBadge(Domain.Entities.TourBadge badge)
+        public void BindTourBadge(TourBadge badge)
         {
             tourId = badge.Id;
             tourName = badge.Title;
@@ -128,9 +128,9 @@ namespace App.Presentation.BadgesComponents
                         // update state.
                         var checkedTourId = tourId;
                         checkIfTourDeprecated.Execute(tourId)
-                            .ContinueWith(depr =>
+                            .ContinueWith(deprecated =>
                             {
-                                if (depr && tourId == checkedTourId)
+                                if (deprecated && tourId == checkedTourId)
                                 {
                                     ShowDeprecated();
                                 }
@@ -197,9 +197,9 @@ namespace App.Presentation.BadgesComponents
 
                     ExtraStat.Value = ExtraStatus.AvailableForDownload;
                     
-                    Toast t = new Toast();
-                    t.text = R.TourDeletedSuccessfully_f.Localized(tourName);
-                    t.Show();
+                    Toast toast = new Toast();
+                    toast.text = R.TourDeletedSuccessfully_f.Localized(tourName);
+                    toast.Show();
                 })
                 .AddTo(subs);
             // When a download or update is available, the button shows the download icon and the
@@ -293,24 +293,24 @@ namespace App.Presentation.BadgesComponents
                         // offline.
                         ExtraStat.Value = ExtraStatus.Offline;
                         
-                        Toast t1 = new Toast();
-                        t1.text = R.TourDownloadedSuccesfully_f.Localized(tourName);
-                        t1.Show();
+                        Toast downloadedToast = new Toast();
+                        downloadedToast.text = R.TourDownloadedSuccesfully_f.Localized(tourName);
+                        downloadedToast.Show();
                         break;
                     case CachingReport.CachingReportStatus.Faulted:
                         progressButton.Icon = iconBundle.download;
 
                         ExtraStat.Value = ExtraStatus.AvailableForDownload;
                         
-                        Toast.ErrorToast(R.TourDownloadingFaulted_f2.Localized(tourName, attachedProcess.FaultedMessage), 2f).Show();
+                        Toast.ErrorToast(R.TourDownloadingFaulted_f2.Localized(tourName, attachedProcess.FaultedMessage), Toast.Short).Show();
                         break;
                     case CachingReport.CachingReportStatus.Canceled:
                         progressButton.Icon = iconBundle.download;
                         ExtraStat.Value = ExtraStatus.AvailableForDownload;
 
-                        Toast t3 = new Toast();
-                        t3.text = R.TourDownloadingPaused_f.Localized(tourName);
-                        t3.Show();
+                        Toast pausedToast = new Toast();
+                        pausedToast.text = R.TourDownloadingPaused_f.Localized(tourName);
+                        pausedToast.Show();
                         break;
                     case CachingReport.CachingReportStatus.Pending:
                     case CachingReport.CachingReportStatus.Progress:

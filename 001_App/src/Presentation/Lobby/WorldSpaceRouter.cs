@@ -166,7 +166,7 @@ namespace App.Presentation.Lobby
 					ToEstates(DataRefresher.isDemo);
 				}
 
-				Toast.ErrorToast(e.FirstMessage, 2).Show();
+				Toast.ErrorToast(e.FirstMessage, Toast.Short).Show();
 				return;
 			}
 

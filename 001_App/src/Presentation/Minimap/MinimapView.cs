@@ -40,8 +40,8 @@ namespace App.Presentation.Minimap
 			if (tex.width < LayoutElement.minWidth)
 			{
 				LayoutElement.preferredWidth = LayoutElement.minWidth;
-				var k = LayoutElement.minWidth / tex.width;
-				LayoutElement.preferredHeight = tex.height * k;
+				var scale = LayoutElement.minWidth / tex.width;
+				LayoutElement.preferredHeight = tex.height * scale;
 			}
 			else
 			{

@@ -18,12 +18,12 @@ namespace App.Presentation.ToastComponent
         public void Show(Toast toast, float durationInSec)
         {
             // Создаём View
-            var go = Instantiate(toastPrefab, toastSorter.transform);
-            go.Set(toast);
-            go.Show(durationInSec);
+            var view = Instantiate(toastPrefab, toastSorter.transform);
+            view.Set(toast);
+            view.Show(durationInSec);
 
             // Кидаем в массив
-            toastSorter.Add(go);
+            toastSorter.Add(view);
 
             // Инициализируем действия после скрытия View
             Action handler = null;
@@ -31,17 +31,17 @@ namespace App.Presentation.ToastComponent
             handler = () =>
             {
                 // Вытягиваем из массива
-                toastSorter.Remove(go);
+                toastSorter.Remove(view);
 
                 // Отписываемся от обработки события
-                go.onHide -= handler;
+                view.onHide -= handler;
 
                 // Удаляем View
-                Destroy(go.gameObject);
+                Destroy(view.gameObject);
             };
 
             // Подписываемся, чтобы предыдущее сработало
-            go.onHide += handler;
+            view.onHide += handler;
         }
     }
 }

@@ -75,7 +75,7 @@ namespace App.Gateways.TourLauncher.Vr
             }
         }
 
-        private UniRx.CompositeDisposable map;
+        private CompositeDisposable map;
 
         public GameObject rootObject;
 

@@ -13,7 +13,7 @@ namespace App.Presentation.Minimap.Input
 		public IObservable<Vector2> Click => click;
 
 		[SerializeField] private ObservablePointerDownTrigger trigger;
-		[SerializeField] private Transform minimapImageTransform; // namimap image rect
+		[SerializeField] private Transform minimapImageTransform; // minimap image rect
 		[SerializeField] private float canvasScale;
 
 		Vector2 GetLocalClickPosition(Vector3 position3D)
@@ -23,9 +23,7 @@ namespace App.Presentation.Minimap.Input
 			// whatever its orientation.
 			var x = Vector3.Dot(pos, minimapImageTransform.right);
 			var y = Vector3.Dot(pos, minimapImageTransform.up);
-			var ret = new Vector2(x, y);
-
-			return ret;
+			return new Vector2(x, y);
 		}
 
 		Vector2 NormalizeLocal(Vector2 localClick)
