@@ -126,8 +126,7 @@ namespace App.Di
 			var res = new List<TourFile>();
 			foreach (var jToken in tileFilesRaw)
 			{
-				var f = jToken.ToObject<TourFile>();
-				res.Add(f);
+				res.Add(jToken.ToObject<TourFile>());
 			}
 
 			return res;

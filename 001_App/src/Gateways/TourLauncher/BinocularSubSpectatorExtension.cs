@@ -18,10 +18,8 @@ namespace App.Gateways.TourLauncher
             @this.enabled = false;
             @this.name = $"{@this.name} (shared)";
             var d = new CompositeDisposable();
-            var dl = other.SetEyes(@this.left, @this.right);
-            var dm = other.SetMainDisplay(@this.mainDisplayCam);
-            d.Add(dl);
-            d.Add(dm);
+            d.Add(other.SetEyes(@this.left, @this.right));
+            d.Add(other.SetMainDisplay(@this.mainDisplayCam));
             return Disposable.CreateWithState(d, composite =>
             {
                 // Unity's overloaded null check: if either spectator was destroyed, nothing is
@@ -46,11 +44,9 @@ namespace App.Gateways.TourLauncher
             @this.enabled = false;
             @this.name = $"{@this.name} (shared)";
             var d = new CompositeDisposable();
-            var dl = module.SetEyesCameras(@this.left, @this.right);
-            var dm = module.SetMainDisplayCamera(@this.mainDisplayCam);
+            d.Add(module.SetEyesCameras(@this.left, @this.right));
+            d.Add(module.SetMainDisplayCamera(@this.mainDisplayCam));
             module.SetSeparation(@this.Separation);
-            d.Add(dl);
-            d.Add(dm);
             return Disposable.CreateWithState(d, composite =>
             {
                 if (@this == null) return;

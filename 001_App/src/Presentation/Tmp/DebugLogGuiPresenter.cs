@@ -31,9 +31,9 @@ namespace App.Presentation.Tmp
                 myLogQueue.Dequeue();
             }
 
-            foreach (string mylog in myLogQueue)
+            foreach (string entry in myLogQueue)
             {
-                myLog += mylog;
+                myLog += entry;
             }
         }
 

@@ -52,8 +52,7 @@ namespace App.Gateways.TourLauncher.Reticle
         {
             var position = ray.origin + ray.direction *
                 Mathf.Clamp((hit.point - ray.origin).magnitude, min, max);
-            var forward = hit.normal;
-            Handle(position, forward);
+            Handle(position, hit.normal);
         }
 
         public void Enable()

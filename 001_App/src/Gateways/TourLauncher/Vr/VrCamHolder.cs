@@ -19,13 +19,13 @@ namespace App.Gateways.TourLauncher.Vr
         /// <summary>
         /// Measures the distance between the tracked left and right eyes.
         /// </summary>
-        public float HMDSS => Vector3.Distance(InputTracking.GetLocalPosition(XRNode.LeftEye),
+        public float EyeDistance => Vector3.Distance(InputTracking.GetLocalPosition(XRNode.LeftEye),
             InputTracking.GetLocalPosition(XRNode.RightEye));
 
-        public float HMDSS_L => Vector3.Distance(InputTracking.GetLocalPosition(XRNode.LeftEye),
+        public float LeftEyeToHeadDistance => Vector3.Distance(InputTracking.GetLocalPosition(XRNode.LeftEye),
             InputTracking.GetLocalPosition(XRNode.Head));
 
-        public float HMDSS_R => Vector3.Distance(InputTracking.GetLocalPosition(XRNode.RightEye),
+        public float RightEyeToHeadDistance => Vector3.Distance(InputTracking.GetLocalPosition(XRNode.RightEye),
             InputTracking.GetLocalPosition(XRNode.Head));
 
         public void Start()
@@ -47,7 +47,7 @@ namespace App.Gateways.TourLauncher.Vr
         {
             // Half the eye distance, because each eye is offset by Separation. Example: 0.064
             // apart gives 0.032 per eye. If the eyes are not tracked at Start, this is 0.
-            Separation = HMDSS / 2f;
+            Separation = EyeDistance / 2f;
         }
 
         private void Recalculate()
