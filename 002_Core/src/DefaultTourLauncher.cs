@@ -42,7 +42,7 @@ namespace Core {
             Dispose();
 
             var detailsProvider = new DefaultTourDetailsProvider(payload.Meta);
-            environment = new DefaultTourEnviroment(payload.RootTransform);
+            environment = new DefaultTourEnvironment(payload.RootTransform);
 
             assetAccessor = new DefaultAssetAccessor();
             // The same accessor instance is passed for two provider roles.

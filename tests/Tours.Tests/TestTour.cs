@@ -38,7 +38,7 @@ namespace Tours.Tests
             var t = new TestTour();
             var meta = t.Meta;
             var accessor = new DefaultAssetAccessor();
-            var env = new DefaultTourEnviroment(t.Root);
+            var env = new DefaultTourEnvironment(t.Root);
             var tour = t.Tour = Frames.Await(() => TourBuilder.Build(new DefaultTourDetailsProvider(meta),
                 new DefaultTourAssetsProvider(meta, accessor, accessor, 512), env));
             if (dollhouse)

@@ -6,11 +6,11 @@ namespace Core.DefaultBehaviours
     /// <summary>
     /// Creates objects under a shared root and records each one so it can be destroyed later.
     /// </summary>
-    public class DefaultTourEnviroment : ITourEnvironment
+    public class DefaultTourEnvironment : ITourEnvironment
     {
         private readonly Transform root;
         private readonly Queue<GameObject> objects = new Queue<GameObject>();
-        public DefaultTourEnviroment(Transform root)
+        public DefaultTourEnvironment(Transform root)
         {
             this.root = root;
         }
