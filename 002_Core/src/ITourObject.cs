@@ -24,7 +24,7 @@ namespace Core
         ISubject<Vector2> RotateSpectator { get; }
         ISubject<float> Zoom { get; }
         ISubject<Vector3> MoveTowards { get; }
-        ISubject<(Vector2 point2D, int pointerId)> RawPoint2D { get; }
+        ISubject<(Vector2 point2D, int floor)> RawPoint2D { get; }
         ISubject<Vector3> RawPoint { get; }
 
         TourPoint CurrentTourPoint { get; }

@@ -37,7 +37,7 @@ namespace Core {
 
         public ISubject<float> Zoom { get; } = new Subject<float>();
 
-        public ISubject<(Vector2 point2D, int pointerId)> RawPoint2D { get; } = new Subject<(Vector2 point2D, int pointerId)>();
+        public ISubject<(Vector2 point2D, int floor)> RawPoint2D { get; } = new Subject<(Vector2 point2D, int floor)>();
         public ISubject<Vector3> MoveTowards { get; } = new Subject<Vector3>();
         public ISubject<Vector3> RawPoint { get; } = new Subject<Vector3>();
 
@@ -100,23 +100,23 @@ namespace Core {
             InterruptionSubject = new Subject<bool>();
             IObservable<TourPoint> pointObservable;
             // 2D picks are merged in whether or not a dollhouse exists.
-            var tourPointResultDollhouse = RawPoint2D.Select(tuple => pointCtrl.FindNearestIndirectPoint(tuple.point2D, tuple.pointerId));
+            var tourPointResult2D = RawPoint2D.Select(tuple => pointCtrl.FindNearestIndirectPoint(tuple.point2D, tuple.floor));
             if (hasDollhouse) {
                 InterruptionObservable = InterruptionSubject.Merge(dollmodule.InterruptionObservable);
                 
                 // Inside the dollhouse, the second argument is false and MoveTowards requests are
                 // dropped.
                 var tourPointResult = RawPoint.Select(v3 => pointCtrl.FindNearestPoint(v3, !dollmodule.IsInDollhouse));
-                var worldMap = MoveTowards.Where(_ => !dollmodule.IsInDollhouse).Select(v3 => pointCtrl.FindNearestAlongTheVector(v3));
+                var tourPointAlongVector = MoveTowards.Where(_ => !dollmodule.IsInDollhouse).Select(v3 => pointCtrl.FindNearestAlongTheVector(v3));
 
-                pointObservable = tourPointResult.Merge(tourPointResultDollhouse).Merge(worldMap);   
+                pointObservable = tourPointResult.Merge(tourPointResult2D).Merge(tourPointAlongVector);   
             }
             else {
                 InterruptionObservable = InterruptionSubject;
                 
                 var tourPointResult = RawPoint.Select(v3 => pointCtrl.FindNearestPoint(v3, true));
-                var worldMap = MoveTowards.Select(v3 => pointCtrl.FindNearestAlongTheVector(v3));
-                pointObservable = tourPointResult.Merge(tourPointResultDollhouse).Merge(worldMap);   
+                var tourPointAlongVector = MoveTowards.Select(v3 => pointCtrl.FindNearestAlongTheVector(v3));
+                pointObservable = tourPointResult.Merge(tourPointResult2D).Merge(tourPointAlongVector);   
             }
             
             

@@ -41,22 +41,22 @@ namespace Core.TourBuilder
             
             foreach (var mesh in meshes)
             {
-                var tourPointObject = new GameObject(mesh.name);
+                var meshObject = new GameObject(mesh.name);
                
-                var meshFilter = tourPointObject.AddComponent<MeshFilter>();
+                var meshFilter = meshObject.AddComponent<MeshFilter>();
                 meshFilter.mesh = mesh;
                 
-                var collider = tourPointObject.AddComponent<MeshCollider>();
-                tourPointObject.transform.parent = _root.transform;
+                var collider = meshObject.AddComponent<MeshCollider>();
+                meshObject.transform.parent = _root.transform;
 
                 // Meshes named with "_glass" keep a collider but get no renderer, so they block
                 // movement without being drawn.
                 if (!mesh.name.Contains("_glass"))
-                    tourPointObject.AddComponent<MeshRenderer>();
+                    meshObject.AddComponent<MeshRenderer>();
 
                 if (mesh.name.Contains("_fake"))
                 {
-                    Fakes.Add(tourPointObject);
+                    Fakes.Add(meshObject);
                     continue;
                 }
                 

@@ -86,7 +86,7 @@ namespace Core.Utils {
             return new Vector3(x, z, y);
         }
 
-        public static Quaternion QuaternionA(float x, 
+        public static Quaternion SkyboxRotation(float x, 
                                             float y, 
                                             float z, 
                                             float w) {
@@ -95,7 +95,7 @@ namespace Core.Utils {
             var parentQuat = new Quaternion(x, -z, y, w);
             return childQuat * parentQuat;
         }
-        public static Quaternion QuaternionB(float x, 
+        public static Quaternion StartRotation(float x, 
                                             float y, 
                                             float z, 
                                             float w) {
@@ -104,14 +104,14 @@ namespace Core.Utils {
         }
 
 
-        public static Quaternion QuaternionA(Quaternion q) {
-            return QuaternionA(q.x, q.y, q.z, q.w);
+        public static Quaternion SkyboxRotation(Quaternion q) {
+            return SkyboxRotation(q.x, q.y, q.z, q.w);
         }
         /// <summary>
         /// Needs at least four entries, in x, y, z, w order, narrowed to float.
         /// </summary>
-        public static Quaternion QuaternionA(List<double> value) {
-            return QuaternionA(
+        public static Quaternion SkyboxRotation(List<double> value) {
+            return SkyboxRotation(
                 (float)value[0],
                 (float)value[1],
                 (float)value[2],
@@ -119,10 +119,10 @@ namespace Core.Utils {
             );
         }
         /// <summary>
-        /// Same input layout as QuaternionA, with the axis remap but no extra turn.
+        /// Same input layout as SkyboxRotation, with the axis remap but no extra turn.
         /// </summary>
-        public static Quaternion QuaternionB(List<double> value) {
-            return QuaternionB(
+        public static Quaternion StartRotation(List<double> value) {
+            return StartRotation(
                 (float)value[0],
                 (float)value[1],
                 (float)value[2],

@@ -189,9 +189,9 @@ namespace Core.TourModules.AudioModule
                 GameObject.Destroy(audio.gameObject);
             }
 
-            foreach (var kvp in cts.Values)
+            foreach (var cancellation in cts.Values)
             {
-                kvp.Cancel();
+                cancellation.Cancel();
             }
              
             cts.Clear();

@@ -48,7 +48,7 @@ namespace Core.TourModules.BinocularModule
         /// Frees the previous point's textures, applies the new ones and starts the fade-in without
         /// awaiting it.
         /// </summary>
-        private void Foo(TourPoint point)
+        private void SwapCubemaps(TourPoint point)
         {
             assets.FreeTextures(0, toFreeCubemaps.leftTextures, toFreeCubemaps.rightTextures);
             toFreeCubemaps = default;
@@ -64,7 +64,7 @@ namespace Core.TourModules.BinocularModule
 
             try
             {
-                var (t1, t2) = await UniTask.WhenAll(left, right);
+                var (leftTextures, rightTextures) = await UniTask.WhenAll(left, right);
             
                 // Keeps the previous pair so it can be freed after the fade-out, while the new
                 // pair is shown. A pair still pending means the last move never swapped its pair
@@ -73,7 +73,7 @@ namespace Core.TourModules.BinocularModule
                     assets.FreeTextures(0, cubemaps.leftTextures, cubemaps.rightTextures);
                 else
                     toFreeCubemaps = cubemaps;
-                cubemaps = (t1, t2);
+                cubemaps = (leftTextures, rightTextures);
             }
             catch (Exception)
             {
@@ -90,7 +90,7 @@ namespace Core.TourModules.BinocularModule
             // new images appear.
             Tween10(Token);
             await UniTask.Delay(TimeSpan.FromSeconds(1.35f), cancellationToken: cancellationToken);
-            Foo(point);
+            SwapCubemaps(point);
             Debug.Log("bin закончил");
         }
 

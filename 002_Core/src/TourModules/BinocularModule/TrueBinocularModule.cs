@@ -60,7 +60,7 @@ namespace Core.TourModules.BinocularModule
         /// Runs after the fade-out: frees the replaced pair, applies the pair fetched by
         /// GetInterruption and fades back in without awaiting the tween.
         /// </summary>
-        private void Foo(TourPoint point)
+        private void SwapCubemaps(TourPoint point)
         {
             assets.FreeTextures(0, toFreeCubemaps.left, toFreeCubemaps.right);
             toFreeCubemaps = default;
@@ -108,7 +108,7 @@ namespace Core.TourModules.BinocularModule
             // Waits the 0.15 s fade plus slack, 1.35 s in total, so the swap never happens while
             // the boxes are still visible.
             await UniTask.Delay(TimeSpan.FromSeconds(0.35f + 1f), cancellationToken: cancellationToken);
-            Foo(point);
+            SwapCubemaps(point);
         }
         
         public void SetSeparation(float value)

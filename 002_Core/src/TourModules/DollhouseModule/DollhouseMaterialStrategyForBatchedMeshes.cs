@@ -161,7 +161,7 @@ namespace Core.TourModules.DollhouseModule
         {
             foreach (var r in renderers)
             {
-                AddSharedMaterialForRenederer(r);
+                AddSharedMaterialForRenderer(r);
             }
         }
 
@@ -169,27 +169,27 @@ namespace Core.TourModules.DollhouseModule
         {
             foreach (var r in renderers)
             {
-                RemoveSharedMaterialForRenederer(r);
+                RemoveSharedMaterialForRenderer(r);
             }
         }
 
-        private void RemoveSharedMaterialForRenederer(MeshRenderer renderer)
+        private void RemoveSharedMaterialForRenderer(MeshRenderer renderer)
         {
             // Renderers without a matching material remove or add null in their material list.
             ApplyActionToSharedMaterials(renderer, (materials) => materials.Remove(compositeMaterial.Get(GetMaterialName(renderer))));
         }
 
-        private void AddSharedMaterialForRenederer(MeshRenderer renderer)
+        private void AddSharedMaterialForRenderer(MeshRenderer renderer)
         {
             ApplyActionToSharedMaterials(renderer, (materials) => materials.Add(compositeMaterial.Get(GetMaterialName(renderer))));
         }
 
         private static void ApplyActionToSharedMaterials(Renderer r, Action<List<Material>> act)
         {
-            List<Material> r_mats = new List<Material>();
-            r.GetSharedMaterials(r_mats);
-            act(r_mats);
-            r.sharedMaterials = r_mats.ToArray();
+            List<Material> sharedMaterials = new List<Material>();
+            r.GetSharedMaterials(sharedMaterials);
+            act(sharedMaterials);
+            r.sharedMaterials = sharedMaterials.ToArray();
         }
 
         public class CompositeMaterial

@@ -115,7 +115,7 @@ namespace Core.TourModules.DollhouseModule
                 }
                 try
                 {
-                    await ToDollhouse0(Token);
+                    await TransitToDollhouse(Token);
                     cancellationToken.ThrowIfCancellationRequested();
                 }
                 catch (OperationCanceledException e)
@@ -129,7 +129,7 @@ namespace Core.TourModules.DollhouseModule
             }
         }
 
-        private async UniTask ToDollhouse0(CancellationToken cancellationToken)
+        private async UniTask TransitToDollhouse(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             baseComponent.MaterialController.DisableFakes();
@@ -171,7 +171,7 @@ namespace Core.TourModules.DollhouseModule
             transactionState.Value = DollhouseModuleTransactionState.ToRegularBegin;
             try
             {
-                await UniTask.WhenAll(ToRegular0(point, Token), strategy.Tween10(Token));
+                await UniTask.WhenAll(TransitToRegular(point, Token), strategy.Tween10(Token));
             }
             catch (OperationCanceledException e)
             {
@@ -199,7 +199,7 @@ namespace Core.TourModules.DollhouseModule
             textures = null;
         }
 
-        private async UniTask ToRegular0(TourPoint point, CancellationToken cancellationToken)
+        private async UniTask TransitToRegular(TourPoint point, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             

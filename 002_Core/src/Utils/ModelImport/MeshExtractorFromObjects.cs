@@ -129,20 +129,20 @@ namespace Core.Utils.ModelImport
             {
                 var firstFaceIdx = polygon.V[0];
                 var secondFaceIdx = polygon.V[i - 1];
-                var treeFaceIdx = polygon.V[i];
+                var thirdFaceIdx = polygon.V[i];
 
                 if (polygon.HasTexCoords)
                 {
                     var firstUvIdx = polygon.Vt[0];
                     var secondUvIdx = polygon.Vt[i - 1];
-                    var treeUvIdx = polygon.Vt[i];
+                    var thirdUvIdx = polygon.Vt[i];
 
-                    yield return new Polygon(new[] { firstFaceIdx, secondFaceIdx, treeFaceIdx },
-                        new[] { firstUvIdx, secondUvIdx, treeUvIdx });
+                    yield return new Polygon(new[] { firstFaceIdx, secondFaceIdx, thirdFaceIdx },
+                        new[] { firstUvIdx, secondUvIdx, thirdUvIdx });
                 }
                 else
                 {
-                    yield return new Polygon(new[] { firstFaceIdx, secondFaceIdx, treeFaceIdx });
+                    yield return new Polygon(new[] { firstFaceIdx, secondFaceIdx, thirdFaceIdx });
                 }
             }
         }

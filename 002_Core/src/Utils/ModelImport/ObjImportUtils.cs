@@ -48,7 +48,7 @@ namespace Core.Utils.ModelImport
             return new Vector2(x, y);
         }
 
-        public static Polygon ParseUno(string[] parseToken)
+        public static Polygon ParseVertexIndices(string[] parseToken)
         {
             var faceIndices = new int[parseToken.Length - 1];
 
@@ -61,7 +61,7 @@ namespace Core.Utils.ModelImport
             return new Polygon(faceIndices);
         }
 
-        public static Polygon ParseDuo(string[] parseToken)
+        public static Polygon ParseVertexUvIndices(string[] parseToken)
         {
             var faceIndices = new int[parseToken.Length - 1];
             var uvIndices = new int[parseToken.Length - 1];
@@ -81,7 +81,7 @@ namespace Core.Utils.ModelImport
         /// v/vt/vn format: the middle field is the UV index and the normal index is ignored. The
         /// "v//vn" form gives an empty middle field.
         /// </summary>
-        public static Polygon ParseTre(string[] parseToken)
+        public static Polygon ParseVertexUvNormalIndices(string[] parseToken)
         {
             var faceIndices = new int[parseToken.Length - 1];
             var uvIndices = new int[parseToken.Length - 1];
@@ -108,11 +108,11 @@ namespace Core.Utils.ModelImport
             switch (firstPolyData.Length)
             {
                 case 1:
-                    return ParseUno(line);
+                    return ParseVertexIndices(line);
                 case 2:
-                    return ParseDuo(line);
+                    return ParseVertexUvIndices(line);
                 case 3:
-                    return ParseTre(line);
+                    return ParseVertexUvNormalIndices(line);
                 default:
                     throw new Exception();
             }

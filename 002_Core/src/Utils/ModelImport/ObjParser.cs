@@ -78,10 +78,10 @@ namespace Core.Utils.ModelImport
 
                     currentObjectBuffer.Polygons.Enqueue(ObjImportUtils.GetPolygon(parseResult));
                     line++;
-                    // IsMstu skips smoothing ('s') and empty lines inside a face run by advancing
-                    // line itself; the bounds checks then stop at file end, and a line after a
-                    // skipped one is parsed only if it is a face.
-                    while (line < raw.Length && (OnTheFlow(Flow.Face, raw[line]) || IsMstu(raw[line], ref line)))
+                    // SkipSmoothingOrEmptyLine skips smoothing ('s') and empty lines inside a face
+                    // run by advancing line itself; the bounds checks then stop at file end, and a
+                    // line after a skipped one is parsed only if it is a face.
+                    while (line < raw.Length && (OnTheFlow(Flow.Face, raw[line]) || SkipSmoothingOrEmptyLine(raw[line], ref line)))
                     {
                         if (line >= raw.Length)
                         {
@@ -153,7 +153,7 @@ namespace Core.Utils.ModelImport
 
         static string[] OptimizeAndCut(string line) => line.Trim().Replace("  ", " ").Split(' ');
 
-        static bool IsMstu(string line, ref int idx)
+        static bool SkipSmoothingOrEmptyLine(string line, ref int idx)
         {
             var result = string.IsNullOrEmpty(line) || line[0] == 's';
             if (result)

@@ -79,19 +79,19 @@ namespace Core.Utils.TourMetaDataDeserializing
         }
 
         /// <summary>
-        /// GetA and GetB convert the same numbers with different conversions: points use GetA, the
-        /// start rotation uses GetB.
+        /// GetSkyboxRotation and GetStartRotation convert the same numbers with different
+        /// conversions: points use the first, the start rotation uses the second.
         /// </summary>
         public class VelvovexQuaternion : List<double>
         {
-            public UnityEngine.Quaternion GetA()
+            public UnityEngine.Quaternion GetSkyboxRotation()
             {
-                return ToUnitySpaceConverter.QuaternionA(this);
+                return ToUnitySpaceConverter.SkyboxRotation(this);
             }
 
-            public UnityEngine.Quaternion GetB()
+            public UnityEngine.Quaternion GetStartRotation()
             {
-                return ToUnitySpaceConverter.QuaternionB(this);
+                return ToUnitySpaceConverter.StartRotation(this);
             }
         }
 
@@ -354,7 +354,7 @@ namespace Core.Utils.TourMetaDataDeserializing
                 modelFileUrl: new Uri(footageBaseUrl, json.Model),
                 mtlFileUrl: new Uri(footageBaseUrl, json.Mtl),
                 startTourPointId: json.start.skybox,
-                startTourPointRotation: json.start.q.GetB(),
+                startTourPointRotation: json.start.q.GetStartRotation(),
                 floor: ExtractFloors(footageBaseUrl, json, isoLangCode, defaultFloorNameFunc),
                 audio: json.audio == null ? null : AudioDeserializer.ToTourAudioDictionary(json.audio, tourBaseUrl),
                 hasDollhouse: !string.IsNullOrEmpty(json.Mtl),
@@ -401,7 +401,7 @@ namespace Core.Utils.TourMetaDataDeserializing
                 {
                     Title = pair.Value.title == null ? string.Empty : pair.Value.title.Value.GetForLocaleOrDefault(isoLangCode),
                     Position = pair.Value.pos.Get(),
-                    Rotation = pair.Value.q.GetA(),
+                    Rotation = pair.Value.q.GetSkyboxRotation(),
                     Passways = new TourMetaData.Passways(passways.ContainsKey(pointId) ? passways[pointId].ToArray() : new int[0]),
                     FloorId = pair.Value.floor,
                     Audio = ParseAudioToOptions(pair),
