@@ -49,8 +49,7 @@ namespace Core {
             var assetsProvider = new DefaultTourAssetsProvider(payload.Meta, assetAccessor, assetAccessor, payload.Resolution);
             
             //Initialize
-            var tour = await TourBuilder.TourBuilder.Build(detailsProvider, assetsProvider, environment);
-            this.tourObject = tour;
+            this.tourObject = await TourBuilder.TourBuilder.Build(detailsProvider, assetsProvider, environment);
 
             // Modules must be added before Run, because Run looks up the DollhouseModule only
             // once, at start.

@@ -53,11 +53,10 @@ namespace Core.DefaultBehaviours
             // started runs to completion.
             var (objectsData, vertexData) = await ObjParser.ParseObjectsAsync(lines);
             cancellationToken.ThrowIfCancellationRequested();
-            var meshRes = objectsData
+            return objectsData
                 .Select(buffer => MeshExtractorFromObjects.ExecuteWithDividing(buffer, vertexData, EvaluateMeshName))
                 .Aggregate((a, b) => a.Concat(b))
                 .ToArray();
-            return meshRes;
         }
         public UniTask<Texture2D[]> GetTexturesForPointAsync(int pointId, CancellationToken cancellationToken)
         {

@@ -18,12 +18,12 @@ namespace Core.DefaultBehaviours
         {
             using (var request = UnityWebRequest.Get(uri))
             {
-                var f = await request
+                var response = await request
                     .SendWebRequest()
                     .ConfigureAwait(null, PlayerLoopTiming.Update, cancellationToken);
                 // HTTP and network errors are turned into exceptions before the body is read.
-                f.ThrowIfError();
-                return Encoding.UTF8.GetString(f.downloadHandler.data);
+                response.ThrowIfError();
+                return Encoding.UTF8.GetString(response.downloadHandler.data);
             }
         }
     }

@@ -20,11 +20,11 @@ namespace Core.DefaultBehaviours
             Texture2D extractedTexture;
             using (var request = UnityWebRequestTexture.GetTexture(uri))
             {
-                var future = await request
+                var response = await request
                     .SendWebRequest()
                     .ConfigureAwait(null, PlayerLoopTiming.Update, cancellationToken);
-                future.ThrowIfError();
-                extractedTexture = DownloadHandlerTexture.GetContent(future);
+                response.ThrowIfError();
+                extractedTexture = DownloadHandlerTexture.GetContent(response);
             }
             extractedTexture.anisoLevel = 1;
             // Clamping stops bilinear filtering from sampling the opposite edge, which would show

@@ -15,9 +15,7 @@ namespace Core.Utils {
         }
 
         public static Matrix4x4 QuaternionToMatrix(this Quaternion q) {
-            Matrix4x4 m = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
-
-            return m;
+            return Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
         }
 
         public static void LayerCullingHide(this Camera camera, LayerMask mask) {
@@ -99,8 +97,7 @@ namespace Core.Utils {
                                             float y, 
                                             float z, 
                                             float w) {
-            var parentQuat = new Quaternion(-x, z, y, w);
-            return parentQuat;
+            return new Quaternion(-x, z, y, w);
         }
 
 

@@ -39,8 +39,7 @@ namespace Core.TourModules.AudioModule
             if (optionsFromJson.loop != null)
                 return optionsFromJson.loop.Value;
             
-            var @default = false;
-            return @default;
+            return false;
         }
         
         private float PauseOption(string audioKey)

@@ -28,7 +28,7 @@ namespace Core.TourModules.AudioModule
 
             // Aggregate without a seed throws on an empty library, so construction needs at least
             // one clip.
-            var keys = tourAudio.Keys.Select(s => s).Aggregate((x, y) => $"{x}, {y}");
+            var keys = tourAudio.Keys.Aggregate((x, y) => $"{x}, {y}");
             Debug.Log($"Библиотека звуков тура : {keys}");
         }
 

@@ -89,7 +89,7 @@ namespace Core.TourModules.BinocularModule
             // Fade-out is not awaited; the 1.35 s delay covers it and the transition before the
             // new images appear.
             Tween10(Token);
-            await UniTask.Delay(TimeSpan.FromSeconds(1.35f), cancellationToken: cancellationToken);
+            await UniTask.Delay(TimeSpan.FromSeconds(BinocularModuleConstants.AlphaTransaction01Delay), cancellationToken: cancellationToken);
             SwapCubemaps(point);
             Debug.Log("bin закончил");
         }
@@ -135,12 +135,12 @@ namespace Core.TourModules.BinocularModule
         private async UniTask Tween01(CancellationToken cancellationToken)
         {
             EnableBoxes();
-            await Tween.DoInOutCubicFloat(binocularMaterial.SetAlpha, 0f, 1f, .15f, cancellationToken);
+            await Tween.DoInOutCubicFloat(binocularMaterial.SetAlpha, 0f, 1f, BinocularModuleConstants.AlphaTransactionDuration, cancellationToken);
         }
 
         private async UniTask Tween10(CancellationToken cancellationToken)
         {
-            await Tween.DoInOutCubicFloat(binocularMaterial.SetAlpha, 1f, 0f, .15f, cancellationToken);
+            await Tween.DoInOutCubicFloat(binocularMaterial.SetAlpha, 1f, 0f, BinocularModuleConstants.AlphaTransactionDuration, cancellationToken);
             DisableBoxes();
         }
         

@@ -107,7 +107,7 @@ namespace Core.TourModules.BinocularModule
             Tween10(Token);
             // Waits the 0.15 s fade plus slack, 1.35 s in total, so the swap never happens while
             // the boxes are still visible.
-            await UniTask.Delay(TimeSpan.FromSeconds(0.35f + 1f), cancellationToken: cancellationToken);
+            await UniTask.Delay(TimeSpan.FromSeconds(BinocularModuleConstants.AlphaTransaction01Delay), cancellationToken: cancellationToken);
             SwapCubemaps(point);
         }
         
@@ -155,12 +155,12 @@ namespace Core.TourModules.BinocularModule
 		private async UniTask Tween01(System.Threading.CancellationToken cancellationToken)
 		{
 			EnableBoxes();
-			await Tween.DoInOutCubicFloat(binocularMaterial.SetAlpha, 0, 1, 0.15f, cancellationToken);
+			await Tween.DoInOutCubicFloat(binocularMaterial.SetAlpha, 0, 1, BinocularModuleConstants.AlphaTransactionDuration, cancellationToken);
 		}
 		
 		private async UniTask Tween10(System.Threading.CancellationToken cancellationToken)
 		{
-			await Tween.DoInOutCubicFloat(binocularMaterial.SetAlpha, 1, 0, 0.15f, cancellationToken);
+			await Tween.DoInOutCubicFloat(binocularMaterial.SetAlpha, 1, 0, BinocularModuleConstants.AlphaTransactionDuration, cancellationToken);
 			DisableBoxes();
 		}
 		

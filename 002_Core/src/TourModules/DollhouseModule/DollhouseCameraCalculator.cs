@@ -45,9 +45,7 @@ namespace Core.TourModules.DollhouseModule
 
             // Negated so the camera is placed behind the viewer, tilted by the given angle about
             // the horizontal axis.
-            var res = (projectedHorizontalRotation * IndependentViewDir).normalized * -1;
-
-            return res;
+            return (projectedHorizontalRotation * IndependentViewDir).normalized * -1;
         }
 
         private static float GetDistanceForDollhouseCamera(float fieldOfViewInDegrees, float sphereRadius)
@@ -116,9 +114,7 @@ namespace Core.TourModules.DollhouseModule
             float t1 = (-param_B + Mathf.Sqrt(D)) / (2 * b_2);
 
             // Equals rayOrigin + t1 * rayDirection.
-            var sol = rayOrigin * (1 - t1) + t1 * (rayOrigin + rayDirection);
-
-            solution = sol;
+            solution = rayOrigin * (1 - t1) + t1 * (rayOrigin + rayDirection);
         }
     }
 }

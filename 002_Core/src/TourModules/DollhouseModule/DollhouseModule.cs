@@ -68,7 +68,7 @@ namespace Core.TourModules.DollhouseModule
             spectator.SphereCenter = boundaries.GetCenterOfCircumscribedSphere();
             spectator.SphereRadius = boundaries.GetRadiusOfCircumscribedSphere();
             spectator.FieldOfView = fieldOfView;
-            spectator.TransactionDuration = 1.5f;
+            spectator.TransactionDuration = DollhouseModuleConstants.TransactionDuration;
             // Rotation and pan reach the orbit spectator only in the model view; zoom is forwarded
             // in every state.
             baseComponent.RotateSpectator
@@ -173,7 +173,7 @@ namespace Core.TourModules.DollhouseModule
             {
                 await UniTask.WhenAll(TransitToRegular(point, Token), strategy.Tween10(Token));
             }
-            catch (OperationCanceledException e)
+            catch (OperationCanceledException)
             {
                 Debug.Log("doll закончил");
                 return;

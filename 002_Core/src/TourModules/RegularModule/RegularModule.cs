@@ -90,7 +90,7 @@ namespace Core.TourModules.RegularModule
             // advances.
             matStrategy.ApplyCubemap(texturesBuffer, point.Position, point.Rotation);
             await UniTask.WhenAll(
-                Spectator.MoveSmoothlyTo(point.Position, 1.5f),
+                Spectator.MoveSmoothlyTo(point.Position, TourObjectConstants.TransactionDuration),
                 matStrategy.Tween01(cancellationToken));
         }
 
@@ -136,8 +136,7 @@ namespace Core.TourModules.RegularModule
         {
             try
             {
-                Texture2D[] loadedTextures = await assets.GetTexturesForPointAsync(point.Id, cancellationToken);
-                texturesBuffer = loadedTextures;
+                texturesBuffer = await assets.GetTexturesForPointAsync(point.Id, cancellationToken);
             }
             catch (Exception)
             {
@@ -165,7 +164,7 @@ namespace Core.TourModules.RegularModule
 
         private readonly Action<Texture2D[]> freeCubemaps;
 
-        public RegularModuleMaterialStrategy(Action<Texture2D[]> freeCubemaps, float fractionTweenDuration = 1.5f)
+        public RegularModuleMaterialStrategy(Action<Texture2D[]> freeCubemaps, float fractionTweenDuration = TourObjectConstants.TransactionDuration)
         {
             this.freeCubemaps = freeCubemaps;
             this.fractionTweenDuration = fractionTweenDuration;
