@@ -10,7 +10,7 @@ namespace Domain.Contracts
         /// persists.
         /// </summary>
         UniTask<User> Authentication(string email, string password, bool remember);
-        UniTask Deathentication();
+        UniTask Deauthentication();
 
         bool HasAuth { get; }
         string Credentials { get; }

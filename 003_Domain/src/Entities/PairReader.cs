@@ -6,7 +6,7 @@ namespace Domain.Entities
 
 	internal static class PairReader
 	{
-		private static readonly char[] LanguageFileSplitSybmols = { ':' };
+		private static readonly char[] LanguageFileSplitSymbols = { ':' };
 
 		/// <summary>
 		/// Each line splits at its first colon only, so values may contain colons. Lines with no
@@ -16,7 +16,7 @@ namespace Domain.Entities
 		{
 			return LoadRaw(filePath)
 				.Where(line => !string.IsNullOrEmpty(line))
-				.Select(line => line.Split(LanguageFileSplitSybmols, 2))
+				.Select(line => line.Split(LanguageFileSplitSymbols, 2))
 				.Where(array => array.Length == 2)
 				.ToDictionary(array => array[0], array => array[1]);
 		}

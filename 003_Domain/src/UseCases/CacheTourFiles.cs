@@ -99,12 +99,12 @@ namespace Domain.UseCases {
 
                 // Files already cached are skipped, so a repeated run starts with partial
                 // progress.
-                Uri[] files2 = files.Where(uri => binaryCache.Has(uri) == false).ToArray();
-                int count = files2.Length;
+                Uri[] missingFiles = files.Where(uri => binaryCache.Has(uri) == false).ToArray();
+                int count = missingFiles.Length;
 
                 // Files another tour already cached are linked to this tour too, so deleting the
                 // other tour keeps them.
-                linker.LinkBunch(args.TourId, files.Except(files2).Select(uri => uri.AbsoluteUri));
+                linker.LinkBunch(args.TourId, files.Except(missingFiles).Select(uri => uri.AbsoluteUri));
                     
                 // Share already present, e.g. 40 files with 10 missing gives (40-10)/40*100 = 75;
                 // a tour without files has them all.
@@ -112,7 +112,7 @@ namespace Domain.UseCases {
                 
                 Debug.Log($"len {length}");
 
-                foreach (var uri in files2) {
+                foreach (var uri in missingFiles) {
                     report.ThrowIfCancellationRequested();
                     
                     using (var request = UnityWebRequest.Get(uri))

@@ -8,7 +8,7 @@ using UniRx.Async;
 
 namespace Domain.UseCases {
     /// <summary>
-    ///     Intertactor 'GetToursList'
+    ///     Interactor 'GetToursList'
     /// </summary>
     ///
     /// <remarks>

@@ -16,7 +16,7 @@ namespace Domain.UseCases
 	{
 		private readonly CacheTourFiles cacheTourFiles;
 		private readonly Queue<(CacheTourFilesParams, CachingReport)> queue = new Queue<(CacheTourFilesParams, CachingReport)>();
-		private readonly Dictionary<int, CachingReport> dict = new Dictionary<int, CachingReport>();
+		private readonly Dictionary<int, CachingReport> reports = new Dictionary<int, CachingReport>();
 
 		public QueueCacheTourFiles(CacheTourFiles cacheTourFiles)
 		{
@@ -47,7 +47,7 @@ namespace Domain.UseCases
 			var pendingReport = CreatePendingReport();
 
 			queue.Enqueue((args, pendingReport));
-			dict.Add(args.TourId, pendingReport);
+			reports.Add(args.TourId, pendingReport);
 
 			// Only the first item starts the loop; later items are picked up by the loop already
 			// running.
@@ -59,8 +59,8 @@ namespace Domain.UseCases
 
 		public CachingReport Get(int tourId)
 		{
-			if (dict.ContainsKey(tourId))
-				return dict[tourId];
+			if (reports.ContainsKey(tourId))
+				return reports[tourId];
 
 			return null;
 		}
@@ -76,13 +76,13 @@ namespace Domain.UseCases
 				// A job cancelled while waiting is dropped without running, and its id is freed
 				// for a new enqueue.
 				if (report.Cancellation.IsCancellationRequested)
-					dict.Remove(queue.Dequeue().Item1.TourId);
+					reports.Remove(queue.Dequeue().Item1.TourId);
 				else
 				{
 					// The head stays in the queue while it runs, so queue.Count stays above zero
 					// and Enqueue does not start a second loop.
 					await cacheTourFiles.Execute(args, report);
-					dict.Remove(queue.Dequeue().Item1.TourId);
+					reports.Remove(queue.Dequeue().Item1.TourId);
 				}
 			}
 		}

@@ -125,7 +125,7 @@ namespace Domain.UseCases.Api
 			return new User() { Id = responseModel.Id };
 		}
 
-		public async UniTask Deathentication()
+		public async UniTask Deauthentication()
 		{
 			ForgetToken();
 		}

@@ -18,7 +18,7 @@ namespace Domain.UseCases.Authorization
 		/// </summary>
 		public UniTask ExecuteAsync(CancellationToken cancellationToken = default)
 		{
-			return authService.Deathentication();
+			return authService.Deauthentication();
 		}
 	}
 }

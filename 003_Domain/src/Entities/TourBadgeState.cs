@@ -3,7 +3,7 @@ namespace Domain.Entities
     /// <summary>
     /// Enum numbers follow declaration order: Online 0, Offline 1, Deprecated 2.
     /// </summary>
-    public enum TourBagdeState  
+    public enum TourBadgeState  
     {
         Online,     //может был скачан ранее
         Offline,    //уже был скачан
