@@ -33,10 +33,7 @@ namespace Domain.UseCases {
                 rawMeta,Configuration.Value<string>(Cfg.Lang), floor => floor, new Uri(Configuration.Value<string>(Cfg.AppDomain), UriKind.Absolute)
             );
 
-            var c = cache.Updated.ToUniversalTime();
-            var s = meta.Updated.ToUniversalTime();
-
-            return c < s;
+            return cache.Updated.ToUniversalTime() < meta.Updated.ToUniversalTime();
         }
     }
 }

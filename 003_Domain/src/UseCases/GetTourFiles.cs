@@ -41,8 +41,7 @@ namespace Domain.UseCases {
             string raw;
 
             // The cache lookup does not use the caller's cancellation token.
-            var cached = await filesListCache.Get(ParamsToKey(args), default(System.Threading.CancellationToken));
-            raw = cached;
+            raw = await filesListCache.Get(ParamsToKey(args), default(System.Threading.CancellationToken));
             
             if (!string.IsNullOrEmpty(raw)) {
                 // Deserialisation runs on a task-pool thread. The token can only stop the task
